@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+public class DirectoryWalkerBase
+{
+    protected static bool IsHiddenFile(FileInfo f)
+    {
+        // An unreadable item counts as hidden, so it is skipped, not reported.
+        try { return (f.Attributes & FileAttributes.System) == FileAttributes.System || (f.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden; }
+        catch { return true; } // protecție suplimentară
+    }
+    protected static bool IsHiddenDirectory(DirectoryInfo d)
+    {
+        // Only the System and ReparsePoint attributes count here. Hidden is not tested, and
+        // skipping reparse points avoids following links.
+        try { return (d.Attributes & FileAttributes.System) == FileAttributes.System || (d.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint; }
+        catch { return true; }
+    }
+
+    // === Căutare fișiere robustă (cu sau fără subdirectoare) ===
+    protected SearchOption ToSearchOption(bool includeSubDirectories)
+    { return includeSubDirectories ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;}
+    protected void EnsureDirectoryExists(string path)
+    {if (!Directory.Exists(path)) throw new DirectoryNotFoundException($"Directorul {path} nu există.");}
+
+
+    
+    /// <summary>
+    /// The search runs lazily. A folder that cannot be opened yields nothing below it, and its
+    /// siblings continue.
+    /// </summary>
+    protected IEnumerable<string> EnumerateFilesRecursive(string directoryPath, SearchOption searchOption)
+    {
+        IEnumerable<string> files;
+
+        // 1. Fișiere din directorul curent
+        try
+        {
+            // EnumerateFiles only lists its top level. Subfolders are walked by hand so that each
+            // level catches its own errors.
+            files = Directory.EnumerateFiles(directoryPath);
+        }
+        catch (UnauthorizedAccessException)
+        {
+            yield break; // Fără acces, ieșim
+        }
+        catch (Exception)
+        {
+            yield break; // Alte erori, ieșim
+        }
+
+        foreach (var f in files)
+            yield return f;
+
+        if (searchOption != SearchOption.AllDirectories)
+            yield break;
+
+        // 2. Recursiv pentru subdirectoare (protejat la fiecare nivel)
+        IEnumerable<string> dirs;
+        try
+        {
+            dirs = Directory.EnumerateDirectories(directoryPath);
+        }
+        catch (UnauthorizedAccessException)
+        {
+            yield break; // Fără acces, ieșim
+        }
+        catch (Exception)
+        {
+            yield break; // Alte erori, ieșim
+        }
+
+        foreach (var dir in dirs)
+        {
+            foreach (var f in EnumerateFilesRecursive(dir, searchOption))
+                yield return f;
+        }
+    }
+}

@@ -1,0 +1,318 @@
+using RalriNia.View.Pages.Apps.Autorun;
+using RalriNia.View.Pages.Apps.Uninstaller;
+using RalriNia.View.Pages.Files;
+using Shared.Model;
+using Shared.Model.Base;
+using Shared.Model.Enums;
+using Shared.Model.Files;
+using Shared.Model.Files.Duplicates;
+using Shared.Model.Uninstaller;
+using Shared.Services;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace RalriNia.View.Pages.Base
+{
+    public partial class PageScaning : System.Windows.Controls.Page
+    {
+        private PageResultDetails page;
+
+        private readonly bool IsSmartScan;
+
+        private IGroup selectedGroup;
+
+        private CancellationTokenSource _fileCancellationTokenSource;
+        
+
+        private object _sender;
+        
+        private static WeakReference<TextBlock> _tbNameCategoryScanningWeakRef;
+
+        private static WeakReference<TextBlock> _tbGroupNameWeakRef;
+
+        private static WeakReference<TextBlock> _tbScanningPathWeakRef;
+        public PageScaning(object sender, IGroup selectedGroup)
+        {
+
+            this.InitializeComponent();
+
+            _sender = sender;
+
+            // These references are static, so each new page replaces them and the static Update
+            // methods always write to the most recently built page, even while an older scan is
+            // still running.
+            _tbNameCategoryScanningWeakRef = new WeakReference<TextBlock>(this.tbNameCategoryScanning);
+            _tbGroupNameWeakRef = new WeakReference<TextBlock>(this.tbGroupName);
+            _tbScanningPathWeakRef = new WeakReference<TextBlock>(this.tbScanningPath);
+
+            this.selectedGroup = selectedGroup;
+
+            // The cast to int means Tag must be a boxed int or EnumCleanerMenu value; any other
+            // boxed type throws InvalidCastException here, in the constructor.
+            IsSmartScan = (int)selectedGroup.Tag == (int)EnumCleanerMenu.SmartScan;
+
+            this.Loaded += PageGarbageScaning_Loaded;
+            this.Unloaded += PageScanning_Unloaded;
+        }
+
+        private void PageScanning_Unloaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // Stops the animation when the user navigates away, including after a finished scan.
+            LottieAnimation.StopAnimation();
+        }
+
+        private async void PageGarbageScaning_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            #region Select page
+
+            if (this.selectedGroup is DuplicateFileGroup fileGroup)
+            {
+                // Coming from PageStart only opens folder selection; the scan runs when this page
+                // is reached again from somewhere else.
+                if (_sender is PageStart)
+                {
+                    fileGroup.ResetFolders();
+
+                    this.NavigationService?.Navigate(new PageFileSelectFolder(fileGroup));
+
+                    return;
+                }
+
+                try
+                {
+                    bool result = await ExecuteFileGroupTaskAsync(fileGroup);
+
+                    if (!result)
+                    {
+                        fileGroup.CleanFound();
+
+                        this.NavigationService?.Navigate(new PageFileSelectFolder(fileGroup));
+
+                        return;
+                    }
+
+                    this.NavigationService?.Navigate(new DuplicatedFileSearchDetails(fileGroup));
+                }
+                finally
+                {
+                    // finally stops the animation even when the search throws, before the
+                    // exception leaves this async void handler.
+                    LottieAnimation.StopAnimation();
+                }
+
+                return;
+            }
+
+            if (this.selectedGroup is GarbageGroup selectedGarbageGroup)
+            {
+                await ExecuteGarbageGroupTaskAsync(selectedGarbageGroup);
+
+                // page is only assigned inside the garbage task; if that task throws before the
+                // assignment, page is still null here.
+                this.NavigationService?.Navigate(page);
+
+                return;
+            }
+
+            if (this.selectedGroup is UninstallerGroup uninstallerGroup)
+            {
+                await ExecuteUninstallerAppTaskAsync(uninstallerGroup);
+
+                this.NavigationService?.Navigate(new PageUninstallerAppsDetails(uninstallerGroup));
+
+                return;
+            }
+
+            if (this.selectedGroup is CleanerMenuGroup selectedGroup)
+            {
+                await ExecuteAutorunAppTaskAsync(selectedGroup);
+
+                this.NavigationService?.Navigate(new PageAutorunAppsDetails(selectedGroup));
+
+                return;
+            }
+
+            #endregion
+        }
+
+        private async Task<bool> ExecuteFileGroupTaskAsync(DuplicateFileGroup fileGroup)
+        {
+            // The token source is created inside Task.Run, so a Stop click that lands before the
+            // task starts finds it null and cancels nothing.
+            return await Task.Run(async () =>
+            {
+                _fileCancellationTokenSource = new CancellationTokenSource();
+
+                var fileSearcher = new DuplicateScanController();
+
+                fileSearcher.OnFileFound += (fileCount) =>
+                {
+                    UpdateGroupName($"{EngStringResource.RemovingSearchObjects.FirstWordUpperInLocale()}: {fileCount}");
+                };
+
+                fileSearcher.OnPathScanning += (path) =>
+                {
+                    UpdatePathScanning(path);
+                };
+
+                // Folders are searched one after another with a single searcher, so the found
+                // count and hasChanged build up across all selected folders.
+                foreach (var folder in fileGroup.SelectedFolders)
+                {
+                    EnumCleanerMenu enumCategory = (EnumCleanerMenu)fileGroup.Tag;
+
+                    UpdateCategoryName(enumCategory.GetLocalizedDescription());
+
+                    await fileSearcher.SearchFilesAsync(folder, _fileCancellationTokenSource.Token);
+                }
+
+                // A false result sends the user back to folder selection with found items cleared
+                // instead of opening the results.
+                return fileSearcher.hasChanged;
+            });
+        }
+
+        private async Task ExecuteAutorunAppTaskAsync(CleanerMenuGroup selectedGroup)
+        {
+            try
+            {
+
+                await Task.Run(async () =>
+                {
+                    // The shared cancellation source is set inside the background task and cleared
+                    // in finally, so Stop only reaches the loader while a scan is in progress.
+                    CancellationManager.SetCancellationSource(new CancellationTokenSource());
+                    AppDataLoader autorunsService = new AppDataLoader();
+
+                    var result = await autorunsService._Np();
+
+                    selectedGroup.Children = result;
+                });
+            }
+            catch (Exception ex) 
+            {
+                Shared.Services.LoggerService.LogError(ex, "Error task");
+
+                // On failure the group gets an empty collection, so the details page opens with no
+                // entries instead of stale or null ones.
+                selectedGroup.Children = new System.Collections.ObjectModel.ObservableCollection<StartupEntry>();
+            }
+            finally
+            {
+                CancellationManager.ClearCancellationSource();
+            }
+        }
+
+        public async Task<List<GarbageGroup>> ExecuteGarbageGroupTaskAsync(GarbageGroup selectedGarbageGroup)
+        {
+            try
+            {
+                return await Task.Run(async () =>
+                {
+                    CancellationManager.SetCancellationSource(new CancellationTokenSource());
+
+                    var _fileSearcher = new AppDataLoader();
+
+                    List<GarbageGroup> garbageGroups = await _fileSearcher._GA(selectedGarbageGroup);
+
+                    // PageResultDetails is a WPF page, so it must be built on the UI thread rather
+                    // than on the pool thread running this task.
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        this.page = new PageResultDetails(garbageGroups, this.IsSmartScan);
+                    });
+
+                    GarbageCleanupService cleanerService = new GarbageCleanupService();
+
+                    cleanerService._uM(garbageGroups, this.IsSmartScan);
+
+                    return garbageGroups;
+                });
+            }
+            catch (Exception ex) 
+            {
+                // Any failure, including cancellation, yields an empty list, and the exception is
+                // not logged, unlike the other scan methods.
+                return new List<GarbageGroup>();
+            }
+            finally
+            {
+                CancellationManager.ClearCancellationSource();
+            }
+
+        }
+
+        public async Task ExecuteUninstallerAppTaskAsync(UninstallerGroup uninstallerGroup)
+        {
+            try
+            {
+                await Task.Run(async () =>
+                {
+                    CancellationManager.SetCancellationSource(new CancellationTokenSource());
+                    AppDataLoader uninstallerService = new AppDataLoader();
+
+                    var result = await uninstallerService._eo();
+
+                    uninstallerGroup.InstalledAppEntries = result;
+                });
+            }
+            catch (Exception ex)
+            {
+                Shared.Services.LoggerService.LogError(ex, "Error task");
+
+                // Same fallback as the autorun scan: an empty list keeps the details page working
+                // after an error.
+                uninstallerGroup.InstalledAppEntries = new System.Collections.ObjectModel.ObservableCollection<InstalledAppEntity>();
+            }
+            finally
+            {
+                CancellationManager.ClearCancellationSource();
+            }
+        }
+
+        private void btnStop_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // Both sources are cancelled because the duplicate search uses its own token, while
+            // the other scans use the shared CancellationManager source.
+            CancellationManager.CancelOperation();
+            _fileCancellationTokenSource?.Cancel();
+        }
+
+        public static void UpdateCategoryName(string categoryName)
+        {
+            // If the TextBlock has been collected, the update is silently dropped.
+            if (_tbNameCategoryScanningWeakRef.TryGetTarget(out var tbNameCategoryScanning))
+            {
+                // Invoke blocks the calling scan thread until the UI thread applies the text, so
+                // progress updates keep the scan in step with the display.
+                Application.Current.Dispatcher.Invoke(() =>
+                    tbNameCategoryScanning.Text = categoryName
+                );
+            }
+        }
+
+        public static void UpdateGroupName(string groupName)
+        {
+            if (_tbGroupNameWeakRef.TryGetTarget(out var tbGroupName))
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                    tbGroupName.Text = groupName
+                );
+            }
+        }
+
+        public static void UpdatePathScanning(string pathScanning)
+        {
+            if (_tbScanningPathWeakRef.TryGetTarget(out var tbScanningPath))
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                    tbScanningPath.Text = pathScanning
+                );
+            }
+        }
+    }
+}

@@ -1,0 +1,226 @@
+using RalriNia.View.Pages.Files;
+using Shared.Model;
+using Shared.Model.ComponentModel;
+using Shared.Model.Files.Duplicates;
+using Shared.Model.Garbage;
+using Shared.Services;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+
+namespace RalriNia.View.Pages
+{
+    /// <summary>
+    /// Логика взаимодействия для DuplicatesPageClearing.xaml
+    /// </summary>
+    public partial class DuplicatesPageClearing : Page
+    {
+        private DuplicateFileGroup _fileGroup;
+        private DuplicatedFileSearchDetails pageResultDetails;
+        private long TotalSize = 0;
+        public DuplicatesPageClearing(DuplicateFileGroup fileGroup)
+        {
+            InitializeComponent();
+            _fileGroup = fileGroup;
+            this.CustomProgressBar.Value = 0;
+            Loaded += PageGarbageScaning_Loaded;
+            Unloaded += PageScanning_Unloaded;
+        }
+
+        private void PageScanning_Unloaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.LottieAnimation.StopAnimation();
+        }
+
+        /// <summary>
+        /// Deletion starts when the page loads. If the page is loaded again, it runs again.
+        /// </summary>
+        async private void PageGarbageScaning_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            await DuplicatesCleaning();
+            // NavigationService is null when the page is not hosted in a navigation container. In
+            // that case no navigation happens.
+            NavigationService navigationService = this.NavigationService;
+            navigationService?.Navigate(new DuplicatesPageFinish(_fileGroup, pageResultDetails, TotalSize));
+        }
+
+        async private Task DuplicatesCleaning()
+        {
+            await Task.Run(Main);
+        }
+
+        async private Task MainClear()
+        {
+            // Получаем все отмеченные файлы
+            var checkedFiles = _fileGroup.Duplicates
+                .SelectMany(x => x.DuplicateGroups)
+                .SelectMany(x => x.Files)
+                .Where(x => x.IsChecked)
+                .ToList();
+            // With nothing checked, TotalSize stays 0 and the results list is never shown.
+            if (checkedFiles.Count == 0)
+            {
+                return;
+            }
+            // The freed size is the sum of the checked files' sizes, taken before deletion. It is
+            // not reduced if a deletion fails.
+            TotalSize = checkedFiles.Sum(x => x.Size);
+            var resultClearingStruct = new ObservableCollection<ResultClearingStruct>();
+            resultClearingStruct.Add(new ResultClearingStruct
+            {
+                TitleName = _fileGroup.TitleName,
+                Icon = _fileGroup.Icon,
+                Size = TotalSize,
+            });
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            {
+                this.ItemsPanel.ItemsSource = resultClearingStruct;
+            });
+            // всего файлов
+            var count = checkedFiles.Count;
+            // Если нет файлов, то удаляем не нужен
+            if (count > 0)
+            {
+                //шаг прогресса
+                var countOnePercent = 100.0 / count;
+
+                // GarbageResult receives the per-file progress step and the progress bar, so code
+                // outside this page may also advance the bar.
+                var gb = new GarbageResult(GaldeVexMode.Analyze) { countOnePercent = countOnePercent, progressBar = this.CustomProgressBar };
+                var se = new FileDeleter();
+                var garbageDirectoryService = new GarbageDirectoryService(gb)
+                {
+                    IsCheckingCanDelete = true
+                };
+                foreach (var item in checkedFiles)
+                {
+                    //Задаем значение прогрессбару
+
+                    // Если мы попали сюда, удаляем файл
+                    se._qQ(item.FullName, garbageDirectoryService);
+                    // The progress bar belongs to the UI thread, so each step is marshalled
+                    // through the dispatcher. Each deleted file adds 100 / count, so with 4 files
+                    // the bar moves by 25 each time and ends near 100.
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        gb.progressBar.Value += countOnePercent;
+                    });
+                    var obj = resultClearingStruct.Where(x => x.TitleName.Equals(_fileGroup.TitleName)).FirstOrDefault();
+                    if (obj != null)
+                    {
+                        obj.IsDeleted = true;
+                    }
+                    obj = null;
+                }
+                gb = null;
+                se = null;
+                garbageDirectoryService = null;
+            }
+
+            checkedFiles = null;
+        }
+
+        /// <summary>
+        /// Removes files marked IsDeleted, then empty duplicate groups, then empty folders. It must
+        /// run on the UI thread.
+        /// </summary>
+        void CleanRemoved()
+        {
+            var groupsRemove = new List<FolderDuplicateModel>();
+            foreach (var group in _fileGroup.Duplicates)
+            {
+                var duplicateGroupRemove = new List<DuplicateFileGroupModel>();
+                foreach (var duplicateGroup in group.DuplicateGroups)
+                {
+                    var files = duplicateGroup.Files.Where(x => x.IsDeleted).ToList();
+                    foreach (var file in files)
+                    {
+                        duplicateGroup.Files.Remove(file);
+                    }
+                    // A group left with one file or none no longer holds duplicates, so it is
+                    // dropped.
+                    if (duplicateGroup.Files.Count <= 1)
+                    {
+                        duplicateGroupRemove.Add(duplicateGroup);
+                    }
+                }
+                // Removals are collected first and applied after the loop, because removing from a
+                // collection while enumerating it throws.
+                foreach (var duplicateGroup in duplicateGroupRemove)
+                {
+                    group.DuplicateGroups.Remove(duplicateGroup);
+                }
+                if (group.DuplicateGroups.Count == 0)
+                {
+                    groupsRemove.Add(group);
+                }
+            }
+            foreach (var group in groupsRemove)
+            {
+                _fileGroup.Duplicates.Remove(group);
+            }
+        }
+
+        private async Task Main()
+        {
+            try
+            {
+                // MainClear runs on a worker thread, so the list is pruned and the details built
+                // back on the UI thread, since the collections may be bound to the UI.
+                await MainClear();
+                System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                {
+                    CleanRemoved();
+                    // If every group was emptied, pageResultDetails stays null, and the finish
+                    // page receives null.
+                    if (_fileGroup.Duplicates.Count > 0)
+                    {
+                        pageResultDetails = new DuplicatedFileSearchDetails(_fileGroup);
+                    }
+                });
+
+            }
+            catch (Exception ex)
+            {
+                // Every failure during deletion or pruning is logged and swallowed, so the page
+                // still navigates to the results.
+                LoggerService.LogError(ex, "Ошибка при очистке");
+            }
+        }
+
+        public class ResultClearingStruct : INotifyPropertyChanged
+        {
+            public string TitleName { get; set; }
+            public MenuIcon Icon { get; set; }
+            public long Size { get; set; }
+            private bool _isDeleted;
+
+            public bool IsDeleted
+            {
+                get => _isDeleted;
+                set
+                {
+                    // The event is raised only on a real change, so repeated sets within the loop
+                    // do not refresh the view.
+                    if (_isDeleted != value)
+                    {
+                        _isDeleted = value;
+                        OnPropertyChanged(nameof(IsDeleted));
+                    }
+                }
+            }
+
+            public event PropertyChangedEventHandler PropertyChanged;
+
+            protected void OnPropertyChanged(string propertyName)
+            {
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+}

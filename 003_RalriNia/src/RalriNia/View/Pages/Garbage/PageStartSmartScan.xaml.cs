@@ -1,0 +1,45 @@
+using RalriNia.View.Pages.Base;
+using RalriNia.View.Pages.File;
+using Shared.Model.Enums;
+using Shared.Model.Garbage;
+using Shared.Services;
+using System.Drawing;
+using System.Windows;
+using System.Windows.Controls;
+using Button = System.Windows.Controls.Button;
+using Image = System.Windows.Controls.Image;
+
+namespace RalriNia.View.Pages.Garbage
+{
+    public partial class PageStartSmartScan : Page
+    {
+        private Shared.Model.GarbageGroup selectedGarbageGroup;
+        
+        /// <summary>
+        /// Callers pass the category chosen on the previous page, and its Description fills the
+        /// text block.
+        /// </summary>
+        public PageStartSmartScan(Shared.Model.GarbageGroup selectedGarbageGroup)
+        {
+            InitializeComponent();
+            this.selectedGarbageGroup = selectedGarbageGroup;
+            tbGroupDescription.Text = selectedGarbageGroup.Description;
+        }
+
+        private void btnStartSmartScan_Click(object sender, RoutedEventArgs e)
+        {
+            // NavigationService is null until the page is hosted in a frame or navigation window,
+            // so the click does nothing then.
+            if (NavigationService != null)
+            {
+                // The scanning page receives this page so it can navigate back here.
+                NavigationService.Navigate(new PageScaning(this, selectedGarbageGroup));
+                var wn = (MainWindow)Window.GetWindow(this);
+                // The menu is disabled once the scan page is shown. It is re-enabled elsewhere,
+                // for example by the duplicates page's back action.
+                wn.SetMenuEnabled(false);
+
+            }
+        }
+    }
+}

@@ -1,0 +1,135 @@
+using RalriNia.Resources;
+using RalriNia.View.Base;
+using RalriNia.View.DialogWindow;
+using RalriNia.View.Pages.Base;
+using Shared.Model;
+using Shared.Model.Enums;
+using Shared.Model.Garbage;
+using Shared.Services;
+using Shared.Utilities;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Navigation;
+
+namespace RalriNia.View.Pages
+{ 
+    public partial class PageScanningResults : Page
+    {
+        private readonly List<GarbageGroup> garbageGroups;
+        private readonly PageResultDetails pageResultDetails;
+
+        private bool IsSmartScan = false;
+
+        public PageScanningResults(List<GarbageGroup> garbageGroups, PageResultDetails pageResultDetails, bool IsSmartScan)
+        {
+            this.garbageGroups = garbageGroups;
+            this.pageResultDetails = pageResultDetails;
+            this.IsSmartScan = IsSmartScan;
+            InitializeComponent();
+
+            tbTotalSize.Text = SharedFileUtility.FormatFileSize(garbageGroups.Sum(x => x.TotalSize));
+            // Clear starts enabled only if at least one item is checked or null-checked across all
+            // groups; an empty list gives zero and disables it.
+            btnClear.IsEnabled = garbageGroups.Sum(x => x.CountIsCheckedOrNullItems) > 0;
+
+            this.Unloaded += PageScanning_Unloaded;
+        }
+
+        /// <summary>
+        /// Stops the Lottie animation when the page leaves the visual tree.
+        /// </summary>
+        private void PageScanning_Unloaded(object sender, RoutedEventArgs e)
+        {
+            LottieAnimation.StopAnimation();
+        }
+
+        private async void ShowDetails_Click(object sender, RoutedEventArgs e)
+        {      
+            if (NavigationService != null)
+            {
+                NavigationService.Navigate(pageResultDetails);
+            }
+        }
+
+        private void btnClear_Click(object sender, RoutedEventArgs e)
+        {
+            // Without an activation, Clear opens the purchase dialog instead of cleaning.
+            if (!Model.Authentication.AuthManagment.Instance.HasActivation())
+            {
+                WinPurchaseSubcription winPurchaseSubcription = new WinPurchaseSubcription((IJWindow)Window.GetWindow(this));
+                winPurchaseSubcription.ShowDialog();
+            }
+            else
+            {
+                MainWindow jWindow = (MainWindow)Window.GetWindow(this);
+                var ContinueBtnText = LocService.GetString("btnContine");
+                var BtnBackText = LocService.GetString("btnBack");
+                var Description = LocService.GetString("WindowQuestionLeftRight_GoToClear");
+                var winLeftTopQuestion_ = new WindowQuestionLeftRight(jWindow, Description, EnumBtnPriority.right, BtnBackText, ContinueBtnText);
+                // The overlay is shown before the modal dialog and hidden after it returns, since
+                // ShowDialog blocks until the dialog closes.
+                jWindow.OverlayRectangle.Visibility = Visibility.Visible;
+
+                // A loaded details page counts as prior review; only an unvisited details page
+                // triggers the confirmation dialog.
+                if (pageResultDetails.PageIsLoaded == false)
+                {
+                    winLeftTopQuestion_.ShowDialog();
+                }
+
+                jWindow.OverlayRectangle.Visibility = Visibility.Hidden;
+
+                // The confirmation is skipped once the details page has loaded, so in that case
+                // its Answer is never read and navigation goes straight to clearing.
+                if (pageResultDetails.PageIsLoaded ||
+                    winLeftTopQuestion_.Answer == EnumBtnAnswer.yes)
+                {
+                    if (NavigationService != null)
+                    {
+                        NavigationService.Navigate(new PageClearing(garbageGroups, IsSmartScan));
+                    }
+                }
+            }
+        }
+         
+        private void btnBackToStart_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow jWindow = (MainWindow)Window.GetWindow(this);
+            var ContinueBtnText = LocService.GetString("btnBackToStart");
+            var BtnBackText = LocService.GetString("btnCancel");
+            var Description = LocService.GetString("WindowQuestionLeftRight_BackToStart");
+            var winLeftTopQuestion_ = new WindowQuestionLeftRight (jWindow, Description , EnumBtnPriority.right, BtnBackText, ContinueBtnText);
+
+            // The Clear button state stands in for "something is selected"; with nothing selected
+            // there is nothing to lose, so no confirmation is asked.
+            if (btnClear.IsEnabled)
+            {
+                jWindow.OverlayRectangle.Visibility = Visibility.Visible;
+                winLeftTopQuestion_.ShowDialog();
+                jWindow.OverlayRectangle.Visibility = Visibility.Hidden;
+            }
+
+            // BackToStart on the scan groups runs only after the user agrees or when nothing is
+            // selected.
+            if (btnClear.IsEnabled == false || winLeftTopQuestion_.Answer == EnumBtnAnswer.yes)
+            {
+                var BrActivation = new GarbageCleanupService();
+                BrActivation.BackToStart(garbageGroups);
+
+                if (NavigationService != null)
+                {
+                    // The menu is re-enabled only when navigation actually happens; without a
+                    // NavigationService the page stays and the menu keeps its state.
+                    NavigationService.Navigate(new PageStart(jWindow.CurrentGroup));
+                    jWindow.SetMenuEnabled(true);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using Shared.Model;
+using Shared.Model.Garbage;
+using Shared.Model.Settings;
+using Shared.Utilities;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace RalriNia.View.Pages.Setting
+{
+    /// <summary>
+    /// Interaction logic for PageScan.xaml
+    /// </summary>
+    public partial class PageScan : Page
+    {
+        private ProgramSettings programSettings;
+        public PageScan(ProgramSettings programSettings)
+        {
+            InitializeComponent();
+
+            this.programSettings = programSettings;
+
+            this.Loaded += MainWindow_Loaded;
+            this.Unloaded += Page_Unloaded;
+        }
+
+        private void Page_Unloaded(object sender, RoutedEventArgs e)
+        {
+            // Only runs once Loaded has set a List<GarbageGroup>; otherwise the stored selection
+            // is saved unchanged.
+            if (MenuGroupItems.ItemsSource is List<GarbageGroup> groupForScan)
+            {
+                var dict = SettingsUtility.GetSettings().GroupForSmartScan;
+                foreach (var group in groupForScan)
+                {
+                    // The indexer adds tags missing from the dictionary and overwrites present
+                    // ones, so new groups are stored on first unload.
+                    if (group != null)
+                        dict[group.Tag] = group.IsChecked;
+                }
+            }
+
+
+            SettingsUtility.SaveSettings();
+        }
+
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Only groups marked IsShowInSettings are listed; unlisted groups keep their stored
+            // value because unload writes back just these.
+            var menuGroups = new MenuGroupProvider().GetGarbageGroups().OfType<GarbageGroup>()
+                .Where(x => x.IsShowInSettings).ToList();
+
+            var settingsSmartScanGroup = SettingsUtility.GetSettings().GroupForSmartScan;
+            foreach (var group in menuGroups)
+            {
+                // FirstOrDefault on a dictionary yields a default pair when the tag is absent, so
+                // a group never saved starts unchecked.
+                var result = settingsSmartScanGroup.FirstOrDefault(x => x.Key == group.Tag);
+                group.IsChecked = result.Value;
+            }
+            MenuGroupItems.ItemsSource = menuGroups;
+        }
+    }
+}

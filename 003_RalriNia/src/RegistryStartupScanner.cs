@@ -1,0 +1,93 @@
+using System.Runtime.CompilerServices;
+using System;
+using Microsoft.Win32;
+using System.Collections.Generic;
+using Shared.Model.Files;
+using System.ServiceProcess;
+using System.IO;
+using System.Linq;
+using RalriNia.View;
+using Microsoft.CSharp.RuntimeBinder;
+using System.Runtime.ExceptionServices;
+using SearchOption = System.IO.SearchOption;
+
+
+public partial class RegistryStartupScanner : IStartupEntryScanner
+{
+    private readonly ProgramInfoResolver _programInfoResolver;
+    private readonly string _subKeyPath;
+    private readonly RegistryKey _rootKey;
+    private readonly string _location;
+
+    private const string StartupApprovedRunKey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
+    private const string StartupApprovedRun32Key = @"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run32";
+    private const string Wow64RunKey = @"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run";
+
+    public RegistryStartupScanner(ProgramInfoResolver programInfoResolver, string subKeyPath, RegistryKey rootKey, string location)
+    {
+        _programInfoResolver = programInfoResolver;
+        _subKeyPath = subKeyPath;
+        _rootKey = rootKey;
+        _location = location;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public IEnumerable<StartupEntry> EnumerateStartupEntries(HashSet<string> seen)
+    {
+        List<StartupEntry> list = new List<StartupEntry>();
+        // The key is opened read-only. A missing key gives an empty list rather than an error.
+        using (RegistryKey registryKey = _rootKey.OpenSubKey(_subKeyPath, false))
+        {
+            if (registryKey == null)
+            {
+                return list;
+            }
+			foreach (string text in registryKey.GetValueNames())
+            {
+                try
+                {
+                    // The unnamed default value and names already recorded are skipped.
+                    if (string.IsNullOrEmpty(text) || seen.Contains(text.ToLowerInvariant()))
+                    {
+                        continue;
+                    }
+                    // A value that is not a string is turned into text through ToString. A null or
+                    // empty result is skipped.
+                    string value = registryKey.GetValue(text)?.ToString();
+                    if (string.IsNullOrEmpty(value))
+                    {
+                        continue;
+                    }
+                    // A command line with no path that can be resolved is left out.
+                    string text2 = _programInfoResolver.ExtractExecutablePath(value);
+                    if (string.IsNullOrEmpty(text2))
+                    {
+                        continue;
+                    }
+                    bool isEnabled = this._nB(text);
+                    (string, string) tuple = _programInfoResolver.GetVersionAndDescription(text2, text);
+                    string item = tuple.Item1;
+                    string item2 = tuple.Item2;
+                    StartupEntry item3 = new StartupEntry
+                    {
+                        Caption = item2,
+                        ExecutablePath = text2,
+                        IsEnabled = isEnabled,
+                        Location = _location,
+                        StartupApprovedTag = text
+                    };
+                    list.Add(item3);
+                    // The name is recorded only after the entry is added, so a failed entry can
+                    // still be matched by a later scanner.
+                    seen.Add(text.ToLowerInvariant());
+                    // Shows the caption of the current entry on the scanning page as progress.
+                    RalriNia.View.Pages.Base.PageScaning.UpdateGroupName(item3.Caption);
+                }
+                catch (Exception)
+                {
+                }
+            }
+			return list;
+        }
+    }
+}

@@ -1,0 +1,384 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Threading;
+using Microsoft.Win32;
+using AdvancedSharpAdbClient.Receivers;
+using AdvancedSharpAdbClient.Exceptions;
+using Shared.Services;
+using RalveRio.Controller.Cleaners.Base;
+using RalveRio.Model.Garbage;
+using RalveRio.Model.Devices;
+
+namespace RalveRio.Controller.Cleaners;
+
+/// <summary>
+/// Scans app data storage in four stages, each adding one GarbageApp to a single GarbageGroup, and
+/// keeps only entries the user may delete.
+/// </summary>
+public class SmartCleaner(JDevice device) : BaseCleaner(device)
+{
+	public override async Task<GarbageGroup> RunSearch(CancellationToken cancellationToken)
+	{
+		// Created before the try so every exit, including cancellation and errors, returns the
+		// stages finished so far.
+		GarbageGroup result = new GarbageGroup
+		{
+			Name = "SmartCleaner",
+			TitleName = LocService.GetString("S_SYSTEM_JUNK"),
+			Description = LocService.GetString("S_SYSTEM_JUNK_DESC")
+		};
+
+		try
+		{
+			List<string> tPaths = [
+				"storage/emulated/0/Android/data/",
+				"storage/emulated/0/sdcard/Android/data/"
+			];
+
+			string path = "";
+
+			foreach (string tpath in tPaths)
+			{
+				// The first root that exists wins. If neither exists, path stays empty and every
+				// stage still runs with it.
+				if (await IsDirectoryExistsAsync(tpath, cancellationToken))
+				{
+					path = tpath;
+					break;
+				}
+			}
+
+			OnCategoryChanged(LocService.GetString("Also_deleting_files_found"));
+			await SearchTempFolderAsync(result, path, cancellationToken);
+			// The search helpers catch cancellation and return partial lists, so this check is
+			// what stops the later stages.
+			cancellationToken.ThrowIfCancellationRequested();
+
+			OnCategoryChanged(LocService.GetString("Likely_junk_files_found"));
+			await SearchAdsFolderAsync(result, path, cancellationToken);
+			cancellationToken.ThrowIfCancellationRequested();
+
+			OnCategoryChanged(LocService.GetString("Std_RestOfFolder"));
+			await SearchOptFolderAsync(result, path, cancellationToken);
+			cancellationToken.ThrowIfCancellationRequested();
+
+			OnCategoryChanged(LocService.GetString("Std_EmptyFolder"));
+			await SearchOtherJunkFilesAsync(result, path, cancellationToken);
+
+			return result;
+		}
+		catch (OperationCanceledException)
+		{
+			return result;
+		}
+		catch (Exception ex)
+		{
+			LoggerService.LogError(ex, "RunSearch failed");
+			return result;
+		}
+	}
+
+	#region AlsoDelete
+
+	private async Task SearchTempFolderAsync(GarbageGroup result, string path, CancellationToken cancellationToken)
+	{
+		GarbageCategory resGroup = new GarbageCategory
+		{
+			Name = "TempFolder",
+			IsVisible = false
+		};
+		resGroup.GarbageFiles = await FindByMaskAsync(path, "cache", cancellationToken, true);
+		GarbageCategory result2 = resGroup;
+		resGroup = null;
+
+		GarbageApp garbageApp = new GarbageApp
+		{
+			Name = "TempFolder",
+			TitleName = LocService.GetString("S_TempFolder"),
+			Description = LocService.GetString("S_TempFolder_Desc"),
+			GarbageCategories =
+			[
+				result2
+			],
+			Icon = new()
+			{
+				Name = "trash-can",
+				Width = 25,
+				Height = 25
+			},
+			Parent = result
+		};
+
+		// The back-link is set here because the category must exist before the app that lists it.
+		result2.Parent = garbageApp;
+		result.GarbageApps.Add(garbageApp);
+	}
+
+	#endregion
+
+	#region LikelyJunkFile
+
+	private async Task SearchAdsFolderAsync(GarbageGroup result, string path, CancellationToken cancellationToken)
+	{
+		GarbageCategory resGroup = new GarbageCategory
+		{
+			Name = "AdsFolder",
+			IsVisible = false,
+			IsChecked = false
+		};
+		resGroup.GarbageFiles = await FindByMaskAsync(path, "TempCache", cancellationToken, false);
+		GarbageCategory result2 = resGroup;
+		resGroup = null;
+
+		GarbageApp garbageApp = new GarbageApp
+		{
+			Name = "AdsFolder",
+			TitleName = LocService.GetString("S_AdsFolder"),
+			Description = LocService.GetString("S_AdsFolder_Desc"),
+			GarbageCategories =
+			[
+				result2
+			],
+			Icon = new()
+			{
+				Name = "market-analysis",
+				Width = 30,
+				Height = 30
+			},
+			Parent = result,
+			IsChecked = false,
+			IsNotRecommended = true
+		};
+
+		result2.Parent = garbageApp;
+		result.GarbageApps.Add(garbageApp);
+	}
+
+	#endregion
+
+	#region OtherJunkFile
+
+	private async Task SearchOptFolderAsync(GarbageGroup result, string path, CancellationToken cancellationToken)
+	{
+		GarbageCategory resGroup = new GarbageCategory
+		{
+			Name = "OtherJunkFiles",
+			IsVisible = false,
+			IsChecked = false
+		};
+
+		resGroup.GarbageFiles = await FindDirectoriesAsync(path, cancellationToken, false);
+		GarbageCategory result2 = resGroup;
+		resGroup = null;
+
+		GarbageApp garbageApp = new GarbageApp
+		{
+			Name = "OptFolder",
+			TitleName = LocService.GetString("S_OptFolder"),
+			Description = LocService.GetString("S_OptFolder_Desc"),
+			GarbageCategories =
+			[
+				result2
+			],
+			Icon = new()
+			{
+				Name = "6060",
+				Width = 30,
+				Height = 30
+			},
+			Parent = result,
+			IsChecked = false,
+			IsNotRecommended = true
+		};
+
+		result2.Parent = garbageApp;
+		result.GarbageApps.Add(garbageApp);
+	}
+
+	private async Task SearchOtherJunkFilesAsync(GarbageGroup result, string path, CancellationToken cancellationToken)
+	{
+		GarbageCategory resGroup = new GarbageCategory
+		{
+			Name = "OtherJunkFiles",
+			IsVisible = false
+		};
+		resGroup.GarbageFiles = await FindLooseFilesAsync(path, cancellationToken);
+		GarbageCategory result2 = resGroup;
+		resGroup = null;
+
+		GarbageApp garbageApp = new GarbageApp
+		{
+			Name = "OtherJunkFiles",
+			TitleName = LocService.GetString("Other_junk"),
+			Description = LocService.GetString("Other_junk_desc"),
+			GarbageCategories =
+			[
+				result2
+			],
+			Icon = new()
+			{
+				Name = "trash",
+				Width = 30,
+				Height = 30
+			},
+			Parent = result
+		};
+
+		result2.Parent = garbageApp;
+		result.GarbageApps.Add(garbageApp);
+	}
+
+	#endregion
+	private async Task<List<GarbageFile>> FindByMaskAsync(string path, string mask, CancellationToken cancellationToken, bool SuchSymbols = true)
+	{
+		List<GarbageFile> result = [];
+
+		try
+		{
+			ConsoleOutputReceiver rd = new();
+			// Each '|'-separated mask becomes a case-insensitive suffix match, e.g. "a|b" gives
+			// "-iname *a -o -iname *b", and "cache" matches names ending in "cache".
+			var tamss = mask.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(m => $"*{m}").ToArray();
+			var dataLower = string.Join(" -o -iname ", tamss);
+			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -iname {dataLower}", rd, cancellationToken);
+
+			cancellationToken.ThrowIfCancellationRequested();
+
+			string[] csba = rd.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			foreach (var item in csba)
+			{
+				cancellationToken.ThrowIfCancellationRequested();
+				GarbageFile? fd = await GetFileInfoAsync(item, cancellationToken, SuchSymbols);
+
+				cancellationToken.ThrowIfCancellationRequested();
+
+				// Entries with no readable info, or that the user may not delete, are dropped.
+				if (fd is not null && CanUserDelete(fd.Permissions))
+				{
+					result.Add(fd);
+				}
+			}
+
+			csba = null;
+
+			return result;
+		}
+		catch (OperationCanceledException)
+		{
+			return result;
+		}
+		catch (AdbException)
+		{
+			return result;
+		}
+		catch (Exception ex)
+		{
+			LoggerService.LogError(ex, $"Ошибка при работе с {mask}");
+			return [];
+		}
+	}
+
+	private async Task<List<GarbageFile>> FindDirectoriesAsync(string path, CancellationToken cancellationToken, bool SuchSymbols)
+	{
+		List<GarbageFile> result = [];
+
+		try
+		{
+			ConsoleOutputReceiver rd = new();
+			// Lists every directory at any depth below the root. The root itself is excluded by
+			// -path.
+			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -type d ! -path {path}", rd, cancellationToken);
+
+			cancellationToken.ThrowIfCancellationRequested();
+
+			string[] csba = rd.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			foreach (var item in csba)
+			{
+				cancellationToken.ThrowIfCancellationRequested();
+				GarbageFile? fd = await GetFileInfoAsync(item, cancellationToken, SuchSymbols);
+
+				cancellationToken.ThrowIfCancellationRequested();
+
+				if (fd is not null && CanUserDelete(fd.Permissions))
+				{
+					result.Add(fd);
+				}
+			}
+
+			csba = null;
+
+			return result;
+		}
+		catch (OperationCanceledException)
+		{
+			return result;
+		}
+		catch (AdbException)
+		{
+			return result;
+		}
+		catch
+		{
+			return [];
+		}
+	}
+
+	private async Task<List<GarbageFile>> FindLooseFilesAsync(string path, CancellationToken cancellationToken)
+	{
+		List<GarbageFile> result = [];
+
+		try
+		{
+			ConsoleOutputReceiver rd = new();
+			// find's -o binds looser than the implied -and, so this matches (files named *.* not
+			// accessed for over 2 minutes) or (anything named *butterfly* other than the root).
+			// -maxdepth 1 limits both branches to direct children.
+			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -amin +2 -maxdepth 1 -type f -name '*.*' -o -name '*butterfly*' ! -path {path}", rd, cancellationToken);
+
+			cancellationToken.ThrowIfCancellationRequested();
+
+			string[] csba = rd.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			foreach (var item in csba)
+			{
+				cancellationToken.ThrowIfCancellationRequested();
+
+				GarbageFile? fd = await GetFileInfoAsync(item, cancellationToken, true);
+
+				cancellationToken.ThrowIfCancellationRequested();
+
+				if (fd is not null && CanUserDelete(fd.Permissions))
+				{
+					// The *butterfly* branch can return directories, so empty ones are skipped
+					// here.
+					if (fd.IsDirectory && await IsDirectoryEmptyAsync(fd.Path, cancellationToken))
+					{
+						continue;
+					}
+
+					result.Add(fd);
+				}
+
+				fd = null;
+			}
+
+			csba = null;
+
+			return result;
+		}
+		catch (OperationCanceledException)
+		{
+			return result;
+		}
+		catch (AdbException)
+		{
+			return result;
+		}
+		catch
+		{
+			return [];
+		}
+	}
+}

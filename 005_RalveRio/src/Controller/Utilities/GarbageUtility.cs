@@ -1,0 +1,163 @@
+using RalveRio.Model.Garbage;
+using System;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+namespace RalveRio.Controller.Utilities
+{
+    /// <summary>
+    /// Provides utility methods for managing garbage items selections and states.
+    /// </summary>
+    public class GarbageUtility
+    {
+        /// <summary>
+        /// Checks if the nullable boolean is true or null.
+        /// </summary>
+        /// <param name="_IsChecked">Nullable boolean to check.</param>
+        /// <returns>True if the value is checked or null.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsCheckedOrNull(bool? _IsChecked)
+        {
+            // Tri-state check: null stands for a partially checked parent, so it counts as checked
+            // here.
+            if (_IsChecked != true)
+            {
+                return _IsChecked == null;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Checks if the nullable boolean is false or null.
+        /// </summary>
+        /// <param name="_IsChecked">Nullable boolean to check.</param>
+        /// <returns>True if the value is false or null.</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsUnCheckedOrNull(bool? _IsChecked)
+        {
+            // Mirror of IsCheckedOrNull: false or null returns true, and only true returns false.
+            if (_IsChecked != false)
+            {
+                return _IsChecked == null;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Recursively updates the checked state of child GarbageBase items.
+        /// </summary>
+        /// <param name="garbageBase">The parent GarbageBase item.</param>
+        /// <param name="value">The checked state to set for children.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ChangeChildStatus(GarbageBase garbageBase, bool? value)
+        {
+            if (garbageBase.GetChild != null)
+            {
+                if (garbageBase.GetChild.Count > 0)
+                {
+                    // Every descendant gets the same value, depth first. A null value is copied
+                    // down as it is.
+                    foreach (GarbageBase garbageBases in garbageBase.GetChild)
+                    {
+                        garbageBases.IsChecked = value;
+                        ChangeChildStatus(garbageBases, value);
+                    }
+
+                    // The size total is refreshed after the children change. Nothing happens when
+                    // the child list is null or empty.
+                    garbageBase.UpdateTotalSize();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Updates the checked state of the parent GarbageBase item based on its children's states.
+        /// </summary>
+        /// <param name="garbageBase">The child GarbageBase item.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ChangeParentStatus(GarbageBase garbageBase)
+        {
+            if (garbageBase.Parent != null)
+            {
+                GarbageBase? parentSelection = garbageBase.Parent;
+                if (parentSelection != null)
+                {
+                    var childSelectionsChecked = new System.Collections.Generic.List<bool?>();
+
+                    if (parentSelection.GetChild != null)
+                    {
+                        foreach (GarbageBase garbageBases in parentSelection.GetChild)
+                        {
+                            childSelectionsChecked.Add(garbageBases.IsChecked);
+                        }
+
+                        // All true gives true, all false gives false, and any mix or any null
+                        // child gives null. Example: children true and false give a null parent.
+                        // An empty child list matches the first test, so that parent becomes
+                        // checked.
+                        if (childSelectionsChecked.All(b => b == true))
+                        {
+                            parentSelection.IsChecked = true;
+                        }
+                        else if (childSelectionsChecked.All(b => b == false))
+                        {
+                            parentSelection.IsChecked = false;
+                        }
+                        else
+                        {
+                            parentSelection.IsChecked = null;
+                        }
+                    }
+
+                    parentSelection.UpdateTotalSize();
+                    // Recursion continues up to the root, so every ancestor's state and total
+                    // follow the change.
+                    ChangeParentStatus(parentSelection);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns true if any App in the group's children is not recommended.
+        /// </summary>
+        public bool HasRecommendedGroup(GarbageGroup garbageGroup)
+        {
+            // True when at least one app is marked not recommended. An empty group gives false.
+            return garbageGroup.GarbageApps.Any(b => b.IsNotRecommended);
+        }
+
+        /// <summary>
+        /// Sets items in the group to their Recommended state:
+        /// non-recommended items and their children become unchecked.
+        /// </summary>
+        /// <param name="garbageGroup">The garbage group to update.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SetItemsToRecommendedValues(GarbageGroup garbageGroup)
+        {
+            foreach (GarbageApp garbageGroupApp in garbageGroup.GarbageApps)
+            {
+                if (garbageGroupApp.IsNotRecommended)
+                {
+                    // Order matters: the app and its subtree are cleared first, then the ancestors
+                    // are recomputed from children that already hold their final states.
+                    garbageGroupApp.IsChecked = false;
+                    ChangeChildStatus(garbageGroupApp, false);
+                    ChangeParentStatus(garbageGroupApp);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Forces the garbage clear on the specified garbage groups.
+        /// </summary>
+        /// <param name="garbageGroups">The garbage groups to clear.</param>
+        public void ForceGarbageClear(GarbageGroup garbageGroups)
+        {
+            garbageGroups = null!;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+    }
+}

@@ -1,0 +1,121 @@
+using LottieSharp.WPF;
+using RalveRio.Controller.Cleaners.Base;
+using RalveRio.Model.Garbage;
+using RalriNia_UI_Core.DialogWindow;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using RalveRio.Properties.Language;
+using Shared.Model.Enums;
+using Shared.Services;
+using Shared.Utilities;
+using System;
+using RalveRio.Services;
+
+namespace RalveRio.View.Pages.Garbage
+{
+    /// <summary>
+    /// Логика взаимодействия для ScaningResult.xaml
+    /// </summary>
+    public partial class PageScanningResults : Page
+    {
+        GarbageGroup garbageGroup;
+        BaseCleaner cleaner;
+
+        /// <summary>
+        /// When true, Clear skips the confirmation dialog and goes straight to PageClearing.
+        /// </summary>
+        bool IsPageResultDetailsLoaded;
+        public PageScanningResults(GarbageGroup garbageGroup, BaseCleaner cleaner, bool IsPageResultDetailsLoaded = false)
+        {
+            this.garbageGroup = garbageGroup;
+            this.cleaner = cleaner;
+            this.IsPageResultDetailsLoaded = IsPageResultDetailsLoaded;
+
+            InitializeComponent();
+
+            tbTotalSize.Text = SharedFileUtility.FormatFileSize(garbageGroup.TotalSize);
+            // Clear is enabled only when CountIsCheckedOrNullItems is above zero. The back button
+            // uses this same state to decide whether to ask before leaving.
+            btnClear.IsEnabled = garbageGroup.CountIsCheckedOrNullItems > 0;
+
+            this.Unloaded += PageScanning_Unloaded;
+        }
+
+        private void PageScanning_Unloaded(object sender, RoutedEventArgs e)
+        {
+            LottieAnimation.StopAnimation();
+        }
+
+        private async void ShowDetails_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var navigationService = NavigationService;
+                navigationService?.Navigate(new PageResultDetails(garbageGroup, cleaner));
+            }
+            catch (Exception ex)
+            {
+                throw;
+            }
+        }
+        private void btnClear_Click(object sender, RoutedEventArgs e)
+        {
+            // The cast requires the page to be hosted in an AndroidWindow, whose MainOverlay dims
+            // the window while the dialog is open.
+            AndroidWindow mainWindow = (AndroidWindow)Window.GetWindow(this);
+            string titleButtonNo = LocService.GetString(LANG.YES);
+            string titleButtonYes = LocService.GetString(LANG.NO);
+            WindowQuestionLeftRight windowCleaarResultDetails =
+                new WindowQuestionLeftRight(LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Right, titleButtonYes, titleButtonNo);
+            windowCleaarResultDetails.Owner = mainWindow;
+            windowCleaarResultDetails.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            // ShowDialog blocks until the dialog closes, so the overlay is collapsed only after
+            // the user answers.
+            mainWindow.MainOverlay.Visibility = Visibility.Visible;
+            if (!IsPageResultDetailsLoaded)
+                windowCleaarResultDetails.ShowDialog();
+
+            mainWindow.MainOverlay.Visibility = Visibility.Collapsed;
+            // Answer is read only when the dialog was shown; a Right answer confirms the cleanup.
+            if (IsPageResultDetailsLoaded || windowCleaarResultDetails.Answer == EnumBtnPriority.Right)
+            {
+                var navigationService = NavigationService;
+                navigationService?.Navigate(new PageClearing(garbageGroup, cleaner));
+            }
+        }
+        private void btnBackToStart_Click(object sender, RoutedEventArgs e)
+        {
+            AndroidWindow mainWindow = (AndroidWindow)Window.GetWindow(this);
+            string titleButtonNo = LocService.GetString(LANG.PSR_ExitWithoutSavingDetails);
+            string titleButtonYes = LocService.GetString(LANG.PSR_SaveResultDetails);
+            WindowQuestionLeftRight windowCleaarResultDetails =
+                new WindowQuestionLeftRight(LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Right, titleButtonYes, titleButtonNo);
+            windowCleaarResultDetails.Owner = mainWindow;
+            // With nothing to clean there is nothing to save, so the page returns without asking.
+            if (btnClear.IsEnabled)
+            {
+                windowCleaarResultDetails.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                mainWindow.MainOverlay.Visibility = Visibility.Visible;
+                windowCleaarResultDetails.ShowDialog();
+                mainWindow.MainOverlay.Visibility = Visibility.Collapsed;
+            }
+            // Only a Left answer leaves; any other answer keeps the results page open.
+            if (!btnClear.IsEnabled || windowCleaarResultDetails.Answer == EnumBtnPriority.Left)
+            {
+                // Drops this page's reference to the scan results and forces a full collection
+                // with finalizers before returning to the device page.
+                garbageGroup = null;
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                var navigationService = NavigationService;
+                if (navigationService != null)
+                {
+                    navigationService.Navigate(new DeviceInfoPage(cleaner.jDevice));
+                    // The main menu is re-enabled only when navigation actually happens.
+                    mainWindow.MainMenuSetEnableValue(true);
+                }
+            }
+        }
+    }
+}
