@@ -1,5 +1,5 @@
-using Shared.Model.Base;
-using Shared.Model.ComponentModel;
+using RalriNia.Model.Base;
+using RalriNia.Model.ComponentModel;
 using System.Collections.ObjectModel;
 using Shared.Model.Enums;
 

@@ -273,7 +273,7 @@ public class FileFinder : DirectoryWalkerBase
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private string FormatBytes(long bytes)
+    public static string FormatBytes(long bytes)
     {
         string[] sizes = { "B", "KB", "MB", "GB", "TB" };
         int order = 0;

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using Shared.Model.Uninstaller;
+using RalriNia.Model.Uninstaller;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Shared.Model.Uninstaller;
+using RalriNia.Model.Uninstaller;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,5 +1,5 @@
 using RalriNia.View.Pages.Base;
-using Shared.Model.Uninstaller;
+using RalriNia.Model.Uninstaller;
 using Shared.Services;
 using Shared.Utilities;
 using System;

@@ -1,11 +1,6 @@
 using Shared.Model;
 using System.Windows;
 using System.Windows.Media;
-using RalriNia_UI_Core.View;
-using Shared.Interfaces;
-using Shared.Helpers;
-using RalriNia_UI_Core.Controls;
-using RalriNia_UI_Core.Model;
 
 /// <summary>
 /// Holds the plan card's colours and the payment flags; every setter goes through SetField so bound

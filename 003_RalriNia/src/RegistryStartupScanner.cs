@@ -6,7 +6,6 @@ using Shared.Model.Files;
 using System.ServiceProcess;
 using System.IO;
 using System.Linq;
-using RalriNia.View;
 using Microsoft.CSharp.RuntimeBinder;
 using System.Runtime.ExceptionServices;
 using SearchOption = System.IO.SearchOption;

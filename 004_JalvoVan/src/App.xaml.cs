@@ -31,7 +31,7 @@ public partial class App : System.Windows.Application
         base.OnStartup(e);
 
         // Initialize Logger
-        Shared.Services.LoggerService.InitLogger(StringResources.ResourceLookup.GetString("LOG_FILE_NAME_PREFIX", StringResources.Culture), StringResources.ResourceLookup.GetString("LOG_ADB_FOLDER_NAME", StringResources.Culture), Shared.Utilities.SettingsUtility.PathToUserSettingsFolder);
+        Shared.Services.LoggerService.InitLogger(StringResources.ResourceLookup.GetString("LOG_FILE_NAME_PREFIX", StringResources.Culture), StringResources.ResourceLookup.GetString("LOG_ADB_FOLDER_NAME", StringResources.Culture), RalriNia.Controller.Utilities.SettingsUtility.PathToUserSettingsFolder);
 
         // Log start
         Shared.Services.LoggerService.LogInfo(StringResources.ResourceLookup.GetString("LOG_APP_STARTED", StringResources.Culture));

@@ -63,6 +63,11 @@ namespace Shared.Services
             logger.Error(GetLogEntryException("Error", comment, ex).Serialize());
         }
 
+        public static void LogError(Exception ex)
+        {
+            LogError(ex, ex.Message);
+        }
+
         public static void LogError(string comment)
         {
             logger.Error(GetLogEntry("Error", comment).Serialize());

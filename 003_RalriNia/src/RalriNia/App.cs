@@ -1,4 +1,4 @@
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model.Authentication;
 using RalriNia.View.DialogWindow;

@@ -1,4 +1,4 @@
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model.Authentication;
 using RalriNia.View.Base;
@@ -6,7 +6,7 @@ using RalriNia.View.DialogWindow;
 using RalriNia.Controller.Cleaners;
 using RalriNia.Model;
 using RalriNia.Model.Base;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.View.DialogWindow.JSettings;
 using RalriNia.View.Pages.Base;
 using RalriNia.View.Pages.Garbage;
@@ -17,7 +17,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using RalriNia.View.DialogWindow.JDlgWindowUpdating;
 using System.Windows.Navigation;
 
 namespace RalriNia

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
+using RalriNia.Model.Authentication;
 
 namespace Shared.Model.Authentication
 {

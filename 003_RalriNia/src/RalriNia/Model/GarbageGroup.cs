@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Model.Garbage;
 using Newtonsoft.Json;
 

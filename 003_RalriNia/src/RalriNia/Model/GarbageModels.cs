@@ -1,7 +1,7 @@
 using RalriNia.Controller.Extensions;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Model.ComponentModel;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.Model.Garbage;
 using System;
 using System.Collections.Generic;

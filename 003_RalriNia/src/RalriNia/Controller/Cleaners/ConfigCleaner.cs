@@ -1,14 +1,13 @@
 using RalriNia.Controller.Cleaners.Browsers;
 using RalriNia.Controller.Cleaners.Mails;
 using RalriNia.Controller.Cleaners.ServiceGarbage;
-using RalriNia.Controller.Cleaners.SmartScan;
 using RalriNia.Controller.Cleaners.WinDownloads;
 using RalriNia.Controller.Cleaners.WinRecycle;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Model;
 using RalriNia.Model.Base;
 using RalriNia.Model.ComponentModel;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.Model.Uninstaller;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,9 @@
 using RalriNia.Controller.Extensions;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model;
 using RalriNia.Model.Base;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.Model.Garbage;
 using RalriNia.Model.Uninstaller;
 using RalriNia.View.Pages.Base;

@@ -42,7 +42,7 @@ namespace RalriNia.Controller.Extensions
             }
             catch (Exception ex)
             {
-                Services.LoggerService.LogError(ex, "Error processing get value from Windows regedit");
+                Shared.Services.LoggerService.LogError(ex, "Error processing get value from Windows regedit");
                 return null;
             }
         }

@@ -1,5 +1,5 @@
 using RalriNia.Controller.Extensions;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Uninstaller.Base;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model.Uninstaller;

@@ -1,4 +1,4 @@
-using RalriNia.Controller.Services;
+using Shared.Services;
 using System;
 using System.IO;
 using System.Linq;

@@ -4,8 +4,12 @@ using System.IO;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using RalriNia.Controller.Services;
-using RalriNia.Model.Setting;
+using System.Configuration;
+using System.Linq;
+using RalriNia.Controller.Cleaners;
+using Shared.Model.Enums;
+using Shared.Model.Settings;
+using Shared.Services;
 using Microsoft.Win32;
 
 namespace RalriNia.Controller.Utilities
@@ -21,10 +25,10 @@ namespace RalriNia.Controller.Utilities
         public static readonly string ForeignPrivacyPolicyUrl = "https://vendor-intl.example/privacy-policy/";
         public static readonly string TermsUrl = "https://vendor-site.example/terms/";
         public static readonly string ForeignTermsUrl = "https://vendor-site.example/terms/";
-        public static readonly string SignInApiUrl = "https://vendor-site.example/web-oauth-in-app/";
-        public static readonly string SignInMailApiUrl = "https://vendor-site.example/auth/mailer/";
-        public static readonly string SubscriptionApiUrl = "https://billing.example/api/";
-        public static readonly string LicenseApiURL = "https://licensing.example/api/";
+        public static readonly string SignInApiUrl = FromAppSettings(nameof(SignInApiUrl), "https://vendor-site.example/web-oauth-in-app/");
+        public static readonly string SignInMailApiUrl = FromAppSettings(nameof(SignInMailApiUrl), "https://vendor-site.example/auth/mailer/");
+        public static readonly string SubscriptionApiUrl = FromAppSettings(nameof(SubscriptionApiUrl), "https://billing.example/api/");
+        public static readonly string LicenseApiURL = FromAppSettings(nameof(LicenseApiURL), "https://licensing.example/api/");
 
         private static ProgramSettings _ProgramSettings;
         /// <summary>
@@ -80,6 +84,31 @@ namespace RalriNia.Controller.Utilities
             }
         }
 
+        /// <summary>
+        /// The program's own setting (App.config appSettings) under that name, else the given address.
+        /// </summary>
+        private static string FromAppSettings(string name, string fallback)
+        {
+            return ConfigurationManager.AppSettings[name] ?? fallback;
+        }
+
+        public static Dictionary<string, string> DictAvailableUILangs => new ConfigCleaner().dictAvailableUILangs;
+
+        /// <summary>
+        /// The bool setting of that name in ProgramSettings; false when there is none.
+        /// </summary>
+        public static bool GetValueInBool(string name)
+        {
+            var property = typeof(ProgramSettings).GetProperty(name);
+            var settings = GetSettings() ?? LoadSettings();
+            return property?.PropertyType == typeof(bool) && (bool)property.GetValue(settings);
+        }
+
+        public static string GetUserAgent()
+        {
+            return $"{Assembly.GetEntryAssembly()?.GetName().Name ?? "RalriNia"}/{Version()} ({Environment.OSVersion})";
+        }
+
         public static string Version()
         {
             return Assembly.GetExecutingAssembly().GetName().Version?.ToString() ?? "";
@@ -129,11 +158,11 @@ namespace RalriNia.Controller.Utilities
 
                 _ProgramSettings.GroupForSmartScan = new()
                 {
-                    { Model.Enums.EnumCleanerMenu.WindowsTrash, true },
-                    { Model.Enums.EnumCleanerMenu.Mails, true },
-                    { Model.Enums.EnumCleanerMenu.Downloads, true },
-                    { Model.Enums.EnumCleanerMenu.Recycle, true },
-                    { Model.Enums.EnumCleanerMenu.Browsers, true },
+                    { EnumCleanerMenu.WindowsTrash, true },
+                    { EnumCleanerMenu.Mails, true },
+                    { EnumCleanerMenu.Downloads, true },
+                    { EnumCleanerMenu.Recycle, true },
+                    { EnumCleanerMenu.Browsers, true },
                     
                 };
 

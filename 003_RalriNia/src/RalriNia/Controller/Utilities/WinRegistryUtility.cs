@@ -1,8 +1,8 @@
 using Microsoft.Win32;
 using System;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Model;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 
 namespace RalriNia.Controller.Utilities
 {

@@ -11,7 +11,7 @@ using System.Windows;
 using System.Windows.Interop;
 using RalriNia.Controller.Cleaners;
 using RalriNia.Controller.Cleaners.Base;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Model;
 using RalriNia.Model.Uninstaller;
 using Microsoft.Win32;

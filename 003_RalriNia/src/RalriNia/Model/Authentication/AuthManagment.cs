@@ -3,13 +3,12 @@ using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
-using RalriNia.Services;
-using RalriNia_UI_Core.Interface;
 using RalriNia.View.DialogWindow;
 using RalriNia.View.DialogWindow.Authentication;
 using Shared.Extensions;
 using Shared.Services;
 using Shared.Utilities;
+using RalriNia.Controller.Utilities;
 
 namespace RalriNia.Model.Authentication;
 public class AuthManagment

@@ -1,4 +1,4 @@
-using RalriNia.Controller.Services;
+using Shared.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,13 +1,6 @@
-using RalriNia.Model.Authentication.WebSite;
-using RalriNia.Model.FileManagment;
 using Newtonsoft.Json;
-using Shared.Enums;
 using Shared.Extensions;
 using Shared.Services;
-using Shared.Services.Computer;
-using Shared.Services.Downloader;
-using Shared.Services.Net;
-using Shared.Services.Processes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
-using RalriNia.Controller.JSON;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Model.Annotation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,7 +1,8 @@
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using System.Windows.Controls.Primitives;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using CybeDor.Model.Enums;
 
 namespace RalriNia.Model.ComponentModel;
 

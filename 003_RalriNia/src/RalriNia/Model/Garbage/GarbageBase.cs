@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using RalriNia.Model.Base;
 using RalriNia.Model.ComponentModel;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,6 +1,6 @@
 using RalriNia.Model.Base;
 using RalriNia.Model.ComponentModel;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;

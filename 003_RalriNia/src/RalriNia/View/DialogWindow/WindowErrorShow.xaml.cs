@@ -1,4 +1,3 @@
-using RalriNia.Core.View.Controls;
 using RalriNia.View.Base;
 using System;
 using System.Windows;

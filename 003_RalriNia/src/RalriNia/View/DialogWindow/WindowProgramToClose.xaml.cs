@@ -1,10 +1,10 @@
-using RalriNia.Core.View.Controls;
 using RalriNia.View.Base;
 using Shared.Model;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using RalriNia.Model;
 
 namespace RalriNia.View.DialogWindow
 {

@@ -1,6 +1,6 @@
-using RalriNia.Core.View.Controls;
 using Shared.Model.Enums;
 using System.Windows;
+using CybeDor.Model.Enums;
 
 namespace RalriNia.View.DialogWindow
 {
@@ -36,12 +36,12 @@ namespace RalriNia.View.DialogWindow
             // Any other btnPriority value leaves both buttons in their XAML style.
             switch (btnPriority)
             {
-                case EnumBtnPriority.btnLeft:
+                case EnumBtnPriority.Left:
                     btnRigth.Style = styleBtnCancel;
                     btnLeft.Style = styleBtnApply;
                     break;
 
-                case EnumBtnPriority.btnRight:
+                case EnumBtnPriority.Rigth:
                     btnRigth.Style = styleBtnApply;
                     btnLeft.Style = styleBtnCancel;
                     break;
@@ -52,13 +52,13 @@ namespace RalriNia.View.DialogWindow
         {
             // Uses the same enum as btnPriority, so comparing the two shows whether the
             // highlighted button was chosen.
-            Answer = EnumBtnPriority.btnLeft;
+            Answer = EnumBtnPriority.Left;
             Close();
         }
 
         private void btnRigth_Click(object sender, RoutedEventArgs e)
         {
-            Answer = EnumBtnPriority.btnRight;
+            Answer = EnumBtnPriority.Rigth;
             Close();
         }
     }

@@ -1,8 +1,8 @@
 using RalriNia.View.Pages.Files;
 using Shared.Model;
-using Shared.Model.ComponentModel;
+using RalriNia.Model.ComponentModel;
 using Shared.Model.Files.Duplicates;
-using Shared.Model.Garbage;
+using RalriNia.Model.Garbage;
 using Shared.Services;
 using System;
 using System.Collections.Generic;

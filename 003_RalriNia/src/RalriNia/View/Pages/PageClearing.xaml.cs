@@ -1,10 +1,7 @@
 using Shared.Model;
-using Shared.Watsons;
 using RalriNia.View.DialogWindow;
-using Shared;
-using Shared.Base;
-using Shared.Model.ComponentModel;
-using Shared.Model.Garbage;
+using RalriNia.Model.ComponentModel;
+using RalriNia.Model.Garbage;
 using Shared.Services;
 using System;
 using System.Collections.Generic;
@@ -15,9 +12,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using RalriNia.View.Pages.Cleaning;
 using System.Windows.Media.Animation;
 using RalriNia.View.Pages.Garbage;
+using RalriNia.Model;
 
 namespace RalriNia.View.Pages
 {

@@ -1,17 +1,9 @@
 using RalriNia.Model.Authentication;
-using RalriNia.Model.GoogleAnalytics;
-using RalriNia.Model.Scanner;
-using RalriNia.ObjectXML;
-using RalriNia.Util;
 using RalriNia.View.DialogWindow;
 using RalriNia.View.Pages.Base;
-using RalriNia.View.Signal;
-using RalriNia_UI_Core.Converters;
-using RalriNia_UI_Core.Styles;
-using Shared.GoogleAnalytics;
 using Shared.Model;
-using Shared.Model.Garbage;
-using Shared.Model.ComponentModel;
+using RalriNia.Model.Garbage;
+using RalriNia.Model.ComponentModel;
 using Shared.Model.Enums;
 using Shared.Services;
 using Shared.Utilities;
@@ -31,7 +23,9 @@ using System.Windows.Navigation;
 using System.Windows.Shapes;
 using RalriNia.View.Base;
 using SortingComponent;
-using RalriNia.Model.Enums;
+using CybeDor.Model.Enums;
+using RalriNia.Model;
+using RalriNia.View.Themes;
 
 namespace RalriNia.View.Pages
 {

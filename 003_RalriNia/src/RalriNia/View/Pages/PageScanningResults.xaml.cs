@@ -4,7 +4,7 @@ using RalriNia.View.DialogWindow;
 using RalriNia.View.Pages.Base;
 using Shared.Model;
 using Shared.Model.Enums;
-using Shared.Model.Garbage;
+using RalriNia.Model.Garbage;
 using Shared.Services;
 using Shared.Utilities;
 using System.Collections.Generic;
@@ -16,6 +16,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Navigation;
+using RalriNia.Model;
 
 namespace RalriNia.View.Pages
 { 

@@ -3,12 +3,12 @@ using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Shared;
 using Shared.Model;
-using Shared.Model.Annotation;
-using Shared.Model.ComponentModel;
+using RalriNia.Model.Annotation;
+using RalriNia.Model.ComponentModel;
 using Shared.Services;
-using Shared.Model.Garbage;
+using RalriNia.Model.Garbage;
+using RalriNia.Model;
 namespace RalriNia.ApplicationCleaner.Registry.Sheduler;
 [CleanerAttribute]
 public class CacheCleanerPlugin : CleanerBase

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model;
 using RalriNia.Model.ComponentModel;
 using RalriNia.Model.Garbage;
-using RalriNia.Model.ObservableCollection;
 using RalriNia.View.Pages.Base;
 
 namespace RalriNia.Controller.Cleaners.Base

@@ -7,11 +7,11 @@ using GlobExpressions;
 using Newtonsoft.Json.Linq;
 
 using RalriNia.Controller.Cleaners.Base;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model;
 using RalriNia.Model.ComponentModel;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.Model.Garbage;
 
 namespace RalriNia.Controller.Cleaners.Browsers

@@ -1,12 +1,11 @@
 using GlobExpressions;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model;
 using RalriNia.Model.Annotation;
 using RalriNia.Model.ComponentModel;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.Model.Garbage;
-using RalriNia.Model.ModelsJson;
 using NLog;
 using System;
 using System.Threading.Tasks;

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model;
 using RalriNia.Model.Annotation;
 using RalriNia.Model.ComponentModel;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.Model.Garbage;
 
 namespace RalriNia.Controller.Cleaners.Browsers

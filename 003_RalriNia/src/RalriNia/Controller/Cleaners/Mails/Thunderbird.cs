@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using GlobExpressions;
 using RalriNia.Controller.Cleaners.Base;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model;
 using RalriNia.Model.Annotation;
 using RalriNia.Model.ComponentModel;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.Model.Garbage;
 
 namespace RalriNia.Controller.Cleaners.Mails

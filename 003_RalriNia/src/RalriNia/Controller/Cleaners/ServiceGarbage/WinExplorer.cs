@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Model;
 using RalriNia.Model.Garbage;
 using RalriNia.Model.Annotation;
 using RalriNia.Controller.Cleaners.Base;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.Model.ComponentModel;
 
 namespace RalriNia.Controller.Cleaners.ServiceGarbage

@@ -1,12 +1,11 @@
 using RalriNia.Controller.Cleaners.Base;
-using RalriNia.Controller.Cleaners.Explorer;
-using RalriNia.Controller.Services;
+using Shared.Services;
 using RalriNia.Controller.Utilities;
 using RalriNia.Controller.Utilities.Prefetch;
 using RalriNia.Model;
 using RalriNia.Model.Annotation;
 using RalriNia.Model.ComponentModel;
-using RalriNia.Model.Enums;
+using Shared.Model.Enums;
 using RalriNia.Model.Garbage;
 using Microsoft.Win32;
 using System;

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using Shared;
 using Shared.Services;
 using RalriNia.View.Base;
 using RalriNia.View.Pages.SettingPage.Authentication;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using RalriNia.Model.Authentication;
 using RalriNia.View.Base;
-using RalriNia.ViewModel.Base;
 using Shared.Model.Enums;
 using Shared.Services;
 

@@ -1,7 +1,7 @@
 using RalriNia.Model.Authentication;
 using RalriNia.View.Base;
 using RalriNia.View.Pages.Setting;
-using Shared.Model.ComponentModel;
+using RalriNia.Model.ComponentModel;
 using Shared.Model.Settings;
 using Shared.Services;
 using Shared.Utilities;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using Shared;
 using Shared.Services;
 using RalriNia.Model.Authentication;
 using RalriNia.Properties;

@@ -2,11 +2,11 @@ using RalriNia.View.Pages.Apps.Autorun;
 using RalriNia.View.Pages.Apps.Uninstaller;
 using RalriNia.View.Pages.Files;
 using Shared.Model;
-using Shared.Model.Base;
+using RalriNia.Model.Base;
 using Shared.Model.Enums;
 using Shared.Model.Files;
 using Shared.Model.Files.Duplicates;
-using Shared.Model.Uninstaller;
+using RalriNia.Model.Uninstaller;
 using Shared.Services;
 using System;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using RalriNia.Model;
 
 namespace RalriNia.View.Pages.Base
 {

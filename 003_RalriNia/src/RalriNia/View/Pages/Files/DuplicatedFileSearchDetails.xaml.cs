@@ -1,8 +1,6 @@
 using RalriNia.Model.Authentication;
-using RalriNia.Util;
 using RalriNia.View.Base;
 using RalriNia.View.DialogWindow;
-using RalriNia.View.Pages.File;
 using Shared.Model.Enums;
 using Shared.Model.Files.Duplicates;
 using Shared.Services;
@@ -16,6 +14,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using SortingComponent;
+using CybeDor.Model.Enums;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Point = System.Windows.Point;

@@ -1,5 +1,4 @@
 using RalriNia.View.DialogWindow;
-using Shared.Model.Cleaner;
 using Shared.Model.Enums;
 using Shared.Model.Files.Duplicates;
 using Shared.Utilities;

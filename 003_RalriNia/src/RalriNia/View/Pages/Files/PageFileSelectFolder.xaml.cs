@@ -1,5 +1,4 @@
 using RalriNia.View.Base;
-using RalriNia.View.Core.Controls;
 using RalriNia.View.DialogWindow;
 using Shared.Model.Files;
 using Shared.Model.Files.Duplicates;
@@ -47,7 +46,7 @@ namespace RalriNia.View.Pages.Files
             {
                 if (!Directory.Exists(path))
                 {
-                    new WindowErrorShow(LocService.GetString("DirectoryNotFound"), Title: "Window_ErrorTitle").ShowDialog();
+                    new WindowErrorShow(LocService.GetString("DirectoryNotFound"), title: "Window_ErrorTitle").ShowDialog();
                     return false;
                 }
 
@@ -64,7 +63,7 @@ namespace RalriNia.View.Pages.Files
                     Dispatcher.Invoke(() =>
                     {
                         new WindowErrorShow((IJWindow)Window.GetWindow(this), LocService.GetString("MessageDirectoryAlreadyAdded")
-                            , code: "Window_ErrorTitle").ShowDialog();
+                            , title: "Window_ErrorTitle").ShowDialog();
                     });
                     return false;
                 }
@@ -73,12 +72,12 @@ namespace RalriNia.View.Pages.Files
             }
             catch (UnauthorizedAccessException)
             {
-                new WindowErrorShow(LocService.GetString("DirectoryAccessDenied"), Title: "Window_ErrorTitle").ShowDialog();
+                new WindowErrorShow(LocService.GetString("DirectoryAccessDenied"), title: "Window_ErrorTitle").ShowDialog();
                 return false;
             }
             catch (Exception ex)
             {
-                new WindowErrorShow(LocService.GetString("DirectoryError") + ex.Message, Title: "Window_ErrorTitle").ShowDialog();
+                new WindowErrorShow(LocService.GetString("DirectoryError") + ex.Message, title: "Window_ErrorTitle").ShowDialog();
                 return false;
             }
         }

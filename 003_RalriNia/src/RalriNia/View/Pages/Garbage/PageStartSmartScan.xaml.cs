@@ -1,7 +1,6 @@
 using RalriNia.View.Pages.Base;
-using RalriNia.View.Pages.File;
 using Shared.Model.Enums;
-using Shared.Model.Garbage;
+using RalriNia.Model.Garbage;
 using Shared.Services;
 using System.Drawing;
 using System.Windows;
@@ -13,13 +12,13 @@ namespace RalriNia.View.Pages.Garbage
 {
     public partial class PageStartSmartScan : Page
     {
-        private Shared.Model.GarbageGroup selectedGarbageGroup;
+        private RalriNia.Model.GarbageGroup selectedGarbageGroup;
         
         /// <summary>
         /// Callers pass the category chosen on the previous page, and its Description fills the
         /// text block.
         /// </summary>
-        public PageStartSmartScan(Shared.Model.GarbageGroup selectedGarbageGroup)
+        public PageStartSmartScan(RalriNia.Model.GarbageGroup selectedGarbageGroup)
         {
             InitializeComponent();
             this.selectedGarbageGroup = selectedGarbageGroup;

@@ -1,5 +1,5 @@
 using Shared.Model;
-using Shared.Model.Garbage;
+using RalriNia.Model.Garbage;
 using Shared.Model.Settings;
 using Shared.Utilities;
 using System.Collections.Generic;

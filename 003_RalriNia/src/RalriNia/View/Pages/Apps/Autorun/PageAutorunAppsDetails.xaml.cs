@@ -15,7 +15,8 @@ using RalriNia.View.Pages.Base;
 using Shared.Extensions;
 using Shared.Model.Enums;
 using Shared.Services;
-using SortOrder = Shared.Model.Enums.SortOrder;
+using CybeDor.Model.Enums;
+using SortOrder = CybeDor.Model.Enums.SortOrder;
 
 namespace RalriNia.View.Pages.Apps.Autorun
 {

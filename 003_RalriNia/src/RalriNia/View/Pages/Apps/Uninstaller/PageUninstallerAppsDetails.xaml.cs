@@ -1,12 +1,11 @@
 using RalriNia.Model.Authentication;
-using RalriNia.Model.Utils.Apps.Uninstaller;
 using RalriNia.View.Controls;
 using RalriNia.View.DialogWindow;
 using RalriNia.View.Pages.Base;
 using Microsoft.Win32;
 using Shared.Extensions;
 using Shared.Model.Enums;
-using Shared.Model.Uninstaller;
+using RalriNia.Model.Uninstaller;
 using Shared.Services;
 using System;
 using System.Collections.Generic;
@@ -20,8 +19,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using SortingComponent;
-using RalriNia.Model.Utils._Utils;
 using RalriNia.View.Base;
+using CybeDor.Model.Enums;
 
 namespace RalriNia.View.Pages.Apps.Uninstaller
 {
