@@ -1,3 +1,5 @@
+using RalriNia.Controller.Uninstaller.Base;
+using RalriNia.Controller.Utilities;
 using RalriNia.View.Pages.Base;
 using RalriNia.Model.Uninstaller;
 using Shared.Services;
@@ -14,16 +16,21 @@ using Windows.ApplicationModel;
 using Windows.Foundation;
 using Windows.Management.Deployment;
 
-public class PackageUninstaller : IInstalledAppService
+public class PackageUninstaller : IInstalledAppService, IUninstallerApp
 {
-    private WindowsSystemHelper _windowsSystemHelper;
-    private WindowsSystemHelper.WindowsVersion _windowsVersion;
+    private WindowsUtility _windowsSystemHelper;
+    private WindowsUtility.EnumWindowsVersion _windowsVersion;
 
     public PackageUninstaller()
     {
-        _windowsSystemHelper = new WindowsSystemHelper();
+        _windowsSystemHelper = new WindowsUtility();
         _windowsVersion = _windowsSystemHelper.GetWindowsVersion();
     }
+
+    public List<InstalledAppEntity> QueryApps() => GetInstalledApps();
+
+    public Task UninstallApp(InstalledAppEntity entity, Action<InstalledAppEntity> onRemove, CancellationToken cancellationToken) =>
+        UninstallAppAsync(entity, onRemove, cancellationToken);
 
     public async Task UninstallAppAsync(InstalledAppEntity entity, Action<InstalledAppEntity> onRemove, CancellationToken cancellationToken)
     {
@@ -76,7 +83,7 @@ public class PackageUninstaller : IInstalledAppService
             foreach (var package in packages)
             {
                 // Stops early but still returns the apps gathered so far.
-                if (CancellationManager.IsCancellationRequested())
+                if (AsyncHelper.IsCancellationRequested())
                 {
                     break;
                 }
@@ -157,8 +164,8 @@ public class PackageUninstaller : IInstalledAppService
             UpdateAppIcon(manifestXmlDoc, namespaceManager, package, appEntity);
 
             appEntity.Icon = File.Exists(appEntity.IconPath)
-                ? DrawingUtility.CreateBitmap(appEntity.IconPath)
-                : DrawingUtility.CreateBitmap($"pack://application:,,,/{AssemblyUtility.AssemblyName};component/Icons/DefaultApp.png");
+                ? new DrawingUtility().CreateBitmap(appEntity.IconPath)
+                : new DrawingUtility().CreateBitmap($"pack://application:,,,/{AssemblyUtility.AssemblyName};component/Icons/DefaultApp.png");
 
             var publisherResourceNode = packageNode.SelectSingleNode("ns:PublisherDisplayName", namespaceManager)?.Value;
             var publisherDisplayName = GetResourceValue(publisherResourceNode, installedLocation, package.Id.Name);
@@ -222,7 +229,7 @@ public class PackageUninstaller : IInstalledAppService
                 var backgroundColor = visualElement.Attributes["BackgroundColor"]?.Value ?? "transparent";
                 // The manifest tile colour is used only on Windows 10; any other version always
                 // gets a transparent background.
-                if (_windowsVersion == WindowsSystemHelper.WindowsVersion.Windows10)
+                if (_windowsVersion == WindowsUtility.EnumWindowsVersion.Windows10)
                 {
                     appEntity.IconBgColor = backgroundColor == "transparent" ? "#00000000" : backgroundColor;
                 }

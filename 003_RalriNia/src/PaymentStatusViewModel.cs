@@ -93,13 +93,31 @@ public class PaymentStatusViewModel : BaseViewModel
         IsPaymentFailed = false;
     }
 
+    private bool _isProgressRunning;
+    public bool IsProgressRunning
+    {
+        get => _isProgressRunning;
+        set => SetField(ref _isProgressRunning, value);
+    }
+
+    internal void RunProgressBar(bool isRunning)
+    {
+        IsProgressRunning = isRunning;
+    }
+
     internal void ClearPaymentResult()
+    {
+        IsPaymentFailed = false;
+        IsPaymentSuccess = false;
+    }
+
+    internal void MarkPaymentFailed()
     {
         IsPaymentFailed = true;
         IsPaymentSuccess = false;
     }
 
-    internal void MarkPaymentFailed()
+    internal void SetPaymentSuccess()
     {
         IsPaymentFailed = false;
         IsPaymentSuccess = true;

@@ -1,6 +1,8 @@
 using Shared.Model;
 using Shared.Services;
+using System.Collections.Generic;
 using System.ComponentModel;
+using RalriNia.Model.Authentication;
 using System.Text;
 
 public class PromoCodeViewModel : INotifyPropertyChanged
@@ -27,14 +29,33 @@ public class PromoCodeViewModel : INotifyPropertyChanged
             RaisePropertyChanged(nameof(PromoCodeTitle));
         }
     }
+    /// <summary>
+    /// Derived from PromoCode until the tariff page sets the title its loading gave.
+    /// </summary>
+    private string _promoCodeTitle;
     public string PromoCodeTitle
     {
         get
         {
             // A null or empty code counts as no code entered.
-            return string.IsNullOrEmpty(PromoCode)
+            return _promoCodeTitle ?? (string.IsNullOrEmpty(PromoCode)
                 ? LocService.GetString("sub_have_promo_code")
-                : LocService.GetString("sub_promo_code_added");
+                : LocService.GetString("sub_promo_code_added"));
+        }
+        set
+        {
+            _promoCodeTitle = value;
+            RaisePropertyChanged(nameof(PromoCodeTitle));
+        }
+    }
+    private List<JTariff> _tariffs;
+    public List<JTariff> Tariffs
+    {
+        get => _tariffs;
+        set
+        {
+            _tariffs = value;
+            RaisePropertyChanged(nameof(Tariffs));
         }
     }
     public event PropertyChangedEventHandler PropertyChanged;

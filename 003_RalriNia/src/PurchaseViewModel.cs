@@ -7,7 +7,6 @@ using System.Windows;
 using Shared.Services;
 using RalriNia.Model.Authentication;
 using static RalriNia.Model.Authentication.AuthManagment;
-using static RalriNia.Model.Authentication.AccessControl;
 
 // ViewModel окна оплаты, где бы не находилась панель, в ней можно оплатить продукт
 public class PurchaseViewModel : Shared.Model.BaseViewModel
@@ -99,6 +98,7 @@ public class PurchaseViewModel : Shared.Model.BaseViewModel
                 AgreementsVisible = true;
             }
             OnPropertyChanged(nameof(IsAuthentication)); // Уведомить об изменении свойства
+            OnPropertyChanged(nameof(IsPaymentEnabled));
         }
     }
 
@@ -155,6 +155,7 @@ public class PurchaseViewModel : Shared.Model.BaseViewModel
             // IsSubscriptionLinking in StartLinkingAsync is still announced.
             OnPropertyChanged(nameof(SubscriptionLinkingDescription));
             OnPropertyChanged(nameof(IsSubscriptionLinking)); // Уведомить об изменении свойства
+            OnPropertyChanged(nameof(IsPaymentEnabled));
         }
     }
 
@@ -184,25 +185,25 @@ public class PurchaseViewModel : Shared.Model.BaseViewModel
                 AgreementsVisible = false;
             }
             OnPropertyChanged(nameof(IsPayment)); // Уведомить об изменении свойства
+            OnPropertyChanged(nameof(IsPaymentEnabled));
         }
     }
 
     /// <summary>
-    /// Each agreement checkbox also raises AreAllConditionsAgreed, so a combined binding refreshes
-    /// when either box changes.
+    /// Each agreement checkbox also raises IsPaymentEnabled, so the pay button follows either box.
     /// </summary>
     public bool AreSubConditionsAgreed
     {
         get => _areSubConditionsAgreed;
         [MethodImpl(MethodImplOptions.NoInlining)]
-        set => SetField(ref _areSubConditionsAgreed, value, nameof(AreSubConditionsAgreed), "AreAllConditionsAgreed");
+        set => SetField(ref _areSubConditionsAgreed, value, nameof(AreSubConditionsAgreed), nameof(IsPaymentEnabled));
     }
 
     public bool AreUserConditionsAgreed
     {
         get => _areUserConditionsAgreed;
         [MethodImpl(MethodImplOptions.NoInlining)]
-        set => SetField(ref _areUserConditionsAgreed, value, nameof(AreUserConditionsAgreed), "AreAllConditionsAgreed");
+        set => SetField(ref _areUserConditionsAgreed, value, nameof(AreUserConditionsAgreed), nameof(IsPaymentEnabled));
     }
 
     /// <summary>
@@ -215,9 +216,9 @@ public class PurchaseViewModel : Shared.Model.BaseViewModel
         set => SetField(ref _agreementsVisible, value);
     }
 
-    // Привязка значения к свойству IsPaymentEnabled
-    public bool IsPaymentEnabled => 
-        ((SubWebSite_YouKassa_JPayment.IsAgreements() && IsPayment) || (IsSubscriptionLinking && IsEnterCode));
+    // Привязка значения к свойству IsPaymentEnabled: оба соглашения приняты, вход выполнен, оплата не идёт
+    public bool IsPaymentEnabled =>
+        AreSubConditionsAgreed && AreUserConditionsAgreed && !IsPayment && AuthManagment.Instance.AuthWebSite.HasAuthentication();
     
     /// <summary>
     /// Видимость базового контрола Оплатить!

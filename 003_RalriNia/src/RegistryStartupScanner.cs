@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using System;
 using Microsoft.Win32;
 using System.Collections.Generic;
-using Shared.Model.Files;
 using System.ServiceProcess;
 using System.IO;
 using System.Linq;
@@ -58,12 +57,13 @@ public partial class RegistryStartupScanner : IStartupEntryScanner
                         continue;
                     }
                     // A command line with no path that can be resolved is left out.
-                    string text2 = _programInfoResolver.ExtractExecutablePath(value);
+                    string text2 = new RalriNia.Controller.Utilities.WindowsUtility().SeparateArgsFromCommand(value)?.FileName;
                     if (string.IsNullOrEmpty(text2))
                     {
                         continue;
                     }
-                    bool isEnabled = this._nB(text);
+                    bool isEnabled = new StartupApprovalChecker(_rootKey, string.Equals(_subKeyPath, Wow64RunKey, StringComparison.OrdinalIgnoreCase)
+                        ? StartupApprovedRun32Key : StartupApprovedRunKey).IsApproved(text);
                     (string, string) tuple = _programInfoResolver.GetVersionAndDescription(text2, text);
                     string item = tuple.Item1;
                     string item2 = tuple.Item2;

@@ -1,18 +1,30 @@
 using System.Runtime.CompilerServices;
-using Shared.Model.Files;
 using Microsoft.Win32;
 
-public partial class StartupApprovalChecker : IStartupEntryScanner
+/// <summary>
+/// The approval half of the startup scanners: reads an entry's on/off value from the
+/// StartupApproved key (Run, Run32 or StartupFolder) under the scanner's own root.
+/// </summary>
+public partial class StartupApprovalChecker
 {
 	private const string RunKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
 	private const string StartupApprovedRunKey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
 
+	private readonly RegistryKey _rootKey;
+	private readonly string _approvedKeyPath;
+
+	public StartupApprovalChecker(RegistryKey rootKey, string approvedKeyPath)
+	{
+		_rootKey = rootKey;
+		_approvedKeyPath = approvedKeyPath;
+	}
+
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private bool IsApproved(string name)
+	public bool IsApproved(string name)
 	{
 		try
 		{
-			using (RegistryKey registryKey = global::Microsoft.Win32.Registry.CurrentUser.OpenSubKey(StartupApprovedRunKey))
+			using (RegistryKey registryKey = _rootKey.OpenSubKey(_approvedKeyPath))
 			{
 				if (registryKey != null)
 				{

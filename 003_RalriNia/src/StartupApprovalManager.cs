@@ -11,7 +11,7 @@ public class StartupApprovalManager
     private const string RunKeyPath = "Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\StartupApproved\\Run";
     private const string StartupFolderKeyPath = "Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\StartupApproved\\StartupFolder";
     private static DependencyObject _rootVisual;
-    private bool ChangeStartupStatus(StartupEntry item, bool enable)
+    public bool SaveAutorunRegistry(StartupEntry item, bool enable)
     {
         // Entries without a StartupApprovedTag have no approval value to write, so they count as
         // already updated and no registry access is attempted.
@@ -20,7 +20,10 @@ public class StartupApprovalManager
         // The hive follows the entry's Location prefix: "HKLM" entries go to LocalMachine and
         // everything else goes to CurrentUser.
         RegistryKey baseKey = item.Location.StartsWith("HKLM") ? Registry.LocalMachine : Registry.CurrentUser;
-        return this.TryUpdateRegistryKey(baseKey, "Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\StartupApproved\\Run", item.StartupApprovedTag, enable, item);
+        // Startup-folder entries are approved under StartupFolder, 32-bit Run entries under Run32.
+        string subKey = item.Location.EndsWith("StartupFolder") ? StartupFolderKeyPath
+            : item.Location.Contains("Wow6432Node") ? RunKeyPath + "32" : RunKeyPath;
+        return this.TryUpdateRegistryKey(baseKey, subKey, item.StartupApprovedTag, enable, item);
     }
     public static void SetDialogOwner(DependencyObject rootVisual)
     {

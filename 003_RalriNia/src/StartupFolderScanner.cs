@@ -1,11 +1,16 @@
 using System.Runtime.CompilerServices;
-using Shared.Model.Files;
 using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
 using System.IO;
 
 
 public partial class StartupFolderScanner : IStartupEntryScanner
 {
+    /// <summary>
+    /// The entries' Location: the hive (HKCU or HKLM) and the StartupApproved key that holds
+    /// their on/off values.
+    /// </summary>
     private readonly string _fileName;
     private readonly string _folderPath;
     private readonly ProgramInfoResolver _programInfoResolver;
@@ -19,6 +24,54 @@ public partial class StartupFolderScanner : IStartupEntryScanner
         _folderPath = folderPath;
         _programInfoResolver = serviceScanner;
         _fileInfoReader = shButil;
+    }
+
+    /// <summary>
+    /// Each file in the folder is one entry, named by its file name (the StartupApproved value
+    /// name); a shortcut's target is read through the Shell.
+    /// </summary>
+    public IEnumerable<StartupEntry> EnumerateStartupEntries(HashSet<string> seen)
+    {
+        List<StartupEntry> list = new List<StartupEntry>();
+        if (!Directory.Exists(_folderPath))
+        {
+            return list;
+        }
+        var approval = new StartupApprovalChecker(_fileName.StartsWith("HKLM") ? Registry.LocalMachine : Registry.CurrentUser, StartupApprovedFolderKey);
+        foreach (string file in Directory.GetFiles(_folderPath))
+        {
+            try
+            {
+                string name = GetFileNameSafe(file);
+                // desktop.ini is the folder's own settings file, not a program.
+                if (name.Equals("desktop.ini", StringComparison.OrdinalIgnoreCase) || seen.Contains(name.ToLowerInvariant()))
+                {
+                    continue;
+                }
+                string target = Path.GetExtension(file).Equals(".lnk", StringComparison.OrdinalIgnoreCase)
+                    ? _fileInfoReader.ReadFileProperties(file).Item1
+                    : file;
+                if (string.IsNullOrEmpty(target))
+                {
+                    continue;
+                }
+                StartupEntry entry = new StartupEntry
+                {
+                    Caption = _programInfoResolver.GetVersionAndDescription(target, Path.GetFileNameWithoutExtension(name)).Item2,
+                    ExecutablePath = target,
+                    IsEnabled = approval.IsApproved(name),
+                    Location = _fileName,
+                    StartupApprovedTag = name
+                };
+                list.Add(entry);
+                seen.Add(name.ToLowerInvariant());
+                RalriNia.View.Pages.Base.PageScaning.UpdateGroupName(entry.Caption);
+            }
+            catch (Exception)
+            {
+            }
+        }
+        return list;
     }
 
     /// <summary>

@@ -12,6 +12,7 @@ using Shared.Extensions;
 using Shared.Services;
 using Shared.Utilities;
 using RalriNia.Model.Authentication;
+using RalriNia.Controller.Utilities;
 
 /// <summary>
 /// Сервис для работы с API тарифов и подписки
@@ -70,6 +71,34 @@ public partial class SubscriptionService
     /// Возвращает дату окончания подписки
     /// </summary>
     public DateTime GetExpiryDate() => ParseDate(SubscriptionExpiry);
+
+    /// <summary>
+    /// Действует ли подписка: последний ответ сервера "active" и срок не истёк
+    /// </summary>
+    public bool IsSubscriptionService() => SubscriptionStatus == "active" && IsSubscriptionValid();
+
+    /// <summary>
+    /// A subscription paid through the billing server renews itself until DeleteSubscription
+    /// cancels it, so this is true exactly while it is active.
+    /// </summary>
+    public bool IsSubscriptionAutoContinuing() => IsSubscriptionService();
+
+    /// <summary>
+    /// Part of the address the payment form returns to once paid (the vendor site's host); the
+    /// purchase window closes there. Whether it was paid is then asked of the billing server.
+    /// </summary>
+    public string GetPaymentReturnUrl() => new Uri(SettingsUtility.PurchaseUrl).Host;
+
+    /// <summary>
+    /// Обновляет данные после оплаты: пустая строка, только если подписка теперь действует
+    /// </summary>
+    public async Task<string> Activate_ProductFromSite()
+    {
+        string error = await RefreshSubscription();
+        if (string.IsNullOrEmpty(error) && !IsSubscriptionService())
+            return LocService.GetString("WinAuthSubscriptionNotActive");
+        return error;
+    }
 
     /// <summary>
     /// Возвращает подпись по умолчанию
@@ -146,13 +175,13 @@ public partial class SubscriptionService
         try
         {
             // Проверяем, что пользователь аутентифицирован
-            if (!IsAuthenticated())
+            if (!auth_site.HasAuthentication())
             {
                 return "";
             }
 
             // Определяем URL endpoint-а DELETE для удаления подписки
-            string url = $"{SettingsUtility.SubscriptionApiUrl}/subscriptions/me";
+            string url = $"{SettingsUtility.SubscriptionApiUrl}subscriptions/me";
 
             // Определяем тело запроса DELETE для удаления подписки
             var body_param = new DeleteSubscriptionRequestBody()
@@ -235,7 +264,7 @@ public partial class SubscriptionService
     {
         try
         {
-            string url = $"{SettingsUtility.SubscriptionApiUrl}/subscriptions/tariffs/get";
+            string url = $"{SettingsUtility.SubscriptionApiUrl}subscriptions/tariffs/get";
 
             var postParameters = new Dictionary<string, string>
             {
@@ -313,7 +342,7 @@ public partial class SubscriptionService
     {
         try
         {
-            string url = $"{SettingsUtility.SubscriptionApiUrl}/subscriptions/start";
+            string url = $"{SettingsUtility.SubscriptionApiUrl}subscriptions/start";
 
             // Создаем базовые параметры запроса
             var requestParams = new List<KeyValuePair<string, string>>
@@ -436,7 +465,7 @@ public partial class SubscriptionService
             }
 
             // Определяем URL endpoint-а для проверки подписки
-            string url = $"{SettingsUtility.SubscriptionApiUrl}/subscriptions/trials/start";
+            string url = $"{SettingsUtility.SubscriptionApiUrl}subscriptions/trials/start";
 
             // Определяем параметры запроса для проверки подписки
             FormUrlEncodedContent content = new FormUrlEncodedContent(new[]
@@ -473,14 +502,18 @@ public partial class SubscriptionService
             // Читаем тело ответа
             string responseJson = await response.Content.ReadAsStringAsync();
             JObject json = responseJson.JsonParse();
+            if (json == null)
+            {
+                return LocService.GetString("Subscription_server_check_http_error");
+            }
 
             // Only the four field writes are done under the lock, so a reader holding the same
             // lock sees either all old values or all new ones. IsActive and the license and
             // promo-code clearing run outside it.
             lock (_lockWinRegistry)
             {
-                // A response that is not a JSON object, or lacks a key, stores an empty string
-                // rather than keeping the old value. The fetched data therefore always replaces
+                // A reply that lacks a key stores an empty string rather than keeping the old
+                // value. The fetched data therefore always replaces
                 // the previous subscription fully.
                 SubscriptionStatus = json?["status"]?.ToString() ?? "";
                 SubscriptionPlan = json?["plan"]?.ToString() ?? "";

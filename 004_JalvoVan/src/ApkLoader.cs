@@ -16,7 +16,7 @@ using SkiaSharp;
 /// </summary>
 public class ApkLoader
 {
-    public async Task<bool> TryLoadApkAsync(DeviceViewModel device, string apkPath, GarbageApp appItem, CancellationToken cancellationToken)
+    public async Task<bool> TryLoadApkAsync(JDevice device, string apkPath, GarbageApp appItem, CancellationToken cancellationToken)
     {
         string tempApkPath = Path.GetTempFileName();
         try
@@ -56,7 +56,7 @@ public class ApkLoader
         }
     }
 
-    private async Task PullFileAsync(DeviceViewModel device, string remotePath, string localPath, CancellationToken cancellationToken)
+    private async Task PullFileAsync(JDevice device, string remotePath, string localPath, CancellationToken cancellationToken)
     {
         await Task.Run(() =>
         {

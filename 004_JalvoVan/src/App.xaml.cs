@@ -38,6 +38,9 @@ public partial class App : System.Windows.Application
 
         try
         {
+            // The connection pages read the language setting
+            RalriNia.Controller.Utilities.SettingsUtility.LoadSettings();
+
             // Open Main Window
             var mainWindow = new MainWindow2();
             // The main window is built and set as MainWindow before the loading dialog opens, so a
@@ -76,7 +79,7 @@ public partial class App : System.Windows.Application
         {
             Shared.Services.LoggerService.LogInfo(StringResources.ResourceLookup.GetString("LOG_DEVICE_CLEANING", StringResources.Culture));
             // Errors during disposal are swallowed so that base.OnExit always runs.
-            AdbDeviceService.Instance.Dispose();
+            RalveRio.Controller.Connection.DeviceManager.Instance.Dispose();
         }
         catch (System.Exception )
         {

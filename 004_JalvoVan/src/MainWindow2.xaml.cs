@@ -5,10 +5,11 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.ComponentModel;
 using CybeDor;
+using RalveRio.Controller.Connection;
 
 public partial class MainWindow2 : System.Windows.Window
 {
-    private readonly AdbDeviceService _adbHelper;
+    private readonly DeviceManager _adbHelper;
     private bool _hasInitialized = false;
 
     public MainWindow2()
@@ -16,7 +17,7 @@ public partial class MainWindow2 : System.Windows.Window
         InitializeComponent();
         // The shared device service is also the DataContext, so the list binds to its
         // Devices.Values.
-        _adbHelper = AdbDeviceService.Instance;
+        _adbHelper = DeviceManager.Instance;
         this.DataContext = _adbHelper;
 
         this.Loaded += MainWindow_Loaded;
@@ -64,7 +65,7 @@ public partial class MainWindow2 : System.Windows.Window
         }
     }
 
-    private void AdbHelper_DeviceConnected(object sender, DeviceEventArgs e)
+    private void AdbHelper_DeviceConnected(object sender, JDeviceEventArgs e)
     {
         this.Dispatcher.Invoke(() =>
         {
@@ -75,14 +76,14 @@ public partial class MainWindow2 : System.Windows.Window
                 // additions leave the current page alone.
                 if (_adbHelper.Devices.Count == 1) // Only if this is the first device
                 {
-                    NavigateToSpecificDevice(e.DeviceItem);
+                    NavigateToSpecificDevice(e.JDevice);
                     _hasInitialized = true;
                 }
             }
         });
     }
 
-    private void AdbHelper_DeviceDisconnected(object sender, DeviceEventArgs e)
+    private void AdbHelper_DeviceDisconnected(object sender, JDeviceEventArgs e)
     {
         this.Dispatcher.Invoke(() =>
         {
@@ -99,14 +100,14 @@ public partial class MainWindow2 : System.Windows.Window
             // Reselection happens only when nothing is selected or the removed device was the
             // selected one. The first entry in Devices is then matched to the list item by serial.
             // If no item matches, the selection stays unchanged.
-            if (selectedItem == null || (selectedItem is DeviceViewModel selectedDevice && selectedDevice.Equals(e.DeviceItem)))
+            if (selectedItem == null || (selectedItem is JDevice selectedDevice && selectedDevice.Equals(e.JDevice)))
             {
                 var firstDevice = _adbHelper.Devices.FirstOrDefault();
                 if (firstDevice.Value != null)
                 {
                     foreach (var item in DeviceList.Items)
                     {
-                        if (item is DeviceViewModel device && device.DeviceData.Serial == firstDevice.Key)
+                        if (item is JDevice device && device.DeviceData.Serial == firstDevice.Key)
                         {
                             DeviceList.SelectedItem = item;
                             return;
@@ -140,7 +141,7 @@ public partial class MainWindow2 : System.Windows.Window
     private void DevicesListBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
     {
         // Handle devices list selection changes
-        if (DeviceList.SelectedItem is DeviceViewModel selectedDevice)
+        if (DeviceList.SelectedItem is JDevice selectedDevice)
         {
             // Changing SelectedItem in code also comes through here, so NavigateToSpecificDevice
             // can navigate twice.
@@ -151,7 +152,7 @@ public partial class MainWindow2 : System.Windows.Window
     /// <summary>
     /// Handle navigation to specific device based on its connection state
     /// </summary>
-    private void NavigateToDevice(DeviceViewModel device)
+    private void NavigateToDevice(JDevice device)
     {
         // Check if info fetch is still running
         if (device.InfoFetchTask.IsCompleted)
@@ -162,17 +163,17 @@ public partial class MainWindow2 : System.Windows.Window
         else
         {
             // Info fetch still running - show process connection page
-            PageFrame.Navigate(new JalvoVan.View.Pages.Connection.ProcessConnectionPage(device, PageFrame));
+            PageFrame.Navigate(new RalveRio.View.Pages.Connection.ProcessConnectionPage(device, PageFrame));
         }
     }
 
     /// <summary>
     /// Navigate to specific device and select it in the list (called when a device is added)
     /// </summary>
-    private void NavigateToSpecificDevice(DeviceViewModel device)
+    private void NavigateToSpecificDevice(JDevice device)
     {
         // Navigate to process connection page
-        PageFrame.Navigate(new JalvoVan.View.Pages.Connection.ProcessConnectionPage(device, PageFrame));
+        PageFrame.Navigate(new RalveRio.View.Pages.Connection.ProcessConnectionPage(device, PageFrame));
 
         // Also select device in the list
         DeviceList.SelectedItem = device;
@@ -183,7 +184,7 @@ public partial class MainWindow2 : System.Windows.Window
     /// </summary>
     private void NavigateToWaitConnectionPage()
     {
-        PageFrame.Navigate(new JalvoVan.View.Pages.Connection.WaitConnectionPage());
+        PageFrame.Navigate(new RalveRio.View.Pages.Connection.WaitConnectionPage());
     }
 
     /// <summary>

@@ -1,6 +1,8 @@
 using Shared.Services;
-using Shared.Utilities;
+using Shared.Extensions;
+using RalveRio.Model;
 using PdfSharp.Drawing;
+using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 using System;
 using System.Collections.Generic;
@@ -9,6 +11,9 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
+// Other versions, left out of the build (see README): the event data of AdbDeviceService and
+// CheckStateHelper (= RalveRio GarbageUtility). Only PdfReportGenerator is built.
+#if JALVOVAN_OTHER_VERSIONS
 public class DeviceDataEventArgs2:EventArgs
 {
     private readonly AdvancedSharpAdbClient.Models.DeviceData _deviceData;
@@ -157,10 +162,14 @@ public class CheckStateHelper
         GC.WaitForPendingFinalizers();
     }
 }
+#endif
 public class PdfReportGenerator
 {
+    // PDFsharp 6 takes its fonts from Windows only when told so, before the first XFont.
+    static PdfReportGenerator() => GlobalFontSettings.UseWindowsFontsUnderWindows = true;
+
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void SaveReportAs(DeviceViewModel deviceData)
+    public void SaveReportAs(JDevice deviceData)
     {
         try
         {
@@ -186,7 +195,7 @@ public class PdfReportGenerator
         }
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void GenerateProfessionalPdfReport(string filePath, DeviceViewModel deviceData)
+    private void GenerateProfessionalPdfReport(string filePath, JDevice deviceData)
     {
         if (string.IsNullOrWhiteSpace(filePath))
             throw new ArgumentException("ใส่ Path Ng");
@@ -240,7 +249,7 @@ public class PdfReportGenerator
         // ----------------------------------------------------
         // Device Information
         // ----------------------------------------------------
-        foreach (DeviceInfoItem item in deviceData.DeviceInfo.ShowDeviceInfoProperties)
+        foreach (ShowDeviceInfoProperty item in deviceData.DeviceInfo.ShowDeviceInfoProperties)
         {
             gfx.DrawString(item.Name,labelFont,textBrush,40,y);
             // A null value is replaced by this literal text, not by a localised string.

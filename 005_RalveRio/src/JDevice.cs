@@ -2,7 +2,6 @@ using AdvancedSharpAdbClient;
 using AdvancedSharpAdbClient.Models;
 using RalveRio.Model;
 using RalveRio.Model.Helper;
-using RalriNia_UI_Core.Utils;
 using Shared.Services;
 using System;
 using System.Collections.Generic;

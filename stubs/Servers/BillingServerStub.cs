@@ -19,7 +19,7 @@ namespace StubServers
         /// <summary>Order ids handed out by subscriptions/start, with the user token and product id.</summary>
         public List<(string orderId, string userToken, string productId)> Orders { get; } = new List<(string, string, string)>();
 
-        public BillingServerStub()
+        public BillingServerStub(int port = 0) : base(port)
         {
             using var stream = typeof(BillingServerStub).Assembly.GetManifestResourceStream("tariffs.json");
             _tariffs = JArray.Parse(new StreamReader(stream).ReadToEnd());

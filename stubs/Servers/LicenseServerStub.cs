@@ -8,6 +8,8 @@ namespace StubServers
 {
     public class LicenseServerStub : StubServer
     {
+        public LicenseServerStub(int port = 0) : base(port) { }
+
         /// <summary>Number of requests it has refused.</summary>
         public int Refused { get; private set; }
 

@@ -9,6 +9,8 @@ namespace StubServers
 {
     public class MailSignInServerStub : StubServer
     {
+        public MailSignInServerStub(int port = 0) : base(port) { }
+
         private readonly Dictionary<string, string> _codes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, int> _ids = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
         private readonly Random _random = new Random();

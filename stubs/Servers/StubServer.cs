@@ -23,12 +23,16 @@ namespace StubServers
         /// <summary>"http://127.0.0.1:port/", ending in a slash.</summary>
         public string BaseUrl { get; }
 
-        protected StubServer()
+        /// <param name="port">0 picks a free port; a fixed one suits a settings file naming it.</param>
+        protected StubServer(int port)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
             BaseUrl = $"http://127.0.0.1:{port}/";
             _listener.Prefixes.Add(BaseUrl);
         }

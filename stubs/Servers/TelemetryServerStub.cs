@@ -9,6 +9,8 @@ namespace StubServers
 {
     public class TelemetryServerStub : StubServer
     {
+        public TelemetryServerStub(int port = 0) : base(port) { }
+
         /// <summary>The raw JSON bodies received, in order.</summary>
         public List<string> Bodies { get; } = new List<string>();
 

@@ -2,7 +2,7 @@ using NLog;
 using NLog.Config;
 using NLog.Targets;
 using Shared.Extensions;
-using Shared.Utilities;
+using RalriNia.Controller.Utilities;
 using System;
 using System.IO;
 using System.Reflection;

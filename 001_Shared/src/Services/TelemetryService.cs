@@ -2,6 +2,7 @@ using System;
 using System.Dynamic;
 using System.Text;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -9,6 +10,7 @@ using System.Threading.Tasks;
 using Shared.Extensions;
 using Shared.Models;
 using Shared.Utilities;
+using RalriNia.Controller.Utilities;
 
 namespace Shared.Services
 {
@@ -126,12 +128,20 @@ namespace Shared.Services
                 LoggerService.LogWarning(e, $"TelemetryService Error while sending end auth telemetry: {e.Message}");
             }
         }
+        /// <summary>
+        /// The events address: the program's setting TelemetryApiUrl (App.config appSettings) first.
+        /// </summary>
+        private static string EventsUrl(string country)
+        {
+            return (ConfigurationManager.AppSettings["TelemetryApiUrl"] ?? $"https://{country}.telemetry.example/api/") + "events/store";
+        }
+
         private static async Task InnerSendTelemetryAsync(TelemetryRequestData data)
         {
             string locale = System.Globalization.CultureInfo.CurrentUICulture.Name;
             string country = locale == "ru-RU" ? "ru" : "com";
 
-            string url = $"https://{country}.telemetry.example/api/events/store";
+            string url = EventsUrl(country);
             string token = _token;
             string version = Shared.Utilities.AssemblyUtility.AssemblyVersion;
             StringBuilder logger = new StringBuilder();
@@ -150,7 +160,7 @@ namespace Shared.Services
                 data.locale = locale.Replace("-", "_");
                 if (data.payload == null)
                     data.payload = new ExpandoObject();
-                data.payload.device_uuid = SharedWindowsUtility.GetDeviceUUID();
+                data.payload.device_uuid = new WindowsUtility().GetDeviceUUID();
                 var body = new List<TelemetryRequestData>() { data }.Serialize();
                 logger.Append($" TELEMETRY started {body.Serialize()}");
                 using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
@@ -176,7 +186,7 @@ namespace Shared.Services
             string locale = System.Globalization.CultureInfo.CurrentUICulture.Name;
             string country = locale == "ru-RU" ? "ru" : "com";
 
-            string url = $"https://{country}.telemetry.example/api/events/store";
+            string url = EventsUrl(country);
             string token = _token;
             string version = Shared.Utilities.AssemblyUtility.AssemblyVersion;
             StringBuilder logger = new StringBuilder();
@@ -195,7 +205,7 @@ namespace Shared.Services
                 data.locale = locale.Replace("-", "_");
                 if (data.payload == null)
                     data.payload = new ExpandoObject();
-                data.payload.device_uuid = SharedWindowsUtility.GetDeviceUUID();
+                data.payload.device_uuid = new WindowsUtility().GetDeviceUUID();
                 var body = new List<TelemetryRequestData>() { data }.Serialize();
                 logger.Append($" TELEMETRY started {body.Serialize()}");
 

@@ -216,6 +216,8 @@ namespace RalriNia
                     var sid = WindowsIdentity.GetCurrent().User; // Доступ для текущего пользователя
                     pipeSecurity.AddAccessRule(new PipeAccessRule(sid, PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
 
+                    // One connection per deep link, for as long as the program runs.
+                    while (true)
                     using (var pipeServer = new NamedPipeServerStream(
                         "RalriNia_Pipe",
                         PipeDirection.In,
@@ -256,7 +258,7 @@ namespace RalriNia
                             AuthManagment.Instance.AuthWebSite.AuthType = "Web";
                             AuthManagment.Instance.SaveData();
 
-                            await AuthManagment.Instance.AuthWebSite.Subscription.RunUpdate();
+                            await AuthManagment.Instance.AuthWebSite.Subscription.RefreshSubscription();
                         }
                     }
                 }

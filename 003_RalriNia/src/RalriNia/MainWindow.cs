@@ -23,7 +23,7 @@ namespace RalriNia
 {
     public partial class MainWindow : Window, IJWindow
     {
-        public IGroup SelectedGarbageGroup = null;
+        public IGroup CurrentGroup = null;
         public RadioButton selectedRadioButton;
         private void FillMenuDataContent()
         {
@@ -53,6 +53,7 @@ namespace RalriNia
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             SettingsUtility.LoadSettings();
+            RalriNia.Core.Loc.LocUtilities.SetCulture(this); // выбранный в настройках язык интерфейса
 
             var hasActivation = AuthManagment.Instance.HasActivation();
             AuthManagment.Instance.Init();
@@ -76,7 +77,7 @@ namespace RalriNia
             {
                 selectedRadioButton = btnMenuItem;
                 MainGrid.Background = CreateGradient(garbageGroup.Tag);
-                SelectedGarbageGroup = garbageGroup;
+                CurrentGroup = garbageGroup;
                 switch (garbageGroup.Tag)
                 {
                     case EnumCleanerMenu.SmartScan:
@@ -89,7 +90,7 @@ namespace RalriNia
             }
         }
 
-        public void MainMenuSetEnableValue(bool value)
+        public void SetMenuEnabled(bool value)
         {
             MainOverlayMenu.Visibility = value ? Visibility.Collapsed : Visibility.Visible;
             SetEnableAllRadioButtons(gridMenuBtn, selectedRadioButton, value);
@@ -189,7 +190,7 @@ namespace RalriNia
 
         public void SetOverlay(Visibility value)
         {
-            MainOverlay.Visibility = value;
+            OverlayRectangle.Visibility = value;
         }
     }
 }

@@ -43,45 +43,45 @@ public class DeviceInfoService(AdbClient adbClient)
             device.GetStorageInfoTask = GetStorageInfoAsync;
 
             // Fortschritt melden
-            device.OnProgressChanged(LocService.GetString("Cleaner_Info_Reading_Device_Info_Running"));
+            device.OnProgressChanged(LocService.GetString("Cleaner_Info_Reading_Device_Info_Running"), 10);
 
             // Modellname
-            device.DeviceInfo.Model = await _GetDevicePropValueAsync("ro.product.model", device);
+            device.DeviceInfo.Model = await _GetDevicePropValueAsync("getprop ro.product.model", device);
 
             // Marketingname
-            device.DeviceInfo.Marketname = await _GetDevicePropValueAsync("ro.config.marketing_name", device);
+            device.DeviceInfo.Marketname = await _GetDevicePropValueAsync("getprop ro.config.marketing_name", device);
 
             // Hersteller
-            device.DeviceInfo.Manufacturer = await _GetDevicePropValueAsync("ro.product.manufacturer", device);
+            device.DeviceInfo.Manufacturer = await _GetDevicePropValueAsync("getprop ro.product.manufacturer", device);
 
             // Android-Version
-            device.DeviceInfo.AndroidVersion = await _GetDevicePropValueAsync("ro.build.version.release", device);
+            device.DeviceInfo.AndroidVersion = await _GetDevicePropValueAsync("getprop ro.build.version.release", device);
 
             // Build-Nummer
-            device.DeviceInfo.BuildNumber = await _GetDevicePropValueAsync("ro.build.display.id", device);
+            device.DeviceInfo.BuildNumber = await _GetDevicePropValueAsync("getprop ro.build.display.id", device);
 
             // Seriennummer
-            device.DeviceInfo.SerialNumber = await _GetDevicePropValueAsync("ro.serialno", device);
+            device.DeviceInfo.SerialNumber = await _GetDevicePropValueAsync("getprop ro.serialno", device);
 
             //IMEI
             var imei = await _GetDevicePropValueAsync("service call iphonesubinfo 1", device);
             device.DeviceInfo.Imei = _ExtractImeiAsync(imei);
 
             // Akkustand
-            device.DeviceInfo.BatteryLevel = await _GetDevicePropValueAsync("dumpsys battery | grep level", device);
+            device.DeviceInfo.BatteryLevel = Regex.Match(await _GetDevicePropValueAsync("dumpsys battery | grep level", device), @"\d+").Value;
 
             // Akkugesundheit
-            var batteryHealthValue = await _GetDevicePropValueAsync("dumpsys batterystats | grep \"Battery Capacity\"", device);
+            var batteryHealthValue = await _GetDevicePropValueAsync("dumpsys battery", device);
             device.DeviceInfo.BatteryHealth = ConvertBatteryHealth(batteryHealthValue);
 
             // Speicherinfo
-            device.OnProgressChanged(LocService.GetString("Cleaner_Info_Reading_StorageInfo_Device_Info_Running"));
+            device.OnProgressChanged(LocService.GetString("Cleaner_Info_Reading_StorageInfo_Device_Info_Running"), 60);
             // Storage and screenshot failures are absorbed inside their methods, except
             // cancellation, so the steps after them still run.
             await GetStorageInfoAsync(device);
 
             // Screenshot abrufen
-            device.OnProgressChanged(LocService.GetString("Cleaner_Info_Reading_Screenshot_Device_Info_Running"));
+            device.OnProgressChanged(LocService.GetString("Cleaner_Info_Reading_Screenshot_Device_Info_Running"), 80);
             await GetScreenshotAsync(device);
 
             // Geräteinfoproperties zuweisen
@@ -193,50 +193,34 @@ public class DeviceInfoService(AdbClient adbClient)
     }
 
     /// <summary>
-    /// Konvertiert den Batterie-Gesundheitswert in einen aussagekräftigen Text
+    /// Konvertiert den Batterie-Gesundheitswert ("health: N" aus dumpsys battery) in einen Text
     /// </summary>
     public static string ConvertBatteryHealth(string healthValue)
     {
         try
         {
-            // This captures the digits between a pipe, optional spaces and a percent sign, so "|
-            // 7%" yields "7". Without such a match the result is VALUE_UNDEFINED.
-            var match = Regex.Match(healthValue, @"\|\s*(\d+)%");
-            if (match.Success)
+            var match = Regex.Match(healthValue, @"health:\s(\d+)");
+            if (!match.Success)
+                return LocService.GetString("Not_info");
+
+            // Codes 1 to 7 follow the Android BatteryManager health constants. Any other value,
+            // including 0 and two or more digits, is reported as unknown.
+            return match.Groups[1].Value switch
             {
-                var healthVal = match.Groups[1].Value;
-                if (healthVal is not null)
-                {
-                    var valLen = healthVal.Length;
-                    // Only a single digit gets its own text: 3 to 9 map to fixed texts, and 0 to 2
-                    // take the default. Two or more digits, such as "85", fall through to the
-                    // Health_100 text below.
-                    if (valLen == 1)
-                    {
-                        char firstChar = healthVal[0];
-                        return firstChar switch
-                        {
-                            '9' => LocService.GetString("Cleaner_Battery_Health_9_Value"),
-                            '8' => "40%",
-                            '7' => LocService.GetString("Cleaner_Battery_Health_7_Value"),
-                            '6' => LocService.GetString("Cleaner_Battery_Health_6_Value"),
-                            '5' => LocService.GetString("Cleaner_Battery_Health_5_Value"),
-                            '4' => LocService.GetString("Cleaner_Battery_Health_4_Value"),
-                            '3' => LocService.GetString("Cleaner_Battery_Health_3_Value"),
-                            _ => LocService.GetString("Cleaner_Battery_Health_100_Value"),
-                        };
-                    }
-                }
-                return LocService.GetString("Cleaner_Battery_Health_100_Value");
-            }
-            return LocService.GetString("Cleaner_Battery_VALUE_UNDEFINED");
+                "1" => LocService.GetString("Health_Unknow"),
+                "2" => LocService.GetString("Health_Good"),
+                "3" => LocService.GetString("Health_Overheated"),
+                "4" => LocService.GetString("Health_Dead"),
+                "5" => LocService.GetString("Health_Overlocked"),
+                "6" => LocService.GetString("Health_Bad"),
+                "7" => LocService.GetString("Health_Cold"),
+                _ => LocService.GetString("Unknown_Error")
+            };
         }
         catch (Exception ex)
         {
             LoggerService.LogError(ex, "ConvertBatteryHealth");
-            // A null input makes Regex.Match throw. It ends here with Health_UNDEFINED, which is a
-            // different key from the no-match case.
-            return LocService.GetString("Cleaner_Battery_Health_UNDEFINED");
+            return LocService.GetString("Unknow_Custome");
         }
     }
 

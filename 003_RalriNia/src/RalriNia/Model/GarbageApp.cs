@@ -11,6 +11,7 @@ namespace RalriNia.Model
         public override long CountItems => GarbageCategories.Sum(category => category.CountItems);
         public override List<GarbageBase> GetChild => GarbageCategories.Cast<GarbageBase>().ToList();
         public string ProcessName { get; set; }
+        public List<string> ProcessNames => new List<string> { ProcessName };
         public List<GarbageCategory> GarbageCategories { get; set; } = new List<GarbageCategory>();
         public bool IsVisible = true;
         public bool IsNotRecommended = false;

@@ -26,6 +26,11 @@ public class GarbageGroup : GarbageBase
     public List<GarbageApp> GarbageApp { get; set; } = new();
     public List<Type> types { get; set; }
 
+    /// <summary>
+    /// Listed on the settings page, where the groups that Smart Scan runs are chosen.
+    /// </summary>
+    public bool IsShowInSettings { get; set; }
+
     public override List<GarbageBase> GetChild => GarbageApp.Cast<GarbageBase>().ToList();
 }
 

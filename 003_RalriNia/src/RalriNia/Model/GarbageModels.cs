@@ -47,6 +47,11 @@ namespace RalriNia.Model
         /// </summary>
         public GarbageDirectory GarbageDirectory { get; set; }
 
+        /// <summary>
+        /// A hidden category shows its files in place of its own node (when its app is hidden too).
+        /// </summary>
+        public bool IsVisible { get; set; } = true;
+
         private long CalculateTotalSize()
         {
             try

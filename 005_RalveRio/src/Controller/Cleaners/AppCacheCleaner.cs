@@ -9,7 +9,7 @@ using AdvancedSharpAdbClient;
 using AdvancedSharpAdbClient.Receivers;
 using RalveRio.Controller.Cleaners.Base;
 using RalveRio.Model.Garbage;
-using RalriNia_UI_Core.Model.ComponentModel;
+using RalriNia.Model.ComponentModel;
 using Shared.Services;
 
 namespace RalveRio.Controller.Cleaners;
@@ -73,13 +73,13 @@ public class AppCacheCleaner : BaseCleaner
         string actualDataDir = "/sdcard/Android/data";
         try
         {
-            // The first storage path that exists wins; if none exists, the default data folder
-            // above is scanned.
+            // The apps' data folder of the first storage path that exists wins; if none exists,
+            // the default data folder above is scanned.
             foreach (var path in PathsToDeviceStorage)
             {
                 if (await IsDirectoryExistsAsync(path, cancellationToken))
                 {
-                    actualDataDir = path;
+                    actualDataDir = path + "/Android/data";
                     break;
                 }
             }
@@ -129,7 +129,7 @@ public class AppCacheCleaner : BaseCleaner
                                     appFiles.Add(new GarbageFile
                                     {
                                         Path = fullCachePath,
-                                        TotalSize = size,
+                                        TotalSize = size * 1024, // du gives KiB
                                         Permissions = permissions,
                                         IsDirectory = true,
                                         Icon = new MenuIcon
@@ -248,10 +248,10 @@ public class AppCacheCleaner : BaseCleaner
                 return appInfo;
             }
 
-            // 尝试查找任何可能的APK路径
-            string apkPath = paths.FirstOrDefault(p => p.EndsWith(".apk")) ?? paths.First(); // 如果没有找到apk，就用第一个路径
+            // 尝试查找任何可能的APK路径; since Android 5 codePath is the app's folder, which holds base.apk
+            string apkPath = paths.FirstOrDefault(p => p.EndsWith(".apk")) ?? paths.First() + "/base.apk";
 
-            await new ApkUtility().GetAppInfoFromDeviceAsync(jDevice, apkPath, appInfo, cancellationToken);
+            await new ApkLoader().TryLoadApkAsync(jDevice, apkPath, appInfo, cancellationToken);
 
             return appInfo;
         }

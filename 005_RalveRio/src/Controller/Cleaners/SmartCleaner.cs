@@ -10,7 +10,6 @@ using AdvancedSharpAdbClient.Exceptions;
 using Shared.Services;
 using RalveRio.Controller.Cleaners.Base;
 using RalveRio.Model.Garbage;
-using RalveRio.Model.Devices;
 
 namespace RalveRio.Controller.Cleaners;
 

@@ -191,17 +191,14 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
         if (!File.Exists(_ADB_PATH))
             throw new Exception("ADB 工具文件未就绪");
 
-        // With 5 attempts and a 1.5 s delay, the server is asked to start up to 5 times with about
-        // 7.5 s of waiting in total. Only a RestartedOutdatedDaemon result ends the loop early;
-        // any other result waits and asks again, and after the last attempt the method returns
-        // without throwing.
+        // Up to 5 attempts, 1.5 s apart. Any result (started, already running, restarted) means
+        // the server runs and ends the loop.
         for (var i = 0; i < maxRetries; i++)
         {
             try
             {
-                var result = await _ADBSERVER.StartServerAsync(_ADB_PATH, false, cancellationToken);
-                if (result == StartServerResult.RestartedOutdatedDaemon) return;
-                await Task.Delay(retryDelay);
+                await _ADBSERVER.StartServerAsync(_ADB_PATH, false, cancellationToken);
+                return;
             }
             catch (OperationCanceledException) { }
             catch (Exception ex)
@@ -371,19 +368,20 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
                 // 更新已有设备的基础属性
                 jDevice.DeviceData = deviceData;
                 jDevice.ConnectionStatus = deviceData.State;
+                resultDevice = jDevice;
 
-                // 任务已存在且未完成 -> 忽略重复触发
-                if (jDevice.InfoFetchTask != null)
-                    if (jDevice.InfoFetchTask.Status == TaskStatus.WaitingForActivation ||
-                        jDevice.InfoFetchTask.IsCompleted)
-                        return jDevice;
-
-                if (deviceData.State == DeviceState.Online)
+                // Only a task that has not been started yet is started, once the device is Online.
+                if (deviceData.State == DeviceState.Online && jDevice.InfoFetchTask?.Status == TaskStatus.Created)
                     jDevice.InfoFetchTask.Start();
 
-                resultDevice = jDevice;
                 return jDevice;
             });
+
+        if (isFirstQuery)
+        {
+            OnPropertyChanged(nameof(Devices));
+            DispatchToUiThread(new JDeviceEventArgs(resultDevice), DeviceAdded);
+        }
 
         return resultDevice;
     }
@@ -399,7 +397,7 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
                 // This stops a pending detail fetch for the unplugged device. Its token source is
                 // not disposed here.
                 device.InfoFetchCancellation?.Cancel();
-                OnPropertyChanged("ConnectedDevicesCount");
+                OnPropertyChanged(nameof(Devices));
 
                 DispatchToUiThread(new JDeviceEventArgs(device), DeviceRemoved);
             }

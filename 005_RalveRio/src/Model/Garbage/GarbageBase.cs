@@ -1,4 +1,4 @@
-using RalriNia_UI_Core.Model.ComponentModel;
+using RalriNia.Model.ComponentModel;
 using Shared.Model.Enums;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,9 +14,9 @@ namespace RalveRio.Model.Garbage
     public class GarbageBase : INotifyPropertyChanged
     {
         ///<summary>
-        /// na = default, true = checked , false = unchecked
+        /// null = partly checked, true = checked (the default, as in the PC cleaner), false = unchecked
         /// </summary>
-        private bool? _IsChecked = false;
+        private bool? _IsChecked = true;
         private string _Name = string.Empty;
         private string _TitleName = string.Empty;
         private string _Description = string.Empty;

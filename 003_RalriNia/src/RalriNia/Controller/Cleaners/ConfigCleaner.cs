@@ -9,6 +9,7 @@ using RalriNia.Model.Base;
 using RalriNia.Model.ComponentModel;
 using Shared.Model.Enums;
 using RalriNia.Model.Uninstaller;
+using Shared.Model.Files.Duplicates;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,6 +67,7 @@ namespace RalriNia.Controller.Cleaners
                 Description = LocService.GetString("WinTrashDesc"),
                 Icon = new MenuIcon { Name = "WindowsTrash", Width = 22, Height = 20 },
                 HoverIcon = new MenuIcon { Name = "HoverWindowsTrash", Width = 22, Height = 20 },
+                IsShowInSettings = true,
                 Tag = EnumCleanerMenu.WindowsTrash,
                 types = new List<Type> { typeof(WindowsTrash), typeof(WinExplorer) }
             };
@@ -80,6 +82,7 @@ namespace RalriNia.Controller.Cleaners
                 Description = LocService.GetString("BrowsersDesc"),
                 Icon = new MenuIcon { Name = "Browsers", Width = 22, Height = 22 },
                 HoverIcon = new MenuIcon { Name = "HoverBrowsers", Width = 22, Height = 22 },
+                IsShowInSettings = true,
                 Tag = EnumCleanerMenu.Browsers,
                 types = new List<Type> { typeof(GoogleChrome), typeof(MicrosoftEdge), typeof(Opera), typeof(YandexBrowser), typeof(FireFox) }
             };
@@ -94,6 +97,7 @@ namespace RalriNia.Controller.Cleaners
                 Description = LocService.GetString("MailDesc"),
                 Icon = new MenuIcon { Name = "Mails", Width = 22, Height = 18 },
                 HoverIcon = new MenuIcon { Name = "HoverMails", Width = 22, Height = 18 },
+                IsShowInSettings = true,
                 Tag = EnumCleanerMenu.Mails,
                 types = new List<Type> { typeof(WindowsMail), typeof(Thunderbird) }
             };
@@ -109,6 +113,7 @@ namespace RalriNia.Controller.Cleaners
                 Description = LocService.GetString("DownloadsDesc"),
                 Icon = new MenuIcon { Name = "Downloads", Width = 22, Height = 22 },
                 HoverIcon = new MenuIcon { Name = "HoverDownloads", Width = 22, Height = 22 },
+                IsShowInSettings = true,
                 Tag = EnumCleanerMenu.Downloads,
                 types = new List<Type> { typeof(DownloadsFolder) }
             };
@@ -124,6 +129,7 @@ namespace RalriNia.Controller.Cleaners
                 Description = LocService.GetString("RecycleDesc"),
                 Icon = new MenuIcon { Name = "Recycle", Width = 22, Height = 22 },
                 HoverIcon = new MenuIcon { Name = "HoverRecycle", Width = 22, Height = 22 },
+                IsShowInSettings = true,
                 Tag = EnumCleanerMenu.Recycle,
                 types = new List<Type> { typeof(Recycle) }
             };
@@ -151,7 +157,42 @@ namespace RalriNia.Controller.Cleaners
             gabageGroups.Add(appGroup);
             #endregion
 
+            #region StartUp
+
+            var startUpGroup = new CleanerMenuGroup
+            {
+                Name = "StartUp",
+                TitleName = LocService.GetString("StartUpTitle"),
+                Description = LocService.GetString("StartUpDesc"),
+                Icon = new MenuIcon { Name = "StartUp", Width = 20, Height = 20 },
+                HoverIcon = new MenuIcon { Name = "HoverStartUp", Width = 20, Height = 20 },
+                Tag = EnumCleanerMenu.StartUp
+            };
+            gabageGroups.Add(startUpGroup);
+            #endregion
+
             return gabageGroups;
+        }
+
+        public List<IGroup> GetFileGroups()
+        {
+            var fileGroups = new List<IGroup>();
+
+            #region DuplicateFiles
+
+            var duplicateGroup = new DuplicateFileGroup
+            {
+                Name = "DuplicateFiles",
+                TitleName = LocService.GetString("DuplicateFilesTitle"),
+                Description = LocService.GetString("DuplicateFilesDesc"),
+                Icon = new MenuIcon { Name = "DuplicateFiles", Width = 22, Height = 22 },
+                HoverIcon = new MenuIcon { Name = "HoverDuplicateFiles", Width = 22, Height = 22 },
+                Tag = EnumCleanerMenu.DuplicateFiles
+            };
+            fileGroups.Add(duplicateGroup);
+            #endregion
+
+            return fileGroups;
         }
 
         public MainMenuItem GetSettingMenuItem()
@@ -175,7 +216,8 @@ namespace RalriNia.Controller.Cleaners
             return new Dictionary<string, List<IGroup>>
             {
                 { LocService.GetString("Clearing"), GetGabageGroups().Where(x => x.Tag != EnumCleanerMenu.SmartScan).ToList() },
-                { LocService.GetString("Applications"), GetAppGroups() }
+                { LocService.GetString("Applications"), GetAppGroups() },
+                { LocService.GetString("Files"), GetFileGroups() }
             };
         }
 

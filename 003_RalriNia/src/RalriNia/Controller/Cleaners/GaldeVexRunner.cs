@@ -133,7 +133,7 @@ namespace RalriNia.Controller.Cleaners
                 var appUninstallersRegedit = uninstaller.QueryApps();
 
                 PageScaning.UpdatePathScanning(LocService.GetString("UninstallerScanMsStore"));
-                Uninstaller.Base.IUninstallerApp uninstallerApp = new Uninstaller.MsStoreUninstaller();
+                Uninstaller.Base.IUninstallerApp uninstallerApp = new PackageUninstaller();
                 var appUninstallersAppStore = uninstallerApp.QueryApps();
 
                 appUninstallersRegedit.AddRange(appUninstallersAppStore);
@@ -143,6 +143,52 @@ namespace RalriNia.Controller.Cleaners
             {
                 LoggerService.LogError(ex, "Error while collecting information about applications installed in the system");
                 return new System.Collections.ObjectModel.ObservableCollection<InstalledAppEntity>();
+            }
+        }
+
+        /// <summary>
+        /// Startup programs from the Run keys (the user's, the machine's and its 32-bit view) and
+        /// the user's and all users' Startup folders. The scanners share one set of seen names, so
+        /// a program listed in two places appears once; a failure returns an empty collection.
+        /// </summary>
+        public  async Task<System.Collections.ObjectModel.ObservableCollection<StartupEntry>> RunStartupEntries()
+        {
+            try
+            {
+                var entries = new System.Collections.ObjectModel.ObservableCollection<StartupEntry>();
+                const string run = @"Software\Microsoft\Windows\CurrentVersion\Run";
+                const string run32 = @"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Run";
+                const string folder = @"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\StartupFolder";
+                var resolver = new ProgramInfoResolver();
+                var reader = new ComFileInfoReader();
+                var seen = new HashSet<string>();
+                var scanners = new IStartupEntryScanner[]
+                {
+                    new RegistryStartupScanner(resolver, run, Microsoft.Win32.Registry.CurrentUser, @"HKCU\" + run),
+                    new RegistryStartupScanner(resolver, run, Microsoft.Win32.Registry.LocalMachine, @"HKLM\" + run),
+                    new RegistryStartupScanner(resolver, run32, Microsoft.Win32.Registry.LocalMachine, @"HKLM\" + run32),
+                    new StartupFolderScanner(@"HKCU\" + folder, Environment.GetFolderPath(Environment.SpecialFolder.Startup), resolver, reader),
+                    new StartupFolderScanner(@"HKLM\" + folder, Environment.GetFolderPath(Environment.SpecialFolder.CommonStartup), resolver, reader)
+                };
+
+                foreach (var scanner in scanners)
+                {
+                    if (AsyncHelper.IsCancellationRequested())
+                    {
+                        break;
+                    }
+
+                    foreach (var entry in scanner.EnumerateStartupEntries(seen))
+                    {
+                        entries.Add(entry);
+                    }
+                }
+                return entries;
+            }
+            catch (Exception ex)
+            {
+                LoggerService.LogError(ex, "Error while collecting startup programs");
+                return new System.Collections.ObjectModel.ObservableCollection<StartupEntry>();
             }
         }
     }

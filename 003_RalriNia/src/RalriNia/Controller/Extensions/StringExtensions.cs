@@ -40,6 +40,11 @@ namespace RalriNia.Controller.Extensions
             return items.Any(item => s.Contains(item, comparisonType));
         }
 
+        public static bool ContainsAny(this string s, char[] chars)
+        {
+            return s.IndexOfAny(chars) >= 0;
+        }
+
         public static bool Contains(this string value, string str, StringComparison comparisonType)
         {
             if (value == null)

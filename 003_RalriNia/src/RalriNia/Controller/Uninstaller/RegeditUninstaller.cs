@@ -275,6 +275,15 @@ namespace RalriNia.Controller.Uninstaller
       return GetKeyFuzzy(uninstallerKey, "QuietUninstallString");
     }
 
+    /// <summary>
+    /// GetStringSafe, trimmed; a blank value counts as missing (null), so "??" can fall back.
+    /// </summary>
+    private string GetKeyFuzzy(RegistryKey uninstallerKey, string valueName)
+    {
+      var value = uninstallerKey.GetStringSafe(valueName)?.Trim();
+      return string.IsNullOrEmpty(value) ? null : value;
+    }
+
     private DateTime GetInstallDate(RegistryKey uninstallerKey)
     {
       try

@@ -128,6 +128,15 @@ namespace RalriNia.Controller.Utilities
 
 
         /// <summary>
+        /// Always "": its inputs are hidden strings whose decoding the sources don't hold, and none
+        /// is written here, so the tariff names are not available.
+        /// </summary>
+        public string DecryptCamelliaBase64(string encryptedData)
+        {
+            return "";
+        }
+
+        /// <summary>
         /// Calculate the MD5 checksum of a string
         /// </summary>
         /// <param name="input"></param>

@@ -29,6 +29,11 @@ namespace RalriNia.Controller.Utilities
         public static readonly string SignInMailApiUrl = FromAppSettings(nameof(SignInMailApiUrl), "https://vendor-site.example/auth/mailer/");
         public static readonly string SubscriptionApiUrl = FromAppSettings(nameof(SubscriptionApiUrl), "https://billing.example/api/");
         public static readonly string LicenseApiURL = FromAppSettings(nameof(LicenseApiURL), "https://licensing.example/api/");
+        /// <summary>
+        /// The sign-in services' codes the sign-in buttons report (as on the payment page); none for
+        /// an unknown button.
+        /// </summary>
+        public const string AuthYandex = "yaau", AuthApple = "apau", AuthGoogle = "gauth", AuthMail = "mlau", AuthDefault = "";
 
         private static ProgramSettings _ProgramSettings;
         /// <summary>

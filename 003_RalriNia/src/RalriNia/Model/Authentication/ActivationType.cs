@@ -7,6 +7,14 @@ namespace RalriNia.Model.Authentication
 	{
 		AuthWebSite = 0,
 		KeyLicense = 1,
-		PromoCode = 2
+		PromoCode = 2,
+		SubscriptionWithAuthentication = 3,
+		ActivationForOneMonth = 4,
+		LicenseForDevice = 5,
+		Subscription = 6,
+		RegistrationKey = 7,
+		IOS = 8,
+		WEB = 9,
+		ByButton = 10
 	}
 }

@@ -9,6 +9,7 @@ using Shared.Extensions;
 using Shared.Services;
 using Shared.Utilities;
 using RalriNia.Controller.Utilities;
+using RalriNia.Controller.Extensions;
 
 namespace RalriNia.Model.Authentication;
 public class AuthManagment
@@ -17,7 +18,7 @@ public class AuthManagment
     private const string DefaultKeyPhrase = "<ENCRYPTION_KEY_PHRASE>";
     private readonly string DeveloperCode = "QVFBQUFBUkpFU1ZGVlRFQkFYWk9IRkdLTEpGTEZIQU9KVw==";
     public AuthWebSite AuthWebSite { get; set; }
-    public SignInMailClient AuthSelfMail = new SignInMailClient();
+    public AuthSelfMail AuthSelfMail = new AuthSelfMail();
     
     public KeyLicense KeyLicense;
     public PromoCode PromoCode;
@@ -56,7 +57,7 @@ public class AuthManagment
             {
                 if (AuthWebSite.HasAuthentication())
                 {
-                    await AuthWebSite.Subscription.SessionId();
+                    await AuthWebSite.Subscription.RefreshSubscription();
                 }
             }
             else

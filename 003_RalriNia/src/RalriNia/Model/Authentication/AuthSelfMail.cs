@@ -1,4 +1,5 @@
 using Shared.Services;
+using RalriNia.Controller.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -8,6 +9,10 @@ using System.Threading.Tasks;
 
 namespace RalriNia.Model.Authentication;
 
+/// <summary>
+/// The e-mail sign-in: a code is sent to the address, and the code entered is exchanged for the
+/// account's token. Both calls return "" on success, else the text to show.
+/// </summary>
 public class AuthSelfMail
 {
     // Функция для отправки кода подтверждения
@@ -15,7 +20,7 @@ public class AuthSelfMail
     {
         string email = _email;
         string _token = "YOUR_API_TOKEN";
-        string url = "https://auth.example/api/auth/sendmail";
+        string url = SettingsUtility.SignInMailApiUrl + "sendmail";
 
         // A new client for each call, disposed afterwards.
         using (var client = new HttpClient())
@@ -46,7 +51,7 @@ public class AuthSelfMail
                         // message text, or a message containing "verification".
                         if (responseObject.success == true || responseObject.message == "Код подтверждения отправлен в почту" || (responseObject.message != null && responseObject.message.ToString().Contains("verification")))
                         {
-                            return "Код отправлен. Проверьте вашу почту.";
+                            return "";
                         }
                         return $"Ошибка: {responseObject.message}";
                     }
@@ -70,7 +75,7 @@ public class AuthSelfMail
     // Функция для проверки кода подтверждения
     public async Task<string> AuthCheckCode(string email, string verificationCode)
     {
-        string url = "https://auth.example/api/auth/login";
+        string url = SettingsUtility.SignInMailApiUrl + "login";
         string _token = "YOUR_API_TOKEN";
 
         using (var client = new HttpClient())
@@ -96,19 +101,24 @@ public class AuthSelfMail
                         // Parsed only on a success status; error bodies are returned raw.
                         var responseObject2 = JsonConvert.DeserializeObject<dynamic>(responseBody2);
 
-                        // Only this branch can return exactly "success"; a paidUntilTemp value
+                        // Only this branch stores the token and can return ""; a paidUntilTemp value
                         // gives a notice text instead.
                         if (responseObject2.id != null)
                         {
-                            var jObject = JObject.FromObject(responseObject2);
+                            JObject jObject = JObject.FromObject(responseObject2);
+                            string token = jObject["token"]?.ToString();
                             
-                            if (jObject == null)
+                            if (string.IsNullOrEmpty(token))
                                 return "Ошибка: Полученные данные не соответствуют ожидаемому формату.";
+
+                            AuthManagment.Instance.AuthWebSite.UserToken = token;
+                            AuthManagment.Instance.AuthWebSite.SetAuthType(email, "");
+                            await AuthManagment.Instance.SaveData();
 
                         if (responseObject2.paidUntilTemp != null)
                             return "Доступ предоставлен, но вам из-за обновления необходимо зайти на сайт и проверить свой статус!";
 
-                        return "success";
+                        return "";
                         }
                         else if (responseObject2.message != null && responseObject2.message.ToString().Contains("HWID"))
                         {

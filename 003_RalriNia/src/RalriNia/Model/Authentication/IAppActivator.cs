@@ -13,6 +13,11 @@ namespace RalriNia.Model.Authentication
 
 		Task<string> RunUpdate();
 
+		/// <summary>
+		/// The last update started, or null when none was.
+		/// </summary>
+		Task<string> IsHasUpdates();
+
 		DateTime GetExpirationDateTime();
 
 		string GetLastDateTimeToString();

@@ -9,6 +9,8 @@ using Newtonsoft.Json.Linq;
 using Shared.Extensions;
 using Shared.Services;
 using Shared.Utilities;
+using RalriNia.Controller.Extensions;
+using RalriNia.Controller.Utilities;
 
 namespace RalriNia.Model.Authentication
 {
@@ -265,6 +267,15 @@ public class AuthWebSite
 	public bool HasAuthentication()
 	{
 		return !string.IsNullOrEmpty(UserToken);
+	}
+
+	/// <summary>
+	/// True only while signed in and the subscription the billing server last reported is active
+	/// and not expired.
+	/// </summary>
+	public bool HasActivation()
+	{
+		return HasAuthentication() && Subscription != null && Subscription.IsSubscriptionService();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

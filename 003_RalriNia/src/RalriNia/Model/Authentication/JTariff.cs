@@ -131,6 +131,11 @@ namespace RalriNia.Model.Authentication
             }
         }
 
+        /// <summary>
+        /// The discount against the old price in whole percent, e.g. "58%"; "" without an old price.
+        /// </summary>
+        public string DiscountPercentTitle => PriceOld > 0 ? $"{Math.Round((PriceOld - Price) * 100 / PriceOld)}%" : "";
+
         private Color _GradientStartColor;
         public Color GradientStartColor
         {

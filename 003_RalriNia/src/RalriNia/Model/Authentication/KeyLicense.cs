@@ -1,300 +1,270 @@
 using Newtonsoft.Json;
-using Shared.Services;
-using Shared.Utilities;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Net.Http;
-using System.Text;
+using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Windows.Media;
-using System.Data;
-using Newtonsoft.Json.Linq;
+using RalriNia.Controller.Utilities;
+using Shared.Services;
 
 namespace RalriNia.Model.Authentication
 {
     public class KeyLicense : IAppActivator
     {
-        /// <summary>
-        /// задается когда лицензия была добавлена
-        /// </summary>
+        #region Json properties
         [JsonProperty]
-        public string DateExpired { get; set; } = "no date";
-
-        /// <summary>
-        /// залается когда сервер с сайта обновил данную активацию в association data,лимиты DaysLeft,Datecreated,DateExpired можно выяснить только когда данные в кеше синхронизированны 
-        /// с сервером,если данные с сервера не были загружены это поле будет возвращать false,сервер сам удаляет существующую ассоциацию между лицензией данным конруктором и устройством
-        /// так что не забывайте добавлять ассоциацию когда
-        /// получите true в этом поле
-        /// </summary>
-        [JsonIgnore]
-        public bool IsDataSyncedWithServer { get; private set; } = false;
+        public string Type = "";
         [JsonProperty]
-        public string Type;
+        public string Code = "";
         [JsonProperty]
-        public string Code;
+        public string DateCreated = "";
         [JsonProperty]
-        public string DateCreated;
+        public string DateExpired = "";
         [JsonProperty]
         public int DaysLeft;
         [JsonProperty]
         public int MaxDevices;
         [JsonProperty]
-        public List<string> DeviceIDs;
-        private Shared.Utilities.EncryptionUtils encryptionUtils;
+        public List<string> DeviceIDs = new List<string>();
+        #endregion
+        // Encryption utils
+        private EncryptionUtils encryptionUtils;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public KeyLicense()
         {
+            // Init encryption utils
             encryptionUtils = new EncryptionUtils("ENCRYPTION_KEY_PLACEHOLDER");
         }
 
-        /// <summary>
-        /// получение даты срока лимита в типе date
-        /// </summary>
-        /// <returns></returns>
-        public DateTime GetExpirationDateTime()
-        {
-            return ParseValidThrough(DateExpired);
-        }
-
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string GetURLKeySuccessfulPayment()
         {
             return "https://shop.example/product-key-generator";
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public bool IsEmpty()
+        {
+            return string.IsNullOrEmpty(Type) || string.IsNullOrEmpty(Code);
+        }
+
+        public DateTime GetExpirationDateTime()
+        {
+            return ParseValidThrough(DateExpired);
+        }
+
         private DateTime ParseValidThrough(string dateString)
         {
             try
             {
-                DateTime result = DateTime.MinValue;
-                var success = DateTime.TryParseExact(dateString, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
-                if (success == false)
+                DateTime dateTime = DateTime.MinValue;
+                if (!DateTime.TryParseExact(dateString, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTime))
                 {
-                    LoggerService.LogError(new Exception("error when parsing the date"), "error when parsing the date" + dateString);
+                    // Log failed parsing
+                    LoggerService.LogError(new Exception("Failed to parse date"), $"Error parsing field ValidThrough: {dateString}");
                     return DateTime.MinValue;
                 }
 
-                return result;
+                return dateTime;
             }
             catch (Exception ex)
             {
-                LoggerService.LogError(ex, "error when parsing the date" + dateString);
+                LoggerService.LogError(ex, $"Error parsing field ValidThrough: {dateString}");
                 return DateTime.MinValue;
             }
         }
 
         private bool IsValidThrough
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 try
                 {
                     if (GetExpirationDateTime() == DateTime.MinValue)
+                    {
+                        // Not valid
                         return false;
-                    DateTime now = DateTime.UtcNow;
-                    return GetExpirationDateTime() >= now;
+                    }
+
+                    DateTime utcNow = DateTime.UtcNow;
+                    return GetExpirationDateTime() >= utcNow;
                 }
                 catch (Exception ex)
                 {
-                    LoggerService.LogError(ex, "error key activition");
+                    LoggerService.LogError(ex, $"Error parsing field ValidThrough");
                     return false;
                 }
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string GetLastDateTimeToString()
         {
+            // Get the subs info
             try
             {
                 if (GetExpirationDateTime() == DateTime.MaxValue)
-                    return "";
-                TimeSpan timeLeft = GetExpirationDateTime() - DateTime.UtcNow;
-                if (timeLeft.TotalSeconds > 0)
                 {
-                    if (timeLeft.Days < 1)
-                    {
-                        int hours = timeLeft.Hours;
-                        int minutes = timeLeft.Minutes;
-                        return string.Format("{0} {1} {2} {3} {4}", LocService.GetString("ActiveLeft"), hours, LocService.GetString("Hours"), minutes, LocService.GetString("Minutes"));
-                    }
-                    return string.Format("{0} {1} {2}", LocService.GetString("ActiveLeft"), timeLeft.Days + 1, LocService.GetString("Days"));
+                    return "";
                 }
-                return "key has expired";
+
+                // Calculate remaining time
+                TimeSpan remaining = GetExpirationDateTime() - DateTime.UtcNow;
+                if (remaining.TotalSeconds > 0)
+                {
+                    if (remaining.Days >= 1)
+                    {
+                        return string.Format("{0} {1} {2}", LocService.GetString("LeftVerb"), remaining.Days + 1, LocService.GetString("Days"));
+                    }
+                    else
+                    {
+                        int hours = remaining.Hours;
+                        int minutes = remaining.Minutes;
+                        return string.Format("{0} {1} {2} {3} {4}", LocService.GetString("LeftVerb"), hours, LocService.GetString("Hours"), minutes, LocService.GetString("Minutes"));
+                    }
+                }
+                else
+                {
+                    return "";
+                }
             }
             catch (Exception ex)
             {
-                LoggerService.LogError(ex, "error get date");
+                LoggerService.LogError(ex, "error while calculating the subscription remaining time");
                 return "";
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        async private Task<string> AddDeviceToServer()
+        public bool HasActivation()
         {
-            try
-            {
-                if (string.IsNullOrEmpty(SettingsUtility.UUIDDevice))
-                    return "";
-                string timeIssue = DateTime.Now.ToString("yyyy-MM-ddTHH:mm");
-                var text3 = timeIssue + "<#>" + Type;
-                var mdhash = encryptionUtils.CalculateMD5(text3);
-
-                var encodedContent = new FormUrlEncodedContent(new[]
-                {
-                    new KeyValuePair<string, string>("TimeIssue", timeIssue),
-                    new KeyValuePair<string, string>("Lsau", ""),
-                    new KeyValuePair<string, string>("CurrVersion", SettingsUtility.Version()),
-                    new KeyValuePair<string, string>("UUIDDevice", SettingsUtility.UUIDDevice),
-                    new KeyValuePair<string, string>("Code", mdhash),
-                    new KeyValuePair<string, string>("Type", Type),
-                });
-
-                using (var httpClient = new HttpClient
-                {
-                    Timeout = TimeSpan.FromSeconds(30)
-                })
-                {
-                    var request = new HttpRequestMessage(HttpMethod.Post, SettingsUtility.LicenseApiURL + "app2APIs/activateLicense")
-                    {
-                        Content = encodedContent
-                    };
-                    request.Headers.Add("Cookie", "XSRF-TOKEN=XSRF_TOKEN_PLACEHOLDER; session=SESSION_COOKIE_PLACEHOLDER");
-
-                    var response = await httpClient.SendAsync(request); 
-                    if (response.IsSuccessStatusCode)
-                    {
-                        string responseContent = await response.Content.ReadAsStringAsync();
-                        DeviceIDs.Add(SettingsUtility.UUIDDevice);
-                        return "";
-                    }
-                    else
-                    {
-                        string contentResult = LocService.GetString("ServerError");
-                        LoggerService.LogError(string.Format("Unable to add the device to the server. Status code{0} result status-->{1}", response.StatusCode, contentResult));
-                        return string.IsNullOrEmpty(contentResult) ? "error" : contentResult;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                SPMUpgrader.UpgradeServicePointManager(this);
-                LoggerService.LogError(ex, "error add device");
-                return "error";
-            }
+            return HasActivationByDate() && HasActivationByMaxDevice();
         }
 
-        /// <summary>
-        /// Очищает информацию об авторизации лицензии, включая тип, код, даты создания и истечения, количество оставшихся дней, максимальное количество устройств и идентификаторы устройств.
-        /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public bool ClearInfo()
-        {
-            Type = string.Empty;
-            Code = string.Empty;
-            DateCreated = "";
-            DateExpired = string.Empty;
-            DaysLeft = 0;
-            MaxDevices = 0;
-            //DeviceIDs clear
-            DeviceIDs = new List<string>();
-            return true;
-        }
-
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool HasActivationByDate()
         {
+            // Days left less then or equal to 0
             if (DaysLeft <= 0)
+            {
                 return false;
-            else if (IsValidThrough == false)
+            }
+
+            // Date expired
+            if (IsValidThrough == false)
+            {
                 return false;
+            }
+
             return true;
         }
 
         private bool HasActivationByMaxDevice()
         {
-            return this.DeviceIDs.Contains(SettingsUtility.UUIDDevice);
+            // hardware ID founded
+            return DeviceIDs.Contains(SettingsUtility.UUIDDevice);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool CanActivationByMaxDevice()
         {
-            return HasActivationByMaxDevice() ? true : DeviceIDs.Count < MaxDevices;
+            return !HasActivationByMaxDevice() && DeviceIDs.Count < MaxDevices;
         }
 
-        public Task ActivationUpdateTask
-        {
-            get
-            {
-                return _updateTask;
-            }
-        }
+        // Lock object for thread synchronization
+        private readonly object _syncLock = new object();
 
-        private Task<string> _updateTask;
-        readonly object _syncLock;
+        [JsonIgnore]
+        public Task ActivationUpdateTask { get { return _updateTask; } }
 
+        private Task<string> _updateTask = null;
         public event EventHandler<bool> TaskStatusChanged;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        async public Task<string> RunUpdate(string licenseType = "", string licenseCode = "")
+        public async Task<string> RunUpdate(string licenseType = "", string licenseCode = "")
         {
             _updateTask = Update(licenseType, licenseCode);
             return await _updateTask;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        async public Task<string> RunUpdate()
+        public async Task<string> RunUpdate()
         {
-            _updateTask = Update("", "");
+            _updateTask = Update();
             return await _updateTask;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        async public Task<string> Update(string licenseType = "", string licenseCode = "")
+        /// <summary>
+        /// The last update started on this object (null when none), whose text is "" on success.
+        /// </summary>
+        public Task<string> IsHasUpdates()
+        {
+            return _updateTask;
+        }
+
+        public async Task<string> Update(string licenseType = "", string licenseCode = "")
         {
             try
             {
                 TaskStatusChanged?.Invoke(null, true);
-                string text = await UpdateLicenseInfo(licenseType, licenseCode);
-                if (!string.IsNullOrEmpty(text))
+
+                // Update license info
+                var result = await UpdateLicenseInfo(licenseType, licenseCode);
+
+                // Check updating error
+                if (!string.IsNullOrEmpty(result))
                 {
+                    // Roll back
                     RollBack();
-                    return text;
+
+                    return result;
                 }
 
+                // Check date activate error
                 if (HasActivationByDate() == false)
                 {
+                    // Roll back
                     RollBack();
-                    text = LocService.GetString("ErrorLicenseExpired");
-                    return text;
+
+                    // Return error
+                    return result = LocService.GetString("LicenseHasExpired");
                 }
-                else if (HasActivationByMaxDevice() == false)
+
+                // Check maximum device on license key error
+                if (HasActivationByMaxDevice() == false)
                 {
+                    // Check maximum device overflow
                     if (CanActivationByMaxDevice() == false)
                     {
+                        // Roll back
                         RollBack();
-                        text = LocService.GetString("MaxDeviceReached");
-                        return text;
+
+                        // Return error
+                        return result = LocService.GetString("ActivationNotAvailableNumberDevicesExceeded");
                     }
-                    text = await AddDeviceToServer();
-                    if (!string.IsNullOrEmpty(text))
+
+                    // Add device to server
+                    result = await AddDeviceToServer();
+
+                    // Error accurred
+                    if (!string.IsNullOrEmpty(result))
                     {
+                        // Roll back
                         RollBack();
-                        return text;
-                    }                      
+
+                        // Return
+                        return result;
+                    }
                 }
+
+                // Success
                 Commit();
-                return text;
+
+                // return ok
+                return result;
             }
             catch (Exception ex)
             {
                 RollBack();
-                LoggerService.LogError(ex, "error key activition");
-                return "error";
+
+                LoggerService.LogError(ex, "Error while updating license info");
+
+                return "Error while updating license info";
             }
             finally
             {
@@ -302,8 +272,7 @@ namespace RalriNia.Model.Authentication
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public Task<(List<JTariff>, string)> GetTariffs(Dictionary<string, string> prm)
+        public Task<(List<JTariff> Tariffs, string ErrorMessage)> GetTariffs(Dictionary<string, string> prm = null)
         {
             List<JTariff> _TariffTypes = new List<JTariff>()
             {
@@ -345,172 +314,241 @@ namespace RalriNia.Model.Authentication
                 }
             };
 
-            return Task.FromResult<(List<JTariff>, string)>((_TariffTypes, null));
+            return Task.FromResult<(List<JTariff> Tariffs, string ErrorMessage)>((_TariffTypes, null));
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void Commit()
         {
             try
             {
-                AuthManagment.Instance.AuthWebSite.Subscription._Oi();
+                // Subscription Auth
+                AuthManagment.Instance.AuthWebSite.Subscription.ClearSubscriptionInfo();
+                // Promo code Auth
                 AuthManagment.Instance.PromoCode.ClearInfo();
+
+                // Save authentication data
                 AuthManagment.Instance.SaveData();
             }
             catch (Exception ex)
             {
-                LoggerService.LogError(ex, "ptz5");
+                LoggerService.LogError(ex, "Error while saving license date");
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RollBack()
         {
             try
             {
+                // Load user data
                 AuthManagment.Instance.LoadData();
             }
             catch (Exception ex)
             {
-                LoggerService.LogError(ex, "ptz6");
+                LoggerService.LogError(ex, "Error while rollback license date");
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        async private Task<string> UpdateLicenseInfo(string _licenseType = "", string _licenseCode = "")
+        [JsonIgnore]
+        public bool IsDataSyncedWithServer { get; private set; } = false;
+
+        private async Task<string> UpdateLicenseInfo(string _licenseType = "", string _licenseCode = "")
         {
             try
             {
-                if (SettingsUtility.UUIDDevice == null)
-                    return null;
-                if (string.IsNullOrEmpty(_licenseType))
-                    _licenseType = Type;
-                if (string.IsNullOrEmpty(_licenseCode))
-                    _licenseCode = Code;
+                string LicenseType = Type;
+                string LicenseCode = Code;
 
-                string timeIssue = DateTime.Now.ToString("yyyy-MM-ddTHH:mm");
-                string text3 = timeIssue + "<#>" + _licenseType;
-                string mdhash = encryptionUtils.CalculateMD5(text3);
-                string text2 = null;
-                using (HttpClient httpClient = new HttpClient())
+                // null or empty not allowed
+                if (!string.IsNullOrWhiteSpace(_licenseType) && !string.IsNullOrWhiteSpace(_licenseCode))
                 {
-                    string url1 = SettingsUtility.InitialsApisURL.Replace(@"app/initialsApi","") + SettingsUtility.LicenseApiURL+ "app2APIs/getLicenseInfo";
-                    var request = new HttpRequestMessage(HttpMethod.Post, url1);
-                    request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
-                        {
-                            { "Tlst", timeIssue },
-                            { "Lsau", "" },
-                            { "CurrVersion", SettingsUtility.Version() },
-                            { "UUIDDevice", SettingsUtility.UUIDDevice },
-                            { "Code", mdhash },
-                            { "Type", _licenseType },
-                            {"iPM", "false" },
-                            {"HL", "" },
-                            {"LC1", "" },
-                            {"LC", "" },
-                            { "LicCodeVendor","" },
-                            {"Themes", "{\"theme\":\"\",\"colorPalette\":null}"},
-                            {"Sts",""},
-                            {"appName", SettingsUtility.AppName1},
-                        });
-                    request.Headers.Add("F2", "F2_HEADER_PLACEHOLDER");
+                    LicenseType = _licenseType;
+                    LicenseCode = _licenseCode;
 
-                    var response = await httpClient.SendAsync(request); 
+                    if (_licenseType.Equals(Type) && _licenseCode.Equals(Code))
+                    {
+                        // License Key Already Activated
+                        // Cancel uploading, due to license info  is already updated
+                        return LocService.GetString("LicenseAlreadyActivated");
+                    }
+                }
+
+                // Set to false
+                IsDataSyncedWithServer = false;
+
+                // Check if license type and code exist
+                if (string.IsNullOrWhiteSpace(LicenseType) || string.IsNullOrEmpty(LicenseCode))
+                {
+                    // Activation is empty
+                    return LocService.GetString("LicenseValidNoFound");
+                }
+
+                // Build request param
+                string params_ = SettingsUtility.LicenseApiURL + "subscription/info?license=" + LicenseType + "&code=" + encryptionUtils.CalculateMD5(LicenseCode);
+
+                // Send request
+                using (HttpClient client = new HttpClient() { Timeout = TimeSpan.FromSeconds(10) })
+                {
+                    var reqq = new HttpRequestMessage(HttpMethod.Get, params_);
+                    reqq.Headers.Add("accept", "application/json");
+
+                    HttpResponseMessage response;
+                    try
+                    {
+                        response = await client.SendAsync(reqq);
+                    }
+                    catch (TaskCanceledException ex) when (!NetworkInterface.GetIsNetworkAvailable())
+                    {
+                        // No interent connection
+                        LoggerService.LogError(ex, "No Internet connection");
+                        return LocService.GetString("NoInternetConnection");
+                    }
+                    catch (TaskCanceledException ex)
+                    {
+                        LoggerService.LogError(ex, "Request timeout");
+                        return LocService.GetString("ServerTimedOut");
+                    }
 
                     if (response.IsSuccessStatusCode)
                     {
-                        string responseContent = await response.Content.ReadAsStringAsync(); 
-                        JObject origin = JObject.Parse(responseContent);
-
-                        foreach (var keyValuePair in origin)
+                        // Read string from response json
+                        var rootResult = await response.Content.ReadAsStringAsync();
+                        // Parse the result
+                        JObject jLicense = JObject.Parse(rootResult);
+                        lock (_syncLock)
                         {
-                            var convertedValue = ConvertType(keyValuePair.Value);
-
-                            switch (keyValuePair.Key)
-                            {
-                                case "LN":
-                                    Code = (string)convertedValue ?? "";
-                                    break;
-                                case "LC":
-                                    DaysLeft = Convert.ToInt32(convertedValue) >= 0 ? Convert.ToInt32(convertedValue) : 0;
-                                    break;
-                                case "DC":
-                                    DateCreated = (string)convertedValue ?? "";
-                                    break;
-                                case "DS":
-                                    DateExpired = (string)convertedValue ?? "";
-                                    break;
-                                case "MD":
-                                    MaxDevices = Convert.ToInt32(convertedValue);
-                                    break;
-                                case "DU":
-                                    DeviceIDs.Clear();
-                                    if (convertedValue == null)
-                                        break;                                
-                                    origin = JObject.Parse((string)convertedValue);
-                                    foreach (KeyValuePair<string, JToken?> keyValuePair2 in origin)
-                                    {
-                                        object? obj2;
-                                        object? obj = keyValuePair2.Value;
-                                        if (obj == null)
-                                            obj2 = null;
-                                        else
-                                            obj2 = ((JToken)obj).ToObject(typeof(string));
-                                        string id = (string)obj2 ?? "";
-                                        if (!DeviceIDs.Contains(id))
-                                            DeviceIDs.Add(id);
-                                    }
-                                    break;
-                                case "HtmlE":
-                                    return (string)convertedValue;
-                            }
+                            Type = jLicense?["license"]?.ToString() ?? "";
+                            Code = jLicense?["code"]?.ToString() ?? "";
+                            DateCreated = jLicense?["created"]?.ToString() ?? "";
+                            DateExpired = jLicense?["expired"]?.ToString() ?? "";
+                            DaysLeft = jLicense?["days_left"]?.ToObject<int>() ?? 0;
+                            MaxDevices = jLicense?["pc"]?.ToObject<int>() ?? 0;
+                            DeviceIDs = jLicense?["computers"]?.ToObject<List<string>>() ?? new List<string>();
                         }
-
+                        // Updated sync variable
                         IsDataSyncedWithServer = true;
-                        return text2;
+
+                        // Success
+                        return "";
                     }
+                    // License key not found
                     else
                     {
-                        string contentResult = LocService.GetString("ServerError");
-                        string text4 = string.Format("Uploading license information error status code-->" + response.StatusCode + "\n" + "Result status--> " + contentResult);
-                        LoggerService.LogError(text4);
-                        return "error";
+                        return LocService.GetString("LicenseKeyNotFoundOnServer");
                     }
                 }
             }
             catch (Exception ex)
             {
-                SPMUpgrader.UpgradeServicePointManager(this);
-                LoggerService.LogError(ex, "error license update");
-                return LocService.GetString("InternetError");
+                LoggerService.LogError(ex, "Error during subscription update data request");
+                return "Unknown error";
             }
+        }
+
+        private async Task<string> AddDeviceToServer()
+        {
+            try
+            {
+                // Get the hardware info
+                string ComputerId = SettingsUtility.UUIDDevice;
+
+                // Check ID not empty
+                if (string.IsNullOrEmpty(ComputerId))
+                {
+                    // No device ID
+                    return "Error getting UUID";
+                }
+
+                // Token of secret key of the server
+                var time = DateTime.Now.ToString("yyyyMMddHHmmss");
+                var str = time + "SERVER_SECRET_PLACEHOLDER" + Type;
+
+                // token = MD5(time + secret + license type)
+                var md5token = encryptionUtils.CalculateMD5(str);
+
+                // Build request param
+                var parameters = new FormUrlEncodedContent(new[]
+                {
+                    new KeyValuePair<string, string>("time", time),
+                    new KeyValuePair<string, string>("prg_id", "GALDEVEX Cleaner Windows"),
+                    new KeyValuePair<string, string>("prg_ver", SettingsUtility.Version()),
+                    new KeyValuePair<string, string>("comp_id", ComputerId),
+                    new KeyValuePair<string, string>("token", md5token),
+                    new KeyValuePair<string, string>("lic", Type)
+                });
+
+                // Send request
+                using (HttpClient client = new HttpClient() { Timeout = TimeSpan.FromSeconds(10) })
+                {
+                    var processRequest = new HttpRequestMessage(HttpMethod.Post, SettingsUtility.LicenseApiURL + "lic/add-computer")
+                    {
+                        Content = parameters
+                    };
+                    processRequest.Headers.Add("accept", "application/json");
+
+                    HttpResponseMessage response;
+                    try
+                    {
+                        response = await client.SendAsync(processRequest);
+                    }
+                    catch (TaskCanceledException ex) when (!NetworkInterface.GetIsNetworkAvailable())
+                    {
+                        // No interent connection
+                        LoggerService.LogError(ex, "No Internet connection");
+                        return LocService.GetString("NoInternetConnection");
+                    }
+                    catch (TaskCanceledException ex)
+                    {
+                        LoggerService.LogError(ex, "Request timeout");
+                        return LocService.GetString("ServerTimedOut");
+                    }
+
+
+                    // Make sure there is no error
+                    if (response.IsSuccessStatusCode)
+                    {
+                        // Read the response content
+                        var responseStr = await response.Content.ReadAsStringAsync();
+                        // Device added to server
+                        DeviceIDs.Add(SettingsUtility.UUIDDevice);
+                        // Valid
+                        return "";
+                    }
+                    else
+                    {
+                        string result = LocService.GetString("LicenseErrorAddingDeviceToServer");
+                        // Set the error status
+                        LoggerService.LogError($"Server returned {response.StatusCode}: {result}");
+                        return string.IsNullOrEmpty(result) ? "Unknown error from server" : result;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LoggerService.LogError(ex, "Error during subscription update data request");
+                return "Unknown error";
+            }
+        }
+
+        public bool ClearInfo()
+        {
+            Type = "";
+            Code = "";
+            DateCreated = "";
+            DateExpired = "";
+            DaysLeft = 0;
+            MaxDevices = 0;
+            DeviceIDs = new List<string>();
+
+            return true;
         }
 
         public void Remove()
         {
+            // Clear data
             ClearInfo();
+
+            // Success
             AuthManagment.Instance.SaveData();
         }
-
-        /// <summary>
-        /// this method added bc of the fact that if exeption then content string will be written in the type without [""]
-        /// </summary>
-        /// <param name="token"></param>
-        /// <returns></returns>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        object? ConvertType(JToken token)
-        {
-            try
-            {
-                if (token.Type == JTokenType.Integer)
-                    return (int)token;
-                return token.ToObject(typeof(string));
-            }
-            catch (Exception ex)
-            {
-                return token.ToString();
-            }
-        }
-
     }
 }

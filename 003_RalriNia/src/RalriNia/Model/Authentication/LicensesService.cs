@@ -169,6 +169,28 @@ public class SubscriptionChecker
     }
 
     /// <summary>
+    /// The same remaining time under the keys Hours, Minutes and Seconds, as the offer's countdown
+    /// reads it.
+    /// </summary>
+    public Dictionary<string, int> GetRemainingTime()
+    {
+        var parts = GetRemainingParts();
+        return new Dictionary<string, int>
+        {
+            { "Hours", (int)parts["trial_hrs"] },
+            { "Minutes", (int)parts["trial_min"] },
+            { "Seconds", (int)parts["trial_sec"] }
+        };
+    }
+
+    public bool IsOfferExpired => IsLimitReached;
+
+    /// <summary>
+    /// The signed-in account's e-mail, sent with the offer's payment.
+    /// </summary>
+    public string Email => AuthManagment.Instance.AuthWebSite.Email;
+
+    /// <summary>
     /// Начало триального периода
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -179,7 +201,7 @@ public class SubscriptionChecker
         {
             { "StrSearch", _userId }
         };
-        var (tariffs, errorMessage) = await AuthManagment.Instance.AuthWebSite.Subscription.IsTrialAvailableAsync(parameters);
+        var (tariffs, errorMessage) = await AuthManagment.Instance.AuthWebSite.Subscription.LoadTariffs(parameters);
         // Only the first tariff returned is kept. An empty or null list clears the active flag and
         // keeps the error text for display.
         if (tariffs != null && tariffs.Count > 0)

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using RalriNia.Controller.Extensions;
 using Shared.Extensions;
 using Shared.Services;
 using System;
@@ -47,10 +48,10 @@ namespace RalriNia.Model.Authentication
                         return LocService.GetString("AlreadyAdded");
                 }
 
-                if (tempPromocodes.Contains(temp.ToBase64()))
+                if (tempPromocodes.Contains(temp.ToBase64()) && HasActivationByDate())
                 {
                     Code = temp;
-                    AuthManagment.Instance.AuthWebSite.Subscription.UpdateSubscriptionInfo();
+                    await AuthManagment.Instance.AuthWebSite.Subscription.RefreshSubscription();
                     AuthManagment.Instance.KeyLicense.ClearInfo();
                     AuthManagment.Instance.SaveData();
                 }
@@ -71,6 +72,19 @@ namespace RalriNia.Model.Authentication
         public async Task<string> RunUpdate()
         {
             return await Task.FromResult("");
+        }
+
+        public Task<string> IsHasUpdates()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Only a code it holds, and only until its end date.
+        /// </summary>
+        public bool HasActivation()
+        {
+            return tempPromocodes.Contains(Code.ToBase64()) && HasActivationByDate();
         }
 
         public bool ClearInfo()
@@ -134,9 +148,9 @@ namespace RalriNia.Model.Authentication
                 return "";
             }
         }
-        public Task<(List<JTariff> action, string eventValue)> GetTariffs(Dictionary<string, string> prm)
+        public Task<(List<JTariff> Tariffs, string ErrorMessage)> GetTariffs(Dictionary<string, string> prm = null)
         {
-            return Task.FromResult((new List<JTariff>(), (string)null));
+            return Task.FromResult<(List<JTariff> Tariffs, string ErrorMessage)>((new List<JTariff>(), null));
         }
     }
 

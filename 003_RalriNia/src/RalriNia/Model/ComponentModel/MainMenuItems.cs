@@ -26,6 +26,9 @@ public class MenuIcon
     public string Name { get; set; }
     public int Width { get; set; }
     public int Height { get; set; }
+    // An image instead of the named icon (the Android app icons, an ImageSource); typed object so
+    // the class keeps no WPF type and still loads where WPF is missing.
+    public object Image { get; set; }
 }
 
 public class AnimationStruct

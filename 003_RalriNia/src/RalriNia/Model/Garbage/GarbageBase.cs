@@ -29,13 +29,21 @@ public class GarbageBase : INotifyPropertyChanged, IGroup
     public virtual long CountItems { get; } = 0; // Для директорий это количество вложенных элементов
 
 
+    /// <summary>
+    /// The sizes the result tree shows (formatted by ByteConverter).
+    /// </summary>
+    public long CommonSizeFormatted => TotalSize;
+    public long SizeFormatted => TotalSize;
+
     public void UpdateTotalSize()
     {
         OnPropertyChanged("TotalSize");
+        OnPropertyChanged(nameof(CommonSizeFormatted));
+        OnPropertyChanged(nameof(SizeFormatted));
     }
         
     /// <summary>
-    /// Also raises TotalSize, since the totals depend on check state; nothing is passed on to
+    /// Also raises the sizes, since the totals depend on check state; nothing is passed on to
     /// children or parents.
     /// </summary>
     public bool? IsChecked
@@ -45,7 +53,7 @@ public class GarbageBase : INotifyPropertyChanged, IGroup
         {
             _isChecked = value;
             OnPropertyChanged("IsChecked");
-            OnPropertyChanged("TotalSize");
+            UpdateTotalSize();
         }
     }      
         

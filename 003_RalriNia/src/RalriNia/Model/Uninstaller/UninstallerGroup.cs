@@ -12,7 +12,7 @@ public class UninstallerGroup : IGroup
     /// <summary>
     /// ObservableCollection lets bound lists follow each add and remove.
     /// </summary>
-    public ObservableCollection<InstalledAppEntity> installedAppEntries { get; set; } = new();
+    public ObservableCollection<InstalledAppEntity> InstalledAppEntries { get; set; } = new();
     public string Name { get; set; }
     public string TitleName { get; set; }
     public string Description { get; set; }

@@ -2,9 +2,12 @@ using RalriNia.Model.Authentication;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using RalriNia.View.DialogWindow;
+using Shared.Services;
 
 namespace RalriNia.View.Controls
 {
@@ -53,6 +56,33 @@ namespace RalriNia.View.Controls
         public TariffTilesControlRu()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The tariffs to show and the promo code line: the preloaded ones when given, else those the
+        /// billing server gives for the promo code; a code that brings tariffs shows as the special
+        /// offer.
+        /// </summary>
+        public async Task<(List<JTariff> Tariffs, string PromoCodeTitle)> ParseTariffs(IEnumerable<JTariff> preloaded, string promoCode)
+        {
+            if (preloaded != null)
+                return (preloaded.ToList(), LocService.GetString("sub_have_promo_code"));
+            IsLoading = true;
+            try
+            {
+                var prm = string.IsNullOrEmpty(promoCode) ? null : new Dictionary<string, string> { { "promocode", promoCode } };
+                var (tariffs, message) = await AuthManagment.Instance.AuthWebSite.Subscription.LoadTariffs(prm);
+                if (tariffs == null || tariffs.Count == 0)
+                {
+                    new WindowErrorShow(message ?? "", LocService.GetString("MsgFailedToUpdateTariffPlans")).ShowDialog();
+                    return (new List<JTariff>(), LocService.GetString("sub_have_promo_code"));
+                }
+                return (tariffs, string.IsNullOrEmpty(promoCode) ? LocService.GetString("sub_have_promo_code") : LocService.GetString("LblYourSpecialOffer"));
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
 
         private void UpdateView()

@@ -1,3 +1,4 @@
+using RalriNia.Controller.Utilities;
 using RalriNia.Model.Authentication;
 using RalriNia.View.Base;
 using Microsoft.Web.WebView2.Core;
@@ -35,7 +36,7 @@ namespace RalriNia.View.DialogWindow
 			{
 				try
 				{
-					new WindowsSystemHelper()._6n(this, 0);
+					new WindowsUtility().SetWinHeaderColor(this, 0);
 					SetVisibleLoading(true);
 
 					var userDataFolder = Path.Combine(SettingsUtility.PathToUserSettingsFolder, "WebPurchaseUserData");
@@ -85,15 +86,13 @@ namespace RalriNia.View.DialogWindow
 			}
 		}
 
-		private void CoreWebView2_HistoryChanged(object sender, object e)
+		private async void CoreWebView2_HistoryChanged(object sender, object e)
 		{
 			var url = webView.Source?.ToString();
 			if (!string.IsNullOrEmpty(url) && url.ToLower().Contains(successUrlKey))
 			{
-				if(activationType == ActivationType.RegistrationKey)
-					ParseKeyLicense();
-
-				Result = true;
+				// A key purchase succeeds only with the key read from the page.
+				Result = activationType != ActivationType.RegistrationKey || await ParseKeyLicense();
 
 				Close();
 			}

@@ -5,12 +5,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using RalriNia.Model;
+using RalriNia.Controller.Utilities;
 
 namespace RalriNia.View.DialogWindow
 {
     public partial class WindowProgramToClose : Window
     {
-        ProcessCloser windowsUtility;
+        WindowsUtility windowsUtility;
         List<GarbageApp> garbageApps;
         IJWindow parentWindow;
 
@@ -22,7 +23,7 @@ namespace RalriNia.View.DialogWindow
         {
             InitializeComponent();
 
-            this.windowsUtility = new ProcessCloser();
+            this.windowsUtility = new WindowsUtility();
 
             this.garbageApps = garbageApps;
             this.parentWindow = parentWindow;
@@ -88,7 +89,7 @@ namespace RalriNia.View.DialogWindow
 
             foreach(string processName in garbageApp.ProcessNames)
             {
-                if(!windowsUtility.TryToCloseProcess(processName)) allClosed = false;
+                if(!windowsUtility.KillProcess(processName)) allClosed = false;
             }
 
             // The app leaves the list even if some of its processes failed to close. The caller's

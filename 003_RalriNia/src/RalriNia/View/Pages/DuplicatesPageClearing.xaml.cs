@@ -3,11 +3,15 @@ using Shared.Model;
 using RalriNia.Model.ComponentModel;
 using Shared.Model.Files.Duplicates;
 using RalriNia.Model.Garbage;
+using RalriNia.Model;
+using RalriNia.Controller.Utilities;
+using Shared.Model.Enums;
 using Shared.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Controls;
@@ -67,15 +71,14 @@ namespace RalriNia.View.Pages
             {
                 return;
             }
-            // The freed size is the sum of the checked files' sizes, taken before deletion. It is
-            // not reduced if a deletion fails.
-            TotalSize = checkedFiles.Sum(x => x.Size);
+            // The result line shows the size of the checked files; the freed size is counted after
+            // deletion from the files that are gone.
             var resultClearingStruct = new ObservableCollection<ResultClearingStruct>();
             resultClearingStruct.Add(new ResultClearingStruct
             {
                 TitleName = _fileGroup.TitleName,
                 Icon = _fileGroup.Icon,
-                Size = TotalSize,
+                Size = checkedFiles.Sum(x => x.Size),
             });
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
@@ -91,18 +94,17 @@ namespace RalriNia.View.Pages
 
                 // GarbageResult receives the per-file progress step and the progress bar, so code
                 // outside this page may also advance the bar.
-                var gb = new GarbageResult(GaldeVexMode.Analyze) { countOnePercent = countOnePercent, progressBar = this.CustomProgressBar };
-                var se = new FileDeleter();
-                var garbageDirectoryService = new GarbageDirectoryService(gb)
-                {
-                    IsCheckingCanDelete = true
-                };
+                var gb = new GarbageResult(GaldeVexMode.Clearing) { countOnePercent = countOnePercent, progressBar = this.CustomProgressBar };
+                var se = new FileUtility();
+                var garbageDirectoryService = new GarbageDirectoryService(gb);
                 foreach (var item in checkedFiles)
                 {
                     //Задаем значение прогрессбару
 
                     // Если мы попали сюда, удаляем файл
-                    se._qQ(item.FullName, garbageDirectoryService);
+                    se.DeleteFile(item.FullName, garbageDirectoryService);
+                    // A copy already gone before the delete counts as deleted too.
+                    item.IsDeleted = !File.Exists(item.FullName);
                     // The progress bar belongs to the UI thread, so each step is marshalled
                     // through the dispatcher. Each deleted file adds 100 / count, so with 4 files
                     // the bar moves by 25 each time and ends near 100.
@@ -117,6 +119,7 @@ namespace RalriNia.View.Pages
                     }
                     obj = null;
                 }
+                TotalSize = checkedFiles.Where(x => x.IsDeleted).Sum(x => x.Size);
                 gb = null;
                 se = null;
                 garbageDirectoryService = null;

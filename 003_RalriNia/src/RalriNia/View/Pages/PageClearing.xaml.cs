@@ -15,6 +15,9 @@ using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using RalriNia.View.Pages.Garbage;
 using RalriNia.Model;
+using RalriNia.Controller.Services;
+using RalriNia.Controller.Utilities;
+using Shared.Model.Enums;
 
 namespace RalriNia.View.Pages
 {
@@ -150,22 +153,54 @@ namespace RalriNia.View.Pages
             });
         }
 
+        /// <summary>
+        /// Clears every checked app, one row per app, the bar moving by one share per item. The
+        /// total is the checked size before clearing.
+        /// </summary>
+        private async Task MainClear(List<GarbageGroup> garbageGroups)
+        {
+            try
+            {
+                var garbageApps = garbageGroups.Where(x => x.IsCheckedOrNull()).SelectMany(x => x.GarbageApp).Where(x => x.IsCheckedOrNull()).ToList();
+                var resultClearingStruct = garbageApps.Select(x => new ResultClearingStruct { TitleName = x.TitleName, Icon = x.Icon, Size = x.TotalSize }).ToList();
+                Application.Current.Dispatcher.Invoke(() => ItemsPanel.ItemsSource = resultClearingStruct);
+
+                TotalSize = garbageApps.Sum(x => x.TotalSize);
+                long count = garbageApps.Sum(x => x.CountIsCheckedOrNullItems);
+                var garbageResult = new GarbageResult(GaldeVexMode.Clearing)
+                {
+                    countOnePercent = count > 0 ? 100.0 / count : 0,
+                    progressBar = CustomProgressBar
+                };
+
+                for (int i = 0; i < garbageApps.Count; i++)
+                {
+                    await ClearApp(garbageApps[i], garbageResult);
+                    resultClearingStruct[i].IsDeleted = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                LoggerService.LogError(ex, "Clearing page");
+            }
+        }
+
         private async Task ClearApp(GarbageApp garbageApp, GarbageResult garbageResult)
         {
             // Список категорій які треба очистити
             foreach (var garbageCategory in garbageApp.GarbageCategories.Where(x => x.IsCheckedOrNull()))
             {
                 // Without a directory, an empty list is passed so that funcClearing and
-                // FileDeleter never receive null.
+                // FileUtility never receive null.
                 garbageResult.garbageItems = garbageCategory.GarbageDirectory?.Items ?? new List<GarbageFile>();
 
                 await garbageCategory.funcClearing.Invoke(garbageResult);
 
-                // FileDeleter runs only when the category's directory still contains checked or
+                // FileUtility runs only when the category's directory still contains checked or
                 // indeterminate items after funcClearing.
                 if (garbageCategory.GarbageDirectory?.CountIsCheckedOrNullItems > 0)
                 {
-                    new FileDeleter().GarbageClean(garbageResult.garbageItems, garbageResult, new GarbageDirectoryService(garbageResult, false));
+                    new FileUtility().GarbageClean(garbageResult.garbageItems, garbageResult, new GarbageDirectoryService(garbageResult, false));
                 }
             }
         }

@@ -26,6 +26,8 @@ using SortingComponent;
 using CybeDor.Model.Enums;
 using RalriNia.Model;
 using RalriNia.View.Themes;
+using RalriNia.Controller.Services;
+using Shared.Extensions;
 
 namespace RalriNia.View.Pages
 {
@@ -197,8 +199,8 @@ namespace RalriNia.View.Pages
         /// <summary>
         /// With a recommended group, the menu offers three presets in a popup and starts on
         /// "unselect all". Without one, only two presets exist and the toggle acts directly. In
-        /// that case the labels shift by one: the checkedRecomended item reads "select all" and the
-        /// selectedAll item reads "unselect all".
+        /// that case the labels shift by one: the Recommended item reads "select all" and the
+        /// AllIsChecked item reads "unselect all".
         /// </summary>
         private void SetMenuItemsChecked()
         {
@@ -210,7 +212,7 @@ namespace RalriNia.View.Pages
 
             MenuCheckItem itemRecomended = new MenuCheckItem()
             {
-                enumGarbageChecked = EnumMenuCheck.checkedRecomended,
+                enumGarbageChecked = EnumMenuCheck.Recommended,
                 Name = HasRecommendedGroup 
                 ? LocService.GetString("groupRecomendedDeletion") 
                 : LocService.GetString("selectedAll")
@@ -218,7 +220,7 @@ namespace RalriNia.View.Pages
 
             MenuCheckItem itemSelectedAll = new MenuCheckItem()
             {
-                enumGarbageChecked = EnumMenuCheck.selectedAll,
+                enumGarbageChecked = EnumMenuCheck.AllIsChecked,
                 Name = HasRecommendedGroup 
                 ? LocService.GetString("selectedAll") 
                 : LocService.GetString("UnselectedAll"),
@@ -226,7 +228,7 @@ namespace RalriNia.View.Pages
 
             MenuCheckItem itemUnSelectedAll = new MenuCheckItem()
             {
-                enumGarbageChecked = EnumMenuCheck.unselectedAll,
+                enumGarbageChecked = EnumMenuCheck.AllIsNotChecked,
                 Name = LocService.GetString("UnselectedAll"),
             };
 
@@ -352,7 +354,7 @@ namespace RalriNia.View.Pages
             // The "garbage type" group means sort by name, and the other group means sort by size.
             SortField sortField = (sortVM.SelectedGroup.Name.Equals(LocService.GetString("group_garbageType")))
                 ? SortField.Name
-                : SortField.Size;
+                : SortField.TotalSize;
 
             SortToggleButton.Content = LocService.GetString("sortFilter_Label")
                                     + " : " 
@@ -419,7 +421,7 @@ namespace RalriNia.View.Pages
             {
                 case SortField.Name:
                     return CompareStringPair(garbageBaseFirst.Name, garbageBaseSecond.Name, sortOrder);
-                case SortField.Size:
+                case SortField.TotalSize:
                     return CompareLongPair(garbageBaseFirst.TotalSize, garbageBaseSecond.TotalSize, sortOrder);
             }
             return 0;
@@ -438,7 +440,7 @@ namespace RalriNia.View.Pages
                 case SortField.Name:
                     garbageDirectory.Items.Sort((x, y) => CompareStringPair(x?.Name, y?.Name, sortOrder));
                     break;
-                case SortField.Size:
+                case SortField.TotalSize:
                     garbageDirectory.Items.Sort((x, y) => CompareLongPair(x?.Size, y?.Size, sortOrder));
                     break;
             }
@@ -694,6 +696,25 @@ namespace RalriNia.View.Pages
             treeNode.Header = grid;
 
             return treeNode;
+        }
+
+        /// <summary>
+        /// Hangs the category's files (folders with their contents) on the parent node, or on the
+        /// root when there is none.
+        /// </summary>
+        private void CreateFileNode(TreeViewItem parentItem, GarbageDirectory garbageDirectory)
+        {
+            foreach (var garbageFile in garbageDirectory?.Items ?? new List<GarbageFile>())
+            {
+                var item = CreateTreeViewItem(nameof(GarbageFile.Name), nameof(GarbageFile.Size), garbageFile, garbageFile is GarbageDirectory);
+                if (parentItem == null)
+                    treeViewTrash.Items.Add(item);
+                else
+                    parentItem.Items.Add(item);
+
+                if (garbageFile is GarbageDirectory directory)
+                    CreateFileNode(item, directory);
+            }
         }
 
         /// <summary>
@@ -1017,13 +1038,13 @@ namespace RalriNia.View.Pages
             {
                 switch (menuCheckItem.enumGarbageChecked)
                 {
-                    case EnumMenuCheck.checkedRecomended:
+                    case EnumMenuCheck.Recommended:
                         SetAllItemsChecked(treeView, HasRecommendedGroup ? false : true);
                         break;
-                    case EnumMenuCheck.selectedAll:
+                    case EnumMenuCheck.AllIsChecked:
                         SetAllItemsChecked(treeView, HasRecommendedGroup ? true : false);
                         break;
-                    case EnumMenuCheck.unselectedAll:
+                    case EnumMenuCheck.AllIsNotChecked:
                         SetAllItemsChecked(treeView, true);
                         garbageUtility.SetsDefaultRecommendedGroup(garbageGroups, IsSmartScan);
                         break;
@@ -1031,6 +1052,18 @@ namespace RalriNia.View.Pages
             }
         }
 
+
+        /// <summary>
+        /// Sets every node of the tree, and the groups above the top nodes.
+        /// </summary>
+        private void SetAllItemsChecked(TreeView treeView, bool value)
+        {
+            foreach (var garbageBase in treeView.Items.Cast<TreeViewItem>().Select(x => x.DataContext).OfType<GarbageBase>())
+            {
+                garbageUtility.SetIsChecked(garbageBase, value);
+                garbageUtility.ReviewParentStatus(garbageBase);
+            }
+        }
 
         /// <summary>
         /// Works out which preset the toggle shows from the tree. With a recommended group, all
@@ -1056,12 +1089,12 @@ namespace RalriNia.View.Pages
                     // the null DataContext.
                     if (resultIsChecked == true)
                     {
-                        Item = items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.selectedAll);
+                        Item = items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.AllIsChecked);
                         Item.IsSelected = true;
                     }
                     else if (resultIsChecked == false)
                     {
-                        Item = items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.checkedRecomended);
+                        Item = items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.Recommended);
                         Item.IsSelected = true;
                     }
 
@@ -1072,7 +1105,7 @@ namespace RalriNia.View.Pages
                         MenuCheckItem menuCheckItem = new MenuCheckItem()
                         {
                             Name = LocService.GetString("UnselectedAll"),
-                            enumGarbageChecked = EnumMenuCheck.partiallySelected,
+                            enumGarbageChecked = EnumMenuCheck.UserChoice,
                         };
 
                         AllCheckedToggleButton.DataContext = menuCheckItem;
@@ -1093,8 +1126,8 @@ namespace RalriNia.View.Pages
                     }
 
                     AllCheckedToggleButton.DataContext = boolValue 
-                        ? items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.checkedRecomended) 
-                        : items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.selectedAll);
+                        ? items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.Recommended) 
+                        : items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.AllIsChecked);
                 }
             }
         }
@@ -1150,7 +1183,7 @@ namespace RalriNia.View.Pages
             // Создаем окно с вопросом
             WindowQuestionLeftRight windowQuestionLeftRight = new WindowQuestionLeftRight(Window.GetWindow(this) as MainWindow,
                 LocService.GetString("msgTxtConfirmCleaningBox"),
-                EnumBtnPriority.BtnLeft,
+                EnumBtnPriority.Left,
                 LocService.GetString("YesTxt"),
                 LocService.GetString("NoTxt"));
 
@@ -1160,8 +1193,9 @@ namespace RalriNia.View.Pages
             (Window.GetWindow(this) as MainWindow).OverlayRectangle.Visibility = Visibility.Collapsed;
 
 
-            // Проверяем ответ пользователя
-            if (windowQuestionLeftRight.Answer == true)
+            // Проверяем ответ пользователя: "Yes" is the left button (also the answer when the
+            // dialog is closed without a press).
+            if (windowQuestionLeftRight.Answer == EnumBtnPriority.Left)
             {
                 // PageClearing receives the same, already sorted and checked, groups.
                 NavigationService?.Navigate(new PageClearing(garbageGroups, IsSmartScan));
@@ -1178,7 +1212,7 @@ namespace RalriNia.View.Pages
             MainWindow mainWindow = Window.GetWindow(this) as MainWindow;
             WindowQuestionLeftRight windowQuestionLeftRight = new WindowQuestionLeftRight(mainWindow,
                 LocService.GetString("msgTxtRescanningDisclaimer"),
-                EnumBtnPriority.BtnLeft,
+                EnumBtnPriority.Left,
                 LocService.GetString("CancelTxt"),
                 LocService.GetString("RescanTxt")
                 );
@@ -1190,7 +1224,7 @@ namespace RalriNia.View.Pages
                 mainWindow.OverlayRectangle.Visibility = Visibility.Collapsed;
             }
 
-            if (!btnStartClearing.IsEnabled || windowQuestionLeftRight.Answer == false)
+            if (!btnStartClearing.IsEnabled || windowQuestionLeftRight.Answer == EnumBtnPriority.Rigth)
             {
                 // The results are cleared before navigating, so returning to this page instance
                 // would show emptied groups.

@@ -17,6 +17,9 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Navigation;
 using RalriNia.Model;
+using RalriNia.Controller.Services;
+using Shared.Extensions;
+using CybeDor.Model.Enums;
 
 namespace RalriNia.View.Pages
 { 
@@ -72,7 +75,7 @@ namespace RalriNia.View.Pages
                 var ContinueBtnText = LocService.GetString("btnContine");
                 var BtnBackText = LocService.GetString("btnBack");
                 var Description = LocService.GetString("WindowQuestionLeftRight_GoToClear");
-                var winLeftTopQuestion_ = new WindowQuestionLeftRight(jWindow, Description, EnumBtnPriority.right, BtnBackText, ContinueBtnText);
+                var winLeftTopQuestion_ = new WindowQuestionLeftRight(jWindow, Description, EnumBtnPriority.Rigth, BtnBackText, ContinueBtnText);
                 // The overlay is shown before the modal dialog and hidden after it returns, since
                 // ShowDialog blocks until the dialog closes.
                 jWindow.OverlayRectangle.Visibility = Visibility.Visible;
@@ -89,7 +92,7 @@ namespace RalriNia.View.Pages
                 // The confirmation is skipped once the details page has loaded, so in that case
                 // its Answer is never read and navigation goes straight to clearing.
                 if (pageResultDetails.PageIsLoaded ||
-                    winLeftTopQuestion_.Answer == EnumBtnAnswer.yes)
+                    winLeftTopQuestion_.Answer == EnumBtnPriority.Rigth)
                 {
                     if (NavigationService != null)
                     {
@@ -105,7 +108,7 @@ namespace RalriNia.View.Pages
             var ContinueBtnText = LocService.GetString("btnBackToStart");
             var BtnBackText = LocService.GetString("btnCancel");
             var Description = LocService.GetString("WindowQuestionLeftRight_BackToStart");
-            var winLeftTopQuestion_ = new WindowQuestionLeftRight (jWindow, Description , EnumBtnPriority.right, BtnBackText, ContinueBtnText);
+            var winLeftTopQuestion_ = new WindowQuestionLeftRight (jWindow, Description , EnumBtnPriority.Rigth, BtnBackText, ContinueBtnText);
 
             // The Clear button state stands in for "something is selected"; with nothing selected
             // there is nothing to lose, so no confirmation is asked.
@@ -118,7 +121,7 @@ namespace RalriNia.View.Pages
 
             // BackToStart on the scan groups runs only after the user agrees or when nothing is
             // selected.
-            if (btnClear.IsEnabled == false || winLeftTopQuestion_.Answer == EnumBtnAnswer.yes)
+            if (btnClear.IsEnabled == false || winLeftTopQuestion_.Answer == EnumBtnPriority.Rigth)
             {
                 var BrActivation = new GarbageCleanupService();
                 BrActivation.BackToStart(garbageGroups);

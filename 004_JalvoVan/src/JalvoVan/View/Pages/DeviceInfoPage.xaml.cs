@@ -5,20 +5,23 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
-using JalvoVan.View.Pages.Garbage;
+using RalveRio.View.Pages.Garbage;
+using RalveRio.Controller.Cleaners;
+using RalveRio.Controller.Cleaners.Base;
+using RalriNia.Model.ComponentModel;
 
 namespace JalvoVan.View.Pages
 {
     public partial class DeviceInfoPage : Page, IDisposable
     {
-        private readonly DeviceViewModel jDevice;
+        private readonly JDevice jDevice;
         private readonly System.Timers.Timer _timer;
         private Task _currentScreenshotTask;
         private Task _currentStorageDeviceInfoTask;
         private bool _disposed;
         private readonly SemaphoreSlim _imageLoadSemaphore = new SemaphoreSlim(1, 1);
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public DeviceInfoPage(DeviceViewModel device)
+        public DeviceInfoPage(JDevice device)
         {
             // Both tasks start out completed so the first IsCompleted check lets the first refresh
             // run.
@@ -27,11 +30,11 @@ namespace JalvoVan.View.Pages
             InitializeComponent();
             jDevice = device;
             DataContext = device;
-            btnSmartScan.DataContext = new RalriNia_UI_Core.Model.ComponentModel.JMenuItem()
+            btnSmartScan.DataContext = new MainMenuItem()
             {
                 Name = "SMARTSCAN",
                 TitleName = Shared.Services.LocService.GetString("EmptyReposition.Title"),
-                Icon = new RalriNia_UI_Core.Model.ComponentModel.MenuIcon
+                Icon = new MenuIcon
                 {
                     Name = "Title_Bottom_Logo",
                     Width = 84,
@@ -41,11 +44,11 @@ namespace JalvoVan.View.Pages
 
 
             // The scan handler reads the Name value here to choose which cleaner to start.
-            btnAppsCacheClear.DataContext = new RalriNia_UI_Core.Model.ComponentModel.JMenuItem()
+            btnAppsCacheClear.DataContext = new MainMenuItem()
             {
                 Name = "APPSCACHE",
                 TitleName = Shared.Services.LocService.GetString("AppsCacheCleaningPage.Title"),
-                Icon = new RalriNia_UI_Core.Model.ComponentModel.MenuIcon
+                Icon = new MenuIcon
                 {
                     Name = "Title_ToPc_Logo",
                     Width = 66,
@@ -107,7 +110,7 @@ namespace JalvoVan.View.Pages
             {
                 try
                 {
-                    _currentScreenshotTask = jDevice.ConnectCallback(jDevice);
+                    _currentScreenshotTask = jDevice.ScreenshotTask(jDevice);
 
                     await _currentScreenshotTask;
                 }
@@ -122,7 +125,7 @@ namespace JalvoVan.View.Pages
                 {
                     // This step starts only after the screenshot step above has finished or
                     // failed, so the two never run at the same time within one call.
-                    _currentStorageDeviceInfoTask = jDevice.DisconnectCallback(jDevice);
+                    _currentStorageDeviceInfoTask = jDevice.GetStorageInfoTask(jDevice);
                     await _currentStorageDeviceInfoTask;
                 }
                 catch (Exception ex)
@@ -155,20 +158,20 @@ namespace JalvoVan.View.Pages
             try
             {
                 if (sender is Button button &&
-                       button.DataContext is RalriNia_UI_Core.Model.ComponentModel.JMenuItem jMenuItem)
+                       button.DataContext is MainMenuItem jMenuItem)
                 {
 
-                    ShellCommandBase gcService = null;
+                    BaseCleaner gcService = null;
 
                     // These names must match the Name values set on the two buttons in the
                     // constructor.
                     switch (jMenuItem.Name)
                     {
                         case "SMARTSCAN":
-                            gcService = new AppCleanupScanner(jDevice);
+                            gcService = new SmartCleaner(jDevice);
                             break;
                         case "APPSCACHE":
-                            gcService = new AppCleaner(jDevice);
+                            gcService = new AppCacheCleaner(jDevice);
 
                             break;
 

@@ -2,7 +2,8 @@ using AdvancedSharpAdbClient.DeviceCommands;
 using AdvancedSharpAdbClient.Exceptions;
 using AdvancedSharpAdbClient.Receivers;
 using RalveRio.Model.Garbage;
-using RalriNia_UI_Core.Model.ComponentModel;
+using RalriNia.Model.ComponentModel;
+using Shared.Model.Garbage;
 using Shared.Services;
 using System;
 using System.Collections.Generic;
@@ -50,6 +51,10 @@ namespace RalveRio.Controller.Cleaners.Base
             return "'" + (value ?? string.Empty).Replace("'", "'\\''") + "'";
         }
 
+        // Through su on a rooted phone; where su is missing or refused, as the adb shell user
+        // (as 004's version of the cleaners ran every command).
+        private static string AsRoot(string command) => $"su -c {ShellQuote(command)} 2>/dev/null || {command}";
+
         protected async Task<string> GetPermissionsAsync(string path, CancellationToken cancellationToken)
         {
             try
@@ -58,7 +63,7 @@ namespace RalveRio.Controller.Cleaners.Base
                 // Quoted twice: the inner quoting keeps the path one word for the shell that su
                 // starts, and the outer quoting passes that whole command to su -c as a single
                 // argument.
-                string command = $"su -c {ShellQuote("ls -ld " + ShellQuote(path))}";
+                string command = AsRoot("ls -ld " + ShellQuote(path));
                 await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, command, receiver, cancellationToken);
 
                 cancellationToken.ThrowIfCancellationRequested();
@@ -227,9 +232,9 @@ namespace RalveRio.Controller.Cleaners.Base
         {
             try
             {
-                // Используем ls -l для получения полной информации
+                // Используем ls -ld для получения полной информации
                 var receiver = new ConsoleOutputReceiver();
-                string command = $"su -c {ShellQuote("ls -l " + ShellQuote(path))}";
+                string command = AsRoot("ls -ld " + ShellQuote(path));
 
                 await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, command, receiver, cancellationToken);
 
@@ -251,8 +256,6 @@ namespace RalveRio.Controller.Cleaners.Base
         {
             string[] parts = lsOutput.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
-            // parts[8] is read below, so lines with fewer than nine fields also end in null
-            // through the catch.
             if (parts.Length < 5)
                 return null;
 
@@ -264,13 +267,13 @@ namespace RalveRio.Controller.Cleaners.Base
 
                 return new GarbageFile
                 {
-                    TitleName = Path.GetFileName(parts[8]),
+                    TitleName = Path.GetFileName(path),
                     Path = path,
                     TotalSize = size,
                     IsDirectory = isDirectory,
                     Permissions = permissions,
                     IsChecked = isChecked,
-                    Icon = new MenuIcon { Name = GarbageFile.DocPath, Width = 18, Height = 24 }
+                    Icon = new MenuIcon { Name = "GarbageFile", Width = 18, Height = 24 }
                 };
             }
             catch { return null; }
@@ -288,7 +291,7 @@ namespace RalveRio.Controller.Cleaners.Base
                 if (garbageFile.IsDirectory)
                 {
                     var receiver = new ConsoleOutputReceiver();
-                    string command = $"su -c {ShellQuote("rm -rf " + ShellQuote(garbageFile.Path) + " 2>/dev/null && echo success")}";
+                    string command = AsRoot("rm -rf " + ShellQuote(garbageFile.Path));
 
                     // The reply is not read, so true means the command ran without an exception,
                     // not that the item is gone.
@@ -307,7 +310,7 @@ namespace RalveRio.Controller.Cleaners.Base
                 else
                 {
                     var receiver = new ConsoleOutputReceiver();
-                    string command = $"su -c {ShellQuote("rm -f " + ShellQuote(garbageFile.Path) + " 2>/dev/null && echo success")}";
+                    string command = AsRoot("rm -f " + ShellQuote(garbageFile.Path));
 
                     await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, command, receiver, cancellationToken);
 

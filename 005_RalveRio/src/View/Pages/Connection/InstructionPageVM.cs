@@ -1,4 +1,4 @@
-using Shared.Utilities;
+using RalriNia.Controller.Utilities;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;

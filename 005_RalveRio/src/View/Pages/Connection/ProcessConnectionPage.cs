@@ -1,8 +1,7 @@
-using AndroidLib.Controller.Cleaners.Light;
 using RalveRio.Controller.Cleaners.Base;
 using RalveRio.Model.Garbage;
 using RalveRio.Services;
-using RalriNia_UI_Core;
+using JalvoVan.View.Pages;
 using Shared.Services;
 using System;
 using System.Threading.Tasks;

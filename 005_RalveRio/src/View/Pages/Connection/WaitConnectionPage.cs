@@ -1,10 +1,6 @@
-using AndroidLib.Controller.Pages;
-using AndroidLib.Controller.Services;
-using RalveRio.Bootstrap.Initializations.CommandLine;
 using RalveRio.Controller.Cleaners.Base;
 using RalveRio.Properties.Language;
 using RalveRio.Services;
-using RalriNia_UI_Core;
 using Shared.Services;
 using System;
 using System.Collections.Generic;
@@ -60,11 +56,12 @@ namespace RalveRio.View.Pages.Connection
         }
         private void NavigateToPage()
         {
-            // The path is built from Loc and the page number; for example, page 3 loads
-            // ...\InstructionGuide\Page_3.png. UriKind.Absolute requires Loc to be an absolute
-            // path.
-            string imageUri = $@"{_instructionPageVm.Loc}\Resources\Images\InstructionGuide\Page_{_instructionPageVm.CurrentPage}.png";
-            imgInstruction.Source = new BitmapImage(new Uri(imageUri, UriKind.Absolute));
+            // A relative pack URI built from Loc and the page number; for example, page 3 loads
+            // /us/Resources/Images/InstructionGuide/Page_3.png. The images don't ship with the
+            // program, so a missing one leaves the image empty.
+            string imageUri = $"/{_instructionPageVm.Loc}/Resources/Images/InstructionGuide/Page_{_instructionPageVm.CurrentPage}.png";
+            try { imgInstruction.Source = new BitmapImage(new Uri(imageUri, UriKind.Relative)); }
+            catch (Exception ex) { imgInstruction.Source = null; LoggerService.LogError(ex, imageUri); }
             _instructionPageVm.ManualHeader = _pageTexts[_instructionPageVm.CurrentPage].Header;
             // Steps is cleared and refilled so the list shows only the current page's lines.
             _instructionPageVm.Steps.Clear();

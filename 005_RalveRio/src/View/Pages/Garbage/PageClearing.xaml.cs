@@ -1,8 +1,6 @@
 using AdvancedSharpAdbClient.Models;
 using AdvancedSharpAdbClient;
 using RalveRio.Controller.Cleaners.Base;
-using RalveRio.Controller.Extensions;
-using RalveRio.Controller.Manager;
 using RalveRio.Controller.Utilities;
 using RalveRio.Model.Garbage;
 using System;
@@ -12,7 +10,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Shared.Services;
-using RalriNia_UI_Core;
+using Shared.Model.Garbage;
+using ResultClearingStruct = RalriNia.View.Pages.PageClearing.ResultClearingStruct;
 using System.Collections.ObjectModel;
 
 namespace RalveRio.View.Pages.Garbage
@@ -116,7 +115,7 @@ namespace RalveRio.View.Pages.Garbage
                     {
                         double countOnePercent = 100.0 / count;
 
-                        GarbageResult garbageResult = new GarbageResult(GaldeVexMode.POWER_SAVING)
+                        GarbageResult garbageResult = new GarbageResult(GaldeVexMode.Clearing)
                         {
                             countOnePercent = countOnePercent,
                             progressBar = CustomProgressBar

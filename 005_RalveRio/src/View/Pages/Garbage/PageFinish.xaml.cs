@@ -1,8 +1,8 @@
 using RalveRio.Controller.Cleaners.Base;
 using RalveRio.Controller.Utilities;
 using RalveRio.Model.Garbage;
-using RalriNia_UI_Core.View;
-using Shared.Utilities;
+using JalvoVan.View.Pages;
+using Shared.Extensions;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -40,8 +40,8 @@ namespace RalveRio.View.Pages.Garbage
 
         private void btnBackToStart_Click(object sender, RoutedEventArgs e)
         {
-            // The host window must be an AndroidWindow, or this cast throws.
-            AndroidWindow window = (AndroidWindow)Window.GetWindow(this);
+            // The host window must be a MainWindow2, or this cast throws.
+            MainWindow2 window = (MainWindow2)Window.GetWindow(this);
 
             if (NavigationService != null)
             {
@@ -49,7 +49,7 @@ namespace RalveRio.View.Pages.Garbage
                 new GarbageUtility().ForceGarbageClear(garbageGroup);
 
                 NavigationService.Navigate(new DeviceInfoPage(cleaner.jDevice));
-                window.MainMenuSetEnableValue(true);
+                window.SetLoadingState(true);
             }
         }
     }

@@ -1,9 +1,7 @@
 using LottieSharp.WPF;
 using RalveRio.Controller.Cleaners.Base;
-using RalveRio.Controller.Cleaners.Base.BaseServices;
 using RalveRio.Model.Garbage;
 using RalveRio.Services;
-using RalriNia_UI_Core;
 using System;
 using System.Threading;
 using System.Windows;

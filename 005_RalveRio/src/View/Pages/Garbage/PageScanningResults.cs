@@ -1,14 +1,16 @@
 using LottieSharp.WPF;
 using RalveRio.Controller.Cleaners.Base;
 using RalveRio.Model.Garbage;
-using RalriNia_UI_Core.DialogWindow;
+using RalriNia.View.DialogWindow;
+using CybeDor.Model.Enums;
+using JalvoVan.View.Pages;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using RalveRio.Properties.Language;
 using Shared.Model.Enums;
 using Shared.Services;
-using Shared.Utilities;
+using Shared.Extensions;
 using System;
 using RalveRio.Services;
 
@@ -61,24 +63,23 @@ namespace RalveRio.View.Pages.Garbage
         }
         private void btnClear_Click(object sender, RoutedEventArgs e)
         {
-            // The cast requires the page to be hosted in an AndroidWindow, whose MainOverlay dims
-            // the window while the dialog is open.
-            AndroidWindow mainWindow = (AndroidWindow)Window.GetWindow(this);
+            // The cast requires the page to be hosted in a MainWindow2, whose LoadingOverlay dims
+            // the device list while the dialog is open.
+            MainWindow2 mainWindow = (MainWindow2)Window.GetWindow(this);
             string titleButtonNo = LocService.GetString(LANG.YES);
             string titleButtonYes = LocService.GetString(LANG.NO);
             WindowQuestionLeftRight windowCleaarResultDetails =
-                new WindowQuestionLeftRight(LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Right, titleButtonYes, titleButtonNo);
-            windowCleaarResultDetails.Owner = mainWindow;
-            windowCleaarResultDetails.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                new WindowQuestionLeftRight(mainWindow, LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Rigth, titleButtonYes, titleButtonNo);
             // ShowDialog blocks until the dialog closes, so the overlay is collapsed only after
             // the user answers.
-            mainWindow.MainOverlay.Visibility = Visibility.Visible;
+            mainWindow.LoadingOverlay.Visibility = Visibility.Visible;
             if (!IsPageResultDetailsLoaded)
                 windowCleaarResultDetails.ShowDialog();
 
-            mainWindow.MainOverlay.Visibility = Visibility.Collapsed;
-            // Answer is read only when the dialog was shown; a Right answer confirms the cleanup.
-            if (IsPageResultDetailsLoaded || windowCleaarResultDetails.Answer == EnumBtnPriority.Right)
+            mainWindow.LoadingOverlay.Visibility = Visibility.Collapsed;
+            // Answer is read only when the dialog was shown; the right button (YES) confirms the
+            // cleanup. Closing the dialog without a press leaves Answer at Left.
+            if (IsPageResultDetailsLoaded || windowCleaarResultDetails.Answer == EnumBtnPriority.Rigth)
             {
                 var navigationService = NavigationService;
                 navigationService?.Navigate(new PageClearing(garbageGroup, cleaner));
@@ -86,22 +87,21 @@ namespace RalveRio.View.Pages.Garbage
         }
         private void btnBackToStart_Click(object sender, RoutedEventArgs e)
         {
-            AndroidWindow mainWindow = (AndroidWindow)Window.GetWindow(this);
+            MainWindow2 mainWindow = (MainWindow2)Window.GetWindow(this);
             string titleButtonNo = LocService.GetString(LANG.PSR_ExitWithoutSavingDetails);
             string titleButtonYes = LocService.GetString(LANG.PSR_SaveResultDetails);
             WindowQuestionLeftRight windowCleaarResultDetails =
-                new WindowQuestionLeftRight(LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Right, titleButtonYes, titleButtonNo);
-            windowCleaarResultDetails.Owner = mainWindow;
+                new WindowQuestionLeftRight(mainWindow, LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Rigth, titleButtonYes, titleButtonNo);
             // With nothing to clean there is nothing to save, so the page returns without asking.
             if (btnClear.IsEnabled)
             {
-                windowCleaarResultDetails.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                mainWindow.MainOverlay.Visibility = Visibility.Visible;
+                mainWindow.LoadingOverlay.Visibility = Visibility.Visible;
                 windowCleaarResultDetails.ShowDialog();
-                mainWindow.MainOverlay.Visibility = Visibility.Collapsed;
+                mainWindow.LoadingOverlay.Visibility = Visibility.Collapsed;
             }
-            // Only a Left answer leaves; any other answer keeps the results page open.
-            if (!btnClear.IsEnabled || windowCleaarResultDetails.Answer == EnumBtnPriority.Left)
+            // Only the right button (exit without saving) leaves; the left one (save the result
+            // details), or closing the dialog, keeps the results page open.
+            if (!btnClear.IsEnabled || windowCleaarResultDetails.Answer == EnumBtnPriority.Rigth)
             {
                 // Drops this page's reference to the scan results and forces a full collection
                 // with finalizers before returning to the device page.
@@ -113,7 +113,7 @@ namespace RalveRio.View.Pages.Garbage
                 {
                     navigationService.Navigate(new DeviceInfoPage(cleaner.jDevice));
                     // The main menu is re-enabled only when navigation actually happens.
-                    mainWindow.MainMenuSetEnableValue(true);
+                    mainWindow.SetLoadingState(true);
                 }
             }
         }

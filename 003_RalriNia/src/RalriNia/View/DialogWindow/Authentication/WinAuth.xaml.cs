@@ -17,6 +17,13 @@ namespace RalriNia.View.DialogWindow.Authentication
     {
         private string _scene;
 
+        /// <summary>
+        /// Opened from the purchase window, which names no scene of its own.
+        /// </summary>
+        public WinAuth() : this("purchase")
+        {
+        }
+
         public WinAuth(string scene)
         {
             InitializeComponent();

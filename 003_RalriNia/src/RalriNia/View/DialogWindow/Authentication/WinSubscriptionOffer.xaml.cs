@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using RalriNia.Model.Authentication;
 using RalriNia.View.Base;
-using Shared.Model.Enums;
+using CybeDor.Model.Enums;
 using Shared.Services;
 
 namespace RalriNia.View.DialogWindow.Authentication;
@@ -52,20 +52,20 @@ public partial class WinSubscriptionOffer : Window, IJWindow
 
         OptionsControl.ItemsSource = Options;
 
-        tbYouDiscount.Text = LocService.GetString("Txt_SubscriptionOffer_YouGet_Percent", Offer.DiscountPercentTitle);
-        tbOfferDesc.Text = LocService.GetString("Txt_SubscriptionOffer_AllForOnly_Percent", Offer.DiscountPercentTitle);
+        tbYouDiscount.Text = string.Format(LocService.GetString("Txt_SubscriptionOffer_YouGet_Percent"), Offer.DiscountPercentTitle);
+        tbOfferDesc.Text = string.Format(LocService.GetString("Txt_SubscriptionOffer_AllForOnly_Percent"), Offer.DiscountPercentTitle);
 
         // btnBuy_Click only proceeds when the button's DataContext is a JTariff, which it inherits
         // from this Border.
         OfferInfoComponent.DataContext = Offer;
 
-        tbSubscriptionPrice.Text = LocService.GetString("Txt_SubscriptionOffer_PriceOld_Period",
+        tbSubscriptionPrice.Text = string.Format(LocService.GetString("Txt_SubscriptionOffer_PriceOld_Period"),
             Offer.PriceOldTitle, Offer.PeriodValueFormattedTitle);
 
         // Subscription is reached through the AuthManagment singleton and outlives this window.
         // The window never unsubscribes on close, so the handler stays attached after the dialog
         // is gone.
-        AuthManagment.Instance.AuthWebSite.Subscription.TaskStatusChanged +=
+        AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged +=
             OnTaskStatusChanged;
 
         Loaded += WinSubscriptionOffer_Loaded;
@@ -145,20 +145,21 @@ public partial class WinSubscriptionOffer : Window, IJWindow
         {
             var btnCancel = LocService.GetString("Txt_SubscriptionOffer_ColseTheWindow");
             var btnYes = LocService.GetString("Txt_SubscriptionOffer_Continue");
-            string desc = LocService.GetString("Txt_SubscriptionOffer_LimitedTimeOfferDiscountEnds",
+            string desc = string.Format(LocService.GetString("Txt_SubscriptionOffer_LimitedTimeOfferDiscountEnds"),
                 Offer.DiscountPercentTitle);
 
             var winQuestion = new WindowQuestionLeftRight(this,
                 desc,
-                EnumBtnPriority.LeftIsPriority, btnCancel, btnYes);
+                EnumBtnPriority.Left, btnCancel, btnYes);
 
             // The overlay dims this window only while the question dialog is open.
             MainOverlay.Visibility = Visibility.Visible;
             winQuestion.ShowDialog();
             MainOverlay.Visibility = Visibility.Collapsed;
 
-            // Only an explicit Yes closes the window. Any other answer leaves the offer open.
-            if (winQuestion.Answer == EnumBtnAnswer.Yes)
+            // The left button closes the window (so does closing the question); the right one,
+            // "continue", leaves the offer open.
+            if (winQuestion.Answer == EnumBtnPriority.Left)
             {
                 DialogResult = true;
             }
@@ -215,7 +216,7 @@ public partial class WinSubscriptionOffer : Window, IJWindow
                         { "email", AuthManagment.Instance.SubscriptionOffer.Email },
                     };
 
-                    var (payment, url) = await AuthManagment.Instance.AuthWebSite.Subscription.Start_Payment(
+                    var (payment, url) = await AuthManagment.Instance.AuthWebSite.Subscription.StartPayment(
                         query);
                     if (string.IsNullOrEmpty(url) && payment != null && string.IsNullOrEmpty(payment.formUrl) == false)
                     {
@@ -245,12 +246,12 @@ public partial class WinSubscriptionOffer : Window, IJWindow
                 // Unhooked during activation so that this call's own status events do not raise
                 // the active-product or offerings dialogs. The handler is re-attached only if
                 // activation does not throw.
-                AuthManagment.Instance.AuthWebSite.Subscription.TaskStatusChanged -=
+                AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged -=
                     OnTaskStatusChanged;
 
                 var result = await AuthManagment.Instance.AuthWebSite.Subscription.Activate_ProductFromSite();
 
-                AuthManagment.Instance.AuthWebSite.Subscription.TaskStatusChanged +=
+                AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged +=
                     OnTaskStatusChanged;
 
                 // Always false from the single shown caller, so the status dialogs here are not
@@ -301,12 +302,12 @@ public partial class WinSubscriptionOffer : Window, IJWindow
                 // failing the payment leaves the offer open.
                 if (browser.Result == true)
                 {
-                    AuthManagment.Instance.AuthWebSite.Subscription.TaskStatusChanged -=
+                    AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged -=
                         OnTaskStatusChanged;
 
                     var result = await AuthManagment.Instance.AuthWebSite.Subscription.Activate_ProductFromSite();
 
-                    AuthManagment.Instance.AuthWebSite.Subscription.TaskStatusChanged +=
+                    AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged +=
                         OnTaskStatusChanged;
 
                     if (string.IsNullOrEmpty(result))

@@ -4,7 +4,7 @@ using RalriNia.View.Pages.Setting;
 using RalriNia.Model.ComponentModel;
 using Shared.Model.Settings;
 using Shared.Services;
-using Shared.Utilities;
+using RalriNia.Controller.Utilities;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using Shared.Services;
+using RalriNia.Controller.Utilities;
 using RalriNia.Model.Authentication;
 using RalriNia.Properties;
 using RalriNia.View.Base;
@@ -46,7 +47,7 @@ namespace RalriNia.View.DialogWindow.JSettings
         {
             // Runs on Loaded so the window handle and visual tree exist before the helper uses the
             // window.
-            new WindowsSystemHelper().WinLicenseEnter(this, LicenseState.LicenseChanged);
+            new WindowsUtility().SetWinHeaderColor(this, 2368548);
         }
 
         private void WinLicenseEnter_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -99,6 +100,11 @@ namespace RalriNia.View.DialogWindow.JSettings
                 OverlayWithProgressRingBar.Visibility = Visibility.Hidden;
             }
         }
+        private bool CheckingParameters()
+        {
+            return !string.IsNullOrWhiteSpace(tbLicenseType.GetText()) && !string.IsNullOrWhiteSpace(tbLicenseCode.GetText());
+        }
+
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             Close();
@@ -109,5 +115,21 @@ namespace RalriNia.View.DialogWindow.JSettings
         {
             MainOverlay.Visibility = value;
         }
+    }
+}
+
+namespace AppData.View.DialogWindow.JSettings
+{
+    /// <summary>
+    /// The texts of the licence key window.
+    /// </summary>
+    public static class WinLicenseEnter
+    {
+        public static string Title => LocService.GetString("WinLicenseEnter_Title");
+        public static string ErrorNoHaveAllData => LocService.GetString("WinLicenseEnter_ErrorNoHaveAllData");
+        public static string ErrorNoHaveAllData_desc => LocService.GetString("WinLicenseEnter_ErrorNoHaveAllData_desc");
+        public static string LicenseEntered => LocService.GetString("WinLicenseEnter_LicenseEntered");
+        public static string LicenseEnterError => LocService.GetString("WinLicenseEnter_LicenseEnterError");
+        public static string LicenseEnterError_Error => LocService.GetString("WinLicenseEnter_LicenseEnterError_Error");
     }
 }

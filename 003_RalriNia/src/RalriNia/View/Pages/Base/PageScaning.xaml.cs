@@ -8,8 +8,11 @@ using Shared.Model.Files;
 using Shared.Model.Files.Duplicates;
 using RalriNia.Model.Uninstaller;
 using Shared.Services;
+using Shared.Extensions;
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -149,31 +152,40 @@ namespace RalriNia.View.Pages.Base
                 _fileCancellationTokenSource = new CancellationTokenSource();
 
                 var fileSearcher = new DuplicateScanController();
+                int fileCount = 0;
 
-                fileSearcher.OnFileFound += (fileCount) =>
+                // Each group of identical files goes into fileGroup.Duplicates on the UI thread,
+                // since the result pages bind to it.
+                fileSearcher.DuplicatesFound += (folder, files) =>
                 {
+                    Application.Current.Dispatcher.Invoke(() => fileGroup.AddDuplicates(folder, files));
+                    fileCount += files.Count();
                     UpdateGroupName($"{EngStringResource.RemovingSearchObjects.FirstWordUpperInLocale()}: {fileCount}");
                 };
 
-                fileSearcher.OnPathScanning += (path) =>
+                // The duplicate search reports the folder it starts as a warning.
+                fileSearcher.WarningReported += UpdatePathScanning;
+
+                // Folders are searched one after another, each with its subfolders, so the found
+                // count and the duplicates build up across all selected folders.
+                foreach (var folder in fileGroup.SelectedFolders.Where(x => x.IsSelected))
                 {
-                    UpdatePathScanning(path);
-                };
+                    UpdateCategoryName(fileGroup.TitleName);
 
-                // Folders are searched one after another with a single searcher, so the found
-                // count and hasChanged build up across all selected folders.
-                foreach (var folder in fileGroup.SelectedFolders)
-                {
-                    EnumCleanerMenu enumCategory = (EnumCleanerMenu)fileGroup.Tag;
-
-                    UpdateCategoryName(enumCategory.GetLocalizedDescription());
-
-                    await fileSearcher.SearchFilesAsync(folder, _fileCancellationTokenSource.Token);
+                    try
+                    {
+                        await fileSearcher.SaveFolderSelectionAsync(folder, true, _fileCancellationTokenSource.Token);
+                    }
+                    catch (DirectoryNotFoundException ex)
+                    {
+                        // A folder removed since it was chosen is skipped.
+                        LoggerService.LogError(ex, "Duplicate search folder missing");
+                    }
                 }
 
                 // A false result sends the user back to folder selection with found items cleared
                 // instead of opening the results.
-                return fileSearcher.hasChanged;
+                return fileGroup.Duplicates.Count > 0;
             });
         }
 
@@ -186,10 +198,10 @@ namespace RalriNia.View.Pages.Base
                 {
                     // The shared cancellation source is set inside the background task and cleared
                     // in finally, so Stop only reaches the loader while a scan is in progress.
-                    CancellationManager.SetCancellationSource(new CancellationTokenSource());
-                    AppDataLoader autorunsService = new AppDataLoader();
+                    Controller.Utilities.AsyncHelper.Init(new CancellationTokenSource());
+                    var autorunsService = new Controller.Cleaners.GaldeVexRunner();
 
-                    var result = await autorunsService._Np();
+                    var result = await autorunsService.RunStartupEntries();
 
                     selectedGroup.Children = result;
                 });
@@ -204,7 +216,7 @@ namespace RalriNia.View.Pages.Base
             }
             finally
             {
-                CancellationManager.ClearCancellationSource();
+                Controller.Utilities.AsyncHelper.CleanUp();
             }
         }
 
@@ -214,11 +226,16 @@ namespace RalriNia.View.Pages.Base
             {
                 return await Task.Run(async () =>
                 {
-                    CancellationManager.SetCancellationSource(new CancellationTokenSource());
+                    Controller.Utilities.AsyncHelper.Init(new CancellationTokenSource());
 
-                    var _fileSearcher = new AppDataLoader();
+                    var _fileSearcher = new Controller.Cleaners.GaldeVexRunner();
 
-                    List<GarbageGroup> garbageGroups = await _fileSearcher._GA(selectedGarbageGroup);
+                    List<GarbageGroup> garbageGroups = await _fileSearcher.RunGroups(selectedGarbageGroup);
+
+                    // The results are prepared before the details page reads them.
+                    var cleanerService = new Controller.Services.GarbageCleanupService();
+
+                    cleanerService._uM(garbageGroups, this.IsSmartScan);
 
                     // PageResultDetails is a WPF page, so it must be built on the UI thread rather
                     // than on the pool thread running this task.
@@ -226,10 +243,6 @@ namespace RalriNia.View.Pages.Base
                     {
                         this.page = new PageResultDetails(garbageGroups, this.IsSmartScan);
                     });
-
-                    GarbageCleanupService cleanerService = new GarbageCleanupService();
-
-                    cleanerService._uM(garbageGroups, this.IsSmartScan);
 
                     return garbageGroups;
                 });
@@ -242,7 +255,7 @@ namespace RalriNia.View.Pages.Base
             }
             finally
             {
-                CancellationManager.ClearCancellationSource();
+                Controller.Utilities.AsyncHelper.CleanUp();
             }
 
         }
@@ -253,10 +266,10 @@ namespace RalriNia.View.Pages.Base
             {
                 await Task.Run(async () =>
                 {
-                    CancellationManager.SetCancellationSource(new CancellationTokenSource());
-                    AppDataLoader uninstallerService = new AppDataLoader();
+                    Controller.Utilities.AsyncHelper.Init(new CancellationTokenSource());
+                    var uninstallerService = new Controller.Cleaners.GaldeVexRunner();
 
-                    var result = await uninstallerService._eo();
+                    var result = await uninstallerService.RunUninstallerApp();
 
                     uninstallerGroup.InstalledAppEntries = result;
                 });
@@ -271,15 +284,15 @@ namespace RalriNia.View.Pages.Base
             }
             finally
             {
-                CancellationManager.ClearCancellationSource();
+                Controller.Utilities.AsyncHelper.CleanUp();
             }
         }
 
         private void btnStop_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // Both sources are cancelled because the duplicate search uses its own token, while
-            // the other scans use the shared CancellationManager source.
-            CancellationManager.CancelOperation();
+            // the other scans use the shared AsyncHelper source.
+            Controller.Utilities.AsyncHelper.CancelToken();
             _fileCancellationTokenSource?.Cancel();
         }
 

@@ -73,13 +73,14 @@ namespace RalriNia.View.Pages.Files
             var button2Content = LocService.GetString("js_popup_btn_No");
 
             var message = LocService.GetString("js_popup_areyousure");
-            var questionWindow = new WindowQuestionLeftRight(mainWindow, message, EnumBtnPriority.right, button1Content, button2Content);
+            var questionWindow = new WindowQuestionLeftRight(mainWindow, message, EnumBtnPriority.Rigth, button1Content, button2Content);
             // The overlay dims the main window only while the modal dialog is open. ShowDialog
             // blocks until the dialog closes.
             mainWindow.OverlayRectangle.Visibility = Visibility.Visible;
             questionWindow.ShowDialog();
             mainWindow.OverlayRectangle.Visibility = Visibility.Collapsed;
-            if (questionWindow.Answer == UserAnswer.button1)
+            // The left button is "yes"; a dialog closed without a press also answers Left.
+            if (questionWindow.Answer == EnumBtnPriority.Left)
             {
                 // The results are cleared before going back to folder selection, so the group
                 // arrives there empty.
@@ -119,13 +120,13 @@ namespace RalriNia.View.Pages.Files
             var button2Content = LocService.GetString("js_filedelete_no");
             var message = LocService.GetString("js_filedelete_message");
 
-            // The button texts are passed in reverse order: button1 shows the "no" text and
-            // button2 shows the "yes" text. That is why the check below tests button2.
-            var questionWindow = new WindowQuestionLeftRight(mainWindow, message, EnumBtnPriority.right, button2Content, button1Content);
+            // The button texts are passed in reverse order: the left button shows the "no" text and
+            // the right one the "yes" text. That is why the check below tests Rigth.
+            var questionWindow = new WindowQuestionLeftRight(mainWindow, message, EnumBtnPriority.Rigth, button2Content, button1Content);
             mainWindow.OverlayRectangle.Visibility = Visibility.Visible;
             questionWindow.ShowDialog();
             mainWindow.OverlayRectangle.Visibility = Visibility.Collapsed;
-            if (questionWindow.Answer == UserAnswer.button2)
+            if (questionWindow.Answer == EnumBtnPriority.Rigth)
             {
                 NavigationService?.Navigate(new DuplicatesPageClearing(_fileGroup));
             }
@@ -187,9 +188,9 @@ namespace RalriNia.View.Pages.Files
                 var sortedDuplicates = new List<DuplicateFileGroupModel>(folderDuplicate.DuplicateGroups);
                 // The field and direction are chosen by matching display text to the localized
                 // strings. Names given to SortGroup and SortOption must equal those strings, or
-                // the sort falls back to FileSize and Descending.
+                // the sort falls back to TotalSize and Descending.
                 sortedDuplicates.Sort(new DuplicatesComparer(
-                        sortViewModel.SelectedGroup.Name == LocService.GetString("js_files_duplicate") ? SortField.FileName : SortField.FileSize,
+                        sortViewModel.SelectedGroup.Name == LocService.GetString("js_files_duplicate") ? SortField.Name : SortField.TotalSize,
                         sortViewModel.SelectedOption.Name == LocService.GetString("js_sortdialog_up") ? SortOrder.Ascending : SortOrder.Descending
                     )
                 );
@@ -257,7 +258,7 @@ namespace RalriNia.View.Pages.Files
         }
 
         /// <summary>
-        /// FileName compares Header by ordinal text, ignoring case. FileSize compares
+        /// Name compares Header by ordinal text, ignoring case. TotalSize compares
         /// FullTotalSize. An unknown field returns 0 for every pair.
         /// </summary>
         public int Compare(DuplicateFileGroupModel x, DuplicateFileGroupModel y)
@@ -266,10 +267,10 @@ namespace RalriNia.View.Pages.Files
 
             switch (_sortField)
             {
-                case SortField.FileName:
+                case SortField.Name:
                     result = string.Compare(x.Header, y.Header, StringComparison.OrdinalIgnoreCase);
                     break;
-                case SortField.FileSize:
+                case SortField.TotalSize:
                     result = x.FullTotalSize.CompareTo(y.FullTotalSize);
                     break;
             }

@@ -1,7 +1,7 @@
 using RalriNia.View.DialogWindow;
 using Shared.Model.Enums;
 using Shared.Model.Files.Duplicates;
-using Shared.Utilities;
+using Shared.Extensions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
@@ -28,10 +28,10 @@ namespace RalriNia.View.Pages.Files
 
             switch (filegroup.Tag)
             {
-                case EnumCleanerMenu.Garbage_Complex:
+                case EnumCleanerMenu.DuplicateFiles:
                     {
-                        // Only the complex-garbage menu shows the link back to the results, and
-                        // only while duplicates remain; for any other tag it stays collapsed.
+                        // The link back to the results shows only while duplicates remain; for any
+                        // other tag it stays collapsed.
                         tbNextToUnClearItems.Visibility = _fileGroup.Duplicates.Count > 0 ? Visibility.Visible: Visibility.Collapsed; 
                         break;
                     }

@@ -46,7 +46,7 @@ namespace RalriNia.View.Pages.Files
             {
                 if (!Directory.Exists(path))
                 {
-                    new WindowErrorShow(LocService.GetString("DirectoryNotFound"), title: "Window_ErrorTitle").ShowDialog();
+                    new WindowErrorShow(LocService.GetString("DirectoryNotFound"), title: LocService.GetString("Window_ErrorTitle")).ShowDialog();
                     return false;
                 }
 
@@ -63,7 +63,7 @@ namespace RalriNia.View.Pages.Files
                     Dispatcher.Invoke(() =>
                     {
                         new WindowErrorShow((IJWindow)Window.GetWindow(this), LocService.GetString("MessageDirectoryAlreadyAdded")
-                            , title: "Window_ErrorTitle").ShowDialog();
+                            , title: LocService.GetString("Window_ErrorTitle")).ShowDialog();
                     });
                     return false;
                 }
@@ -72,12 +72,12 @@ namespace RalriNia.View.Pages.Files
             }
             catch (UnauthorizedAccessException)
             {
-                new WindowErrorShow(LocService.GetString("DirectoryAccessDenied"), title: "Window_ErrorTitle").ShowDialog();
+                new WindowErrorShow(LocService.GetString("DirectoryAccessDenied"), title: LocService.GetString("Window_ErrorTitle")).ShowDialog();
                 return false;
             }
             catch (Exception ex)
             {
-                new WindowErrorShow(LocService.GetString("DirectoryError") + ex.Message, title: "Window_ErrorTitle").ShowDialog();
+                new WindowErrorShow(LocService.GetString("DirectoryError") + ex.Message, title: LocService.GetString("Window_ErrorTitle")).ShowDialog();
                 return false;
             }
         }
@@ -86,7 +86,7 @@ namespace RalriNia.View.Pages.Files
         {
             using (System.Windows.Forms.FolderBrowserDialog dialog = new())
             {
-                dialog.Description = "DialogSelectFolderDescription";
+                dialog.Description = LocService.GetString("DialogSelectFolderDescription");
                 dialog.ShowNewFolderButton = false;
 
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
@@ -127,11 +127,11 @@ namespace RalriNia.View.Pages.Files
 
         private void btnStart_Click(object sender, RoutedEventArgs e)
         {
-            // Scanning with no folders is refused with a message instead of navigating.
-            if (!_fileGroup.SelectedFolders.Any())
+            // Scanning with no selected folder is refused with a message instead of navigating.
+            if (!_fileGroup.SelectedFolders.Any(f => f.IsSelected))
             {
-                MessageBox.Show("Pages_Files_ErrorMessageFolder"
-                          , "Pages_Files_ErrorText"
+                MessageBox.Show(LocService.GetString("Pages_Files_ErrorMessageFolder")
+                          , LocService.GetString("Pages_Files_ErrorText")
                           , MessageBoxButton.OK
                           , MessageBoxImage.Information);
             }

@@ -23,6 +23,7 @@ namespace RalriNia.View.Pages.Garbage
             InitializeComponent();
             this.selectedGarbageGroup = selectedGarbageGroup;
             tbGroupDescription.Text = selectedGarbageGroup.Description;
+            btnStartSmartScan.Content = LocService.GetString("StartScan");
         }
 
         private void btnStartSmartScan_Click(object sender, RoutedEventArgs e)

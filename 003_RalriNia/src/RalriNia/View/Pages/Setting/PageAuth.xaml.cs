@@ -11,6 +11,7 @@ using RalriNia.View.DialogWindow.Authentication;
 using MessageBox = System.Windows.MessageBox;
 using RalriNia.View.DialogWindow.JSettings;
 using Shared.Services;
+using CybeDor.Model.Enums;
 
 namespace RalriNia.View.Pages.Setting
 {
@@ -47,7 +48,7 @@ namespace RalriNia.View.Pages.Setting
             btnAuth.Click += BtnAuth_Click;
             Loaded += OnWindowLoaded;
             Unloaded += OnWindowUnloaded;
-            AuthManagment.Instance.AuthWebSite.Subscription.OnTaskStatusChanged += OnTaskStatusChanged;
+            AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged += OnTaskStatusChanged;
         }
 
         private void OnTaskStatusChanged(object sender, bool isRunning)
@@ -79,7 +80,7 @@ namespace RalriNia.View.Pages.Setting
         {
             // The page unsubscribes from the long-lived singleton's event when it unloads.
             // Otherwise that event would keep this page reachable and keep calling into it.
-            AuthManagment.Instance.AuthWebSite.Subscription.OnTaskStatusChanged -= OnTaskStatusChanged;
+            AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged -= OnTaskStatusChanged;
         }
 
         private void SetVisibleLoading(bool isVisible)
@@ -120,7 +121,7 @@ namespace RalriNia.View.Pages.Setting
                 if (AuthManagment.Instance.AuthWebSite.Subscription.IsSubscriptionService())
                 {
                     tbSubscriptionStatus.Text = LocService.GetString("SubscriptionStatusActive");
-                    tbRemainingTime.Text = AuthManagment.Instance.AuthWebSite.Subscription.GetRemainingTimeToString();
+                    tbRemainingTime.Text = AuthManagment.Instance.AuthWebSite.Subscription.GetRemainingTimeText();
 
                     btnOpenPurchaseWindow.Content = LocService.GetString("PurchaseManagment");
                     btnDeleteSubAutoContinue.Visibility = AuthManagment.Instance.AuthWebSite.Subscription.IsSubscriptionAutoContinuing() ? Visibility.Visible : Visibility.Hidden;
@@ -144,7 +145,7 @@ namespace RalriNia.View.Pages.Setting
 
         private async Task CheckSubscriptionUpdateAsync()
         {
-            await AuthManagment.Instance.AuthWebSite.Subscription.CheckSubscriptionUpdateAsync();
+            await AuthManagment.Instance.AuthWebSite.Subscription.RefreshSubscription();
         }
 
 
@@ -183,7 +184,7 @@ namespace RalriNia.View.Pages.Setting
                 {
                     // A non-empty result is an error message. The early return still passes
                     // through finally, which unlocks the window.
-                    string result = await AuthManagment.Instance.AuthWebSite.Subscription.CheckSubscriptionUpdateAsync();
+                    string result = await AuthManagment.Instance.AuthWebSite.Subscription.RefreshSubscription();
                     if (!string.IsNullOrEmpty(result))
                     {
                         new WindowErrorShow((View.Base.IJWindow)Window.GetWindow(this), result, LocService.GetString("ErrorAuthWithSubscription")).ShowDialog();
@@ -222,29 +223,27 @@ namespace RalriNia.View.Pages.Setting
             string btnNo = LocService.GetString("BtnDontMove");
             string messageBoxText = LocService.GetString(message);
 
-            WindowQuestionLeftRight win = new WindowQuestionLeftRight(owner, messageBoxText, Shared.Model.Enums.EnumBtnPriority.Left, btnYesText, btnNo);
+            WindowQuestionLeftRight win = new WindowQuestionLeftRight(owner, messageBoxText, EnumBtnPriority.Left, btnYesText, btnNo);
 
             // The overlay covers the page while the confirmation dialog is open.
             SetVisibleLoading(true);
 
             win.ShowDialog();
             SetVisibleLoading(false);
-            if (win.Answer == Shared.Model.Enums.EnumWindowQuestionResultAnswer.Yes)
+            // The confirming button is the left one; closing the dialog also reads as Left.
+            if (win.Answer == EnumBtnPriority.Left)
             {
-                // The view refreshes only when removal reports success. On failure the signed-in
-                // state stays on screen.
-                if (AuthManagment.Instance.AuthWebSite.Remove())
-                {
-                    UpdateView(false);
-                }
+                // Remove always drops the token; its result is a hidden value, so it is not checked.
+                AuthManagment.Instance.AuthWebSite.Remove();
+                UpdateView(false);
             }
         }
 
         private async void btnDeleteSubAutoContinue_Click(object sender, RoutedEventArgs e)
         {
-            // userId stays 0 when there is no subscription or its ID does not parse. reason
-            // collects error text and stays empty on success or when the user declines.
-            long userId = 0;
+            // secondsLeft stays 0 when there is no subscription. reason collects error text and
+            // stays empty on success or when the user declines.
+            long secondsLeft = 0;
             string reason = "";
 
             try
@@ -252,8 +251,7 @@ namespace RalriNia.View.Pages.Setting
                 AuthManagment authManagment = AuthManagment.Instance;
                 if (authManagment.KeyLicense != null && authManagment.AuthWebSite != null && authManagment.AuthWebSite.Subscription != null)
                 {
-                    // If TryParse fails, userId is left at 0.
-                    long.TryParse(authManagment.AuthWebSite.Subscription.ID, out userId);
+                    secondsLeft = Math.Max(0, (long)(authManagment.AuthWebSite.Subscription.GetExpiryDate() - DateTime.UtcNow).TotalSeconds);
                 }
 
                 WindowSettings owner = (WindowSettings)Window.GetWindow(this);
@@ -261,7 +259,7 @@ namespace RalriNia.View.Pages.Setting
                 string rightButton = LocService.GetString("BtnDontMove");
                 string message = LocService.GetString("WinSubcriptionCancelQuestionAutoExtended");
 
-                WindowQuestionLeftRight win = new WindowQuestionLeftRight(owner, message, Shared.Model.Enums.EnumBtnPriority.Left, leftButton, rightButton);
+                WindowQuestionLeftRight win = new WindowQuestionLeftRight(owner, message, EnumBtnPriority.Left, leftButton, rightButton);
 
                 win.Owner = owner;
                 // Only the overlay is shown here, without the progress ring, to dim the page
@@ -272,15 +270,15 @@ namespace RalriNia.View.Pages.Setting
                 OverlayGrid.Visibility = Visibility.Collapsed;
                 // The left button carries the cancel-confirmation text, so Left is the answer that
                 // proceeds with cancellation.
-                if (win.Answer == Shared.Model.Enums.EnumWindowQuestionResultAnswer.Left)
+                if (win.Answer == EnumBtnPriority.Left)
                 {
                     SetEnableParentWindow(false);
-                    string result = await AuthManagment.Instance.AuthWebSite.Subscription.DeleteAutoExtendSubscriptionAsync();
+                    string result = await AuthManagment.Instance.AuthWebSite.Subscription.DeleteSubscription();
                     // An empty result means the server accepted the cancellation. The subscription
                     // is then re-read so the auto-renew button hides.
                     if (string.IsNullOrEmpty(result))
                     {
-                        await AuthManagment.Instance.AuthWebSite.Subscription.CheckSubscriptionUpdateAsync();
+                        await AuthManagment.Instance.AuthWebSite.Subscription.RefreshSubscription();
                         UpdateView(false);
                     }
                     else
@@ -300,7 +298,7 @@ namespace RalriNia.View.Pages.Setting
             {
                 // Telemetry runs on every path, including decline and failure. It is awaited
                 // before the window is re-enabled, so the window stays locked until it finishes.
-                await TelemetryService.SendCancelSubscription(userId, reason);
+                await TelemetryService.SendCancelSubscription(secondsLeft, reason);
 
                 SetEnableParentWindow(true);
             }

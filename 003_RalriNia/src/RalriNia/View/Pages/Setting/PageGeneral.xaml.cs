@@ -1,5 +1,5 @@
 using Shared.Model.Settings;
-using Shared.Utilities;
+using RalriNia.Controller.Utilities;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -22,6 +22,7 @@ public partial class PageGeneral : Page
         InitializeComponent();
 
         this.programSettings = programSettings;
+        tbNeedRestartProgram.Content = LocService.GetString("NeedRestartProgram");
 
         this.Loaded += MainWindow_Loaded;
         this.Unloaded += Page_Unloaded;

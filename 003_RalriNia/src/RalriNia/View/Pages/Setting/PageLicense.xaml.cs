@@ -96,9 +96,9 @@ namespace RalriNia.View.Pages.Setting
         
       private async Task CheckLicenseUpdateAsync()
         {
-            Task checkKeyLicense = Model.Authentication.AuthManagment.Instance.KeyLicense.UpdateLicenseInfoAsync();
-            Task checkPromoCode = Model.Authentication.AuthManagment.Instance.PromoCode.UpdateLicenseInfoAsync();
-            Task checkProfile   = Model.Server.Profile.ProfileManagment.Instance.UpdateLicenseInfoAsync();
+            Task checkKeyLicense = Model.Authentication.AuthManagment.Instance.KeyLicense.RunUpdate();
+            Task checkPromoCode = Model.Authentication.AuthManagment.Instance.PromoCode.RunUpdate();
+            Task checkProfile   = Model.Authentication.AuthManagment.Instance.AuthWebSite.Subscription.RefreshSubscription();
 
             // The three refreshes run concurrently; WhenAll waits for all of them and rethrows if
             // any fails.
@@ -108,7 +108,7 @@ namespace RalriNia.View.Pages.Setting
 
         private void btnOpenPurchaseWindow_Click(object sender, RoutedEventArgs e)
         {
-            var win = new View.DialogWindow.WinPurchaseSubcription((Base.IJWindow)Window.GetWindow(this));
+            var win = new View.DialogWindow.WinPurchaseSubcription((View.Base.IJWindow)Window.GetWindow(this));
             win.ShowDialog();
             // Re-read the state after the modal dialog closes, since the dialog may have changed
             // the activation.
@@ -117,14 +117,14 @@ namespace RalriNia.View.Pages.Setting
 
         private void btnLicenseActivate_Click(object sender, RoutedEventArgs e)
         {
-            var win = new View.DialogWindow.JSettings.WinLicenseEnter((Base.IJWindow)Window.GetWindow(this));
+            var win = new View.DialogWindow.JSettings.WinLicenseEnter((View.Base.IJWindow)Window.GetWindow(this));
             win.ShowDialog();
             UpdateView();
         }
 
         private void btnPromoCodeActivate_Click(object sender, RoutedEventArgs e)
         {
-            var win = new View.DialogWindow.JSettings.WinPromoCodeEnter((Base.IJWindow)Window.GetWindow(this));
+            var win = new View.DialogWindow.JSettings.WinPromoCodeEnter((View.Base.IJWindow)Window.GetWindow(this));
             win.ShowDialog();
             UpdateView();
         }

@@ -1,7 +1,7 @@
-using Shared.Model;
-using RalriNia.Model.Garbage;
+using RalriNia.Controller.Cleaners;
+using RalriNia.Controller.Utilities;
+using RalriNia.Model;
 using Shared.Model.Settings;
-using Shared.Utilities;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -37,7 +37,7 @@ namespace RalriNia.View.Pages.Setting
                     // The indexer adds tags missing from the dictionary and overwrites present
                     // ones, so new groups are stored on first unload.
                     if (group != null)
-                        dict[group.Tag] = group.IsChecked;
+                        dict[group.Tag] = group.IsChecked == true;
                 }
             }
 
@@ -49,7 +49,7 @@ namespace RalriNia.View.Pages.Setting
         {
             // Only groups marked IsShowInSettings are listed; unlisted groups keep their stored
             // value because unload writes back just these.
-            var menuGroups = new MenuGroupProvider().GetGarbageGroups().OfType<GarbageGroup>()
+            var menuGroups = new ConfigCleaner().GetGabageGroups().OfType<GarbageGroup>()
                 .Where(x => x.IsShowInSettings).ToList();
 
             var settingsSmartScanGroup = SettingsUtility.GetSettings().GroupForSmartScan;

@@ -1,3 +1,4 @@
+using RalriNia.Controller.Utilities;
 using RalriNia.Model.Authentication;
 using RalriNia.View.Base;
 using RalriNia.View.Controls;
@@ -43,14 +44,11 @@ namespace RalriNia.View.Pages.Subscription
 
             Loaded += PagePayproSubscription_Loaded;
 
-            // The parent window's overlay is turned on here; nothing on this page turns it off.
-            parentWindow.SetOverlay(Visibility.Visible);
-
             this.Title = "Subscription";
 
             // This subscription is removed in btnClose_Click; closing the window any other way
             // leaves the page attached to the shared event.
-            AuthManagment.Instance.AuthWebSite.Subscription._d += OnTaskStatusChanged;
+            AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged += OnTaskStatusChanged;
         }
 
 
@@ -332,10 +330,11 @@ namespace RalriNia.View.Pages.Subscription
                 {
                     this._isProcessingPurchase = true;
 
-                    // The checkout is always opened as a web activation, whatever ActivationType
-                    // the tile control was given; the third argument lets the window tell when
-                    // payment has succeeded.
-                    WebPurchase wp = new WebPurchase(purchaseUrl, ActivationType.WEB, this.activator.GetURLKeySuccessfulPayment());
+                    // The checkout is opened as a key purchase, whatever ActivationType the tile
+                    // control was given, so the window reads the key from the page the shop
+                    // redirects to; the third argument lets the window tell when payment has
+                    // succeeded.
+                    WebPurchase wp = new WebPurchase(purchaseUrl, ActivationType.RegistrationKey, this.activator.GetURLKeySuccessfulPayment());
 
                     wp.ShowDialog();
 
@@ -343,7 +342,7 @@ namespace RalriNia.View.Pages.Subscription
                     {
                         // The license type and code come from the checkout window and are applied
                         // through KeyLicense, the same activator stored in this.activator.
-                        var error = await AuthManagment.Instance.KeyLicense.RunUpdate(type: wp.LicenseType, code: wp.ActivationCode);
+                        var error = await AuthManagment.Instance.KeyLicense.RunUpdate(wp.LicenseType, wp.ActivationCode);
 
                         if (string.IsNullOrEmpty(error))
                         {
@@ -450,11 +449,11 @@ namespace RalriNia.View.Pages.Subscription
                 // cannot raise its own loading toggle and dialogs on top of the restore result
                 // shown below, and it is attached again afterwards. If RunUpdate throws, the catch
                 // below does not attach it again.
-                AuthManagment.Instance.AuthWebSite.Subscription._d -= this.OnTaskStatusChanged;
+                AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged -= this.OnTaskStatusChanged;
 
                 string isUpdated = await appActivator.RunUpdate();
 
-                AuthManagment.Instance.AuthWebSite.Subscription._d += OnTaskStatusChanged;
+                AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged += OnTaskStatusChanged;
 
 
                 if (string.IsNullOrWhiteSpace(isUpdated))
@@ -484,7 +483,7 @@ namespace RalriNia.View.Pages.Subscription
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            AuthManagment.Instance.AuthWebSite.Subscription._d -= OnTaskStatusChanged;
+            AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged -= OnTaskStatusChanged;
 
             // GetWindow returns null once the page is detached from its window, so a second close
             // call would throw here.

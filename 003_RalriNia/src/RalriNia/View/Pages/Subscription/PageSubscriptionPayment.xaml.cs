@@ -16,6 +16,8 @@ using Newtonsoft.Json;
 using Shared.Model.Enums;
 using Shared.Services;
 using Shared.Utilities;
+using CybeDor.Model.Enums;
+using RalriNia.Controller.Utilities;
 
 namespace RalriNia.View.Pages.Subscription {
 	public partial class PageSubscriptionPayment : Page {
@@ -48,7 +50,7 @@ namespace RalriNia.View.Pages.Subscription {
 				return;
 			}
 
-			_vm.IsAuthentication = false;
+			_vm.IsAuthentication = true;
 
 			try {
 				await TelemetryService.SendSomethingAsync("paymentpage_open");
@@ -90,7 +92,7 @@ namespace RalriNia.View.Pages.Subscription {
 
 				// The call returns a pair. A non-empty second element is error text to show the
 				// user; the first element carries the form URL.
-				var (response, responseInfo) = await AuthManagment.Instance.AuthWebSite.Subscription.YouKassaPaymentCreate(parameters);
+				var (response, responseInfo) = await AuthManagment.Instance.AuthWebSite.Subscription.StartPayment(parameters);
 
 				var startPayResult = response;
 				var responseInfoError = responseInfo;
@@ -118,7 +120,7 @@ namespace RalriNia.View.Pages.Subscription {
 		/// </summary>
 		private async Task PaymentError() {
 			_vm.ProgressVM.RunProgressBar(false);
-			_vm.ProgressVM.SetPaymentError();
+			_vm.ProgressVM.MarkPaymentFailed();
 			_vm.IsPayment = false;
 			_vm.IsPaymentVisible = true;
 			_vm.BtnPaymentTitle = LocService.GetString("TryPaymentuccessNewMethod");
@@ -156,8 +158,8 @@ namespace RalriNia.View.Pages.Subscription {
 			string authService = AuthManagment.Instance.AuthWebSite.AuthService;
 
 			_vm.PaymentDescription = isEmailAccount
-				? LocService.GetString("PaymentSubscribeSuccessDescriptionEmail", email)
-				: LocService.GetString("PaymentSubscribeSuccessDescription", authService);
+				? string.Format(LocService.GetString("PaymentSubscribeSuccessDescriptionEmail"), email)
+				: string.Format(LocService.GetString("PaymentSubscribeSuccessDescription"), authService);
 
 			ShowProgressBar(Visibility.Visible);
 
@@ -177,7 +179,7 @@ namespace RalriNia.View.Pages.Subscription {
 		private async Task PurchaseByUrl(string purchaseUrl, bool isShowLoader, string product_id) {
 			try {
 				if (!string.IsNullOrEmpty(purchaseUrl)) {
-					var result = new WebPurchase(purchaseUrl, ActivationType.ByButton, AuthManagment.Instance.AuthWebSite.Subscription.ProcessPurchaseToken);
+					var result = new WebPurchase(purchaseUrl, ActivationType.ByButton, AuthManagment.Instance.AuthWebSite.Subscription.GetPaymentReturnUrl());
 
 					result.ShowDialog();
 
@@ -185,9 +187,10 @@ namespace RalriNia.View.Pages.Subscription {
 					var responseInfoError = "";
 
 					// Purchase info is refreshed only when the window reports a result, and a
-					// payment counts as successful only if that refresh returns no error text.
+					// payment counts as successful only if the billing server then reports the
+					// subscription active.
 					if (result.Result) {
-						responseInfoError = await AuthManagment.Instance.AuthWebSite.Subscription.UpdatePurchaseInfoAsync();
+						responseInfoError = await AuthManagment.Instance.AuthWebSite.Subscription.Activate_ProductFromSite();
 
 						// если оплата прошла
 						if (string.IsNullOrEmpty(responseInfoError)) {
@@ -225,6 +228,10 @@ namespace RalriNia.View.Pages.Subscription {
 			}
 
 			await PaymentError();
+		}
+
+		private void btnReturnBack_Click(object sender, RoutedEventArgs e) {
+			NavigationService?.Navigate(new PageSubscriptionSelection(_parentWindow, _tariffs));
 		}
 
 		private void btnCancelLinking_Click(object sender, RoutedEventArgs e) {
@@ -275,20 +282,24 @@ namespace RalriNia.View.Pages.Subscription {
 				var windowQuestion = new WindowQuestionLeftRight(
 					Window.GetWindow(this),
 					LocService.GetString("AreYouWantWriteToEmail").Replace("%1", "") + " «" + emailAccount + "»?",
-					EnumBtnPriority.YesIsHightPriority,
+					EnumBtnPriority.Rigth,
 					LocService.GetString("InputyesChangeEmail"),
 					LocService.GetString("PaymentTitleYes"));
 
 				windowQuestion.ShowDialog();
 
-				if (windowQuestion.Answer != EnumAnswer.Yes) {
-					var responce = await AuthManagment.Instance.AuthSelfMail.CheckEmail(tbEmailEnter.GetText());
+				// The right button confirms the address; the left one (or closing) goes back to change it.
+				if (windowQuestion.Answer == EnumBtnPriority.Rigth) {
+					var responce = await AuthManagment.Instance.AuthSelfMail.AuthSendCode(tbEmailEnter.GetText());
 
 					var responceInfo = responce;
 
 					if (!string.IsNullOrEmpty(responceInfo)) {
 						new WindowErrorShow((IJWindow)Window.GetWindow(this), responceInfo, LocService.GetString("GenericPaymentticketError"))
 							.ShowDialog();
+					}
+					else {
+						_vm.IsEnterCode = true;
 					}
 				}
 
@@ -341,7 +352,7 @@ namespace RalriNia.View.Pages.Subscription {
 
 			Process.Start(psi);
 
-			await TelemetryService.SendAuthTelemetry(_lastAuthService, false);
+			await TelemetryService.SendAuthTelemetry(_lastAuthService, false, "payment");
 
 			await TelemetryService.SendPurchaseMethodLinkAcc(_paymentMethod, false);
 		}
@@ -354,7 +365,7 @@ namespace RalriNia.View.Pages.Subscription {
 			await _vm.StartLinkingAsync();
 
 			if (!string.IsNullOrEmpty(_lastAuthService)) {
-				await TelemetryService.SendAuthTelemetry(_lastAuthService, true);
+				await TelemetryService.SendAuthTelemetry(_lastAuthService, true, "payment");
 			}
 
 			await TelemetryService.SendPurchaseMethodLinkAcc(_paymentMethod, true);
@@ -362,8 +373,16 @@ namespace RalriNia.View.Pages.Subscription {
 
 		private void link_SendCode_Click(object sender, RoutedEventArgs e) => btnEmailContinue_Click(sender, e);
 
-		private void tbReceivedAuthCode_ValidationPassed() {
-
+		/// <summary>
+		/// A complete code signs in with the address entered above; on success the page goes on
+		/// to linking.
+		/// </summary>
+		private async void tbReceivedAuthCode_ValidationPassed() {
+			var error = await AuthManagment.Instance.AuthSelfMail.AuthCheckCode(tbEmailEnter.GetText(), tbReceivedAuthCode.GetText());
+			if (string.IsNullOrEmpty(error))
+				ProcessAuth();
+			else
+				new WindowErrorShow((IJWindow)Window.GetWindow(this), error, LocService.GetString("Label_BadAuthCode")).ShowDialog();
 		}
 
 		private void tbReceivedAuthCode_ValidationFailed() {

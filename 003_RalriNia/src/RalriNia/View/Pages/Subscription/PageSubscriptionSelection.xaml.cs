@@ -15,6 +15,8 @@ using System.Windows.Media.Animation;
 using Shared.Model.Enums;
 using Shared.Services;
 using Shared.Utilities;
+using CybeDor.Model.Enums;
+using RalriNia.Controller.Utilities;
 
 namespace RalriNia.View.Pages.Subscription
 {
@@ -278,10 +280,11 @@ namespace RalriNia.View.Pages.Subscription
                 {
                     var title = LocService.GetString("PromoCode_AlreadyApplied");
                     var message = $"{LocService.GetString("PromoCode_SpecialOffer")}{LocService.GetString("PromoCode_CannotBeCombined")}";
-                    var win = new WindowQuestionLeftRight(Window.GetWindow(this), $"{title}{message}", EnumBtnPriority.LeftRight, LocService.GetString("UI_Cancel"), LocService.GetString("PromoCode_Remove"));
+                    var win = new WindowQuestionLeftRight(Window.GetWindow(this), $"{title}{message}", EnumBtnPriority.Left, LocService.GetString("UI_Cancel"), LocService.GetString("PromoCode_Remove"));
                     win.ShowDialog();
 
-                    if (win.Answer == EnumBtnPriority.LeftRight)
+                    // The right button removes the code; the left one (or closing) cancels.
+                    if (win.Answer == EnumBtnPriority.Rigth)
                     {
                         // Clearing the code and reloading without preloaded plans fetches prices
                         // without the discount.

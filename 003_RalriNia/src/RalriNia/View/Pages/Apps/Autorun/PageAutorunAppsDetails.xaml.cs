@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using RalriNia.Controller.Extensions;
 using RalriNia.Model.Authentication;
 using RalriNia.View.Base;
 using RalriNia.View.DialogWindow;
@@ -25,6 +26,11 @@ namespace RalriNia.View.Pages.Apps.Autorun
         #region Fields
 
         readonly CleanerMenuGroup _autorunGroup;
+
+        /// <summary>
+        /// Startup entries sort by name or by on/off state; CybeDor's SortField has no state field.
+        /// </summary>
+        internal enum SortField { Name, IsEnabled }
 
         #endregion
 
@@ -148,7 +154,7 @@ namespace RalriNia.View.Pages.Apps.Autorun
                 SortGroups =
                 [
                     new SortingComponent.SortGroup { Name = LocService.GetString("SortingComponent_GroupName"), IsSelected = true },
-                    new SortingComponent.SortGroup { Name = LocService.GetString("SortingComponent_GroupSize") }
+                    new SortingComponent.SortGroup { Name = LocService.GetString("SortingComponent_Group") }
                 ],
                 SortOptions =
                 [
@@ -229,19 +235,19 @@ namespace RalriNia.View.Pages.Apps.Autorun
             var sortViewModel = popupSortFilter.DataContext as SortingComponent.SortViewModel;
             // The order is worked out by comparing localised display text, so the option names and
             // these resource keys have to stay in step.
-            var sortOrder = sortViewModel.SelectedOption.Name.Equals(LocService.GetString("SortingComponent_OptionAsc")) ? SortOrder.Descending : SortOrder.Ascending;
+            var sortOrder = sortViewModel.SelectedOption.Name.Equals(LocService.GetString("SortingComponent_OptionDesc")) ? SortOrder.Descending : SortOrder.Ascending;
 
             var sortField = SortField.Name;
             var sortText = LocService.GetString("SortingComponent_Name");
-            // Entries are sorted by IsEnabled only when the selected group's name equals this
-            // resource string; otherwise they are sorted by name.
+            // Entries are sorted by IsEnabled when the state group (named by this resource, as in
+            // CreateSortFilter) is selected; otherwise they are sorted by name.
             if (sortViewModel.SelectedGroup.Name.Equals(LocService.GetString("SortingComponent_Group")))
             {
                 sortField = SortField.IsEnabled;
                 sortText = LocService.GetString("SortingComponent_Group");
             }
 
-            SortToggleButton.Content = LocService.GetString("SortingComponent_SortingBy") + " " + sortText + " - " + (sortOrder == SortOrder.Descending ? LocService.GetString("SortingComponent_AscendingShort") : LocService.GetString("SortingComponent_DescendingShort"));
+            SortToggleButton.Content = LocService.GetString("SortingComponent_SortingBy") + " " + sortText + " - " + (sortOrder == SortOrder.Descending ? LocService.GetString("SortingComponent_DescendingShort") : LocService.GetString("SortingComponent_AscendingShort"));
 
             // Sorting rearranges Children in place, so the bound grid follows it. A filtered grid,
             // though, holds a separate copy and is rebuilt just below.
@@ -337,7 +343,7 @@ namespace RalriNia.View.Pages.Apps.Autorun
             var textNo       = LocService.GetString("MsgBox_ButtonLetMeCheckAgain");
             var content      = LocService.GetString("PageAutorunAppsDetails_ReturnBackMsg");
 
-            var checkWindow = new WindowQuestionLeftRight(parentWindow, content, EnumBtnPriority.Right, textYes, textNo);
+            var checkWindow = new WindowQuestionLeftRight(parentWindow, content, EnumBtnPriority.Rigth, textYes, textNo);
             // The confirmation only appears, with the overlay shown behind it, when the group
             // still holds entries.
             if (_autorunGroup.Children.Any())
@@ -347,9 +353,9 @@ namespace RalriNia.View.Pages.Apps.Autorun
                 parentWindow.OverlayRectangle.Visibility = Visibility.Collapsed;
             }
 
-            // On confirmation the group is handed to PageStart and the main menu is switched back
-            // on.
-            if (checkWindow.Answer == EnumBtnActions.Yes)
+            // On confirmation (the left button, also the answer when the dialog is closed or not
+            // shown) the group is handed to PageStart and the main menu is switched back on.
+            if (checkWindow.Answer == EnumBtnPriority.Left)
             {
                 NavigationService?.Navigate(new PageStart(_autorunGroup));
                 parentWindow.SetMenuEnabled(true);
@@ -444,10 +450,14 @@ namespace RalriNia.View.Pages.Apps.Autorun
                     var check = ((ToggleButton)sender).IsChecked.GetValueOrDefault();
                     var success = new StartupApprovalManager().SaveAutorunRegistry((StartupEntry)((ToggleButton)sender).DataContext, check);
                     // If the save fails, the toggle goes back to its previous state so the grid
-                    // matches what is stored.
+                    // matches what is stored; on success the entry follows.
                     if (!success)
                     {
                         ((ToggleButton)sender).IsChecked = check == true ? false : true;
+                    }
+                    else
+                    {
+                        autorunAppEntry.IsEnabled = check;
                     }
                 }
             }

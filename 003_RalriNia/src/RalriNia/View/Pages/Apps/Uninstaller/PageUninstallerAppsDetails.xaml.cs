@@ -1,3 +1,7 @@
+using RalriNia.Controller.Extensions;
+using RalriNia.Controller.Uninstaller;
+using RalriNia.Controller.Uninstaller.Base;
+using RalriNia.Controller.Utilities;
 using RalriNia.Model.Authentication;
 using RalriNia.View.Controls;
 using RalriNia.View.DialogWindow;
@@ -33,11 +37,11 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
         private AsyncTimer asyncTimer;
         private CancellationTokenSource _cts;
 
-        private RegistryHelper winRegistryUtility; 
+        private WinRegistryUtility winRegistryUtility; 
         public PageUninstallerAppsDetails(UninstallerGroup uninstallerGroup)
         {
             InitializeComponent();
-            winRegistryUtility = new RegistryHelper();
+            winRegistryUtility = new WinRegistryUtility();
             this.uninstallerGroup = uninstallerGroup;
             Loaded += PageResultDetails_Loaded;
             Unloaded += PageResultDetails_UnLoaded;
@@ -115,7 +119,7 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
                         result = string.Compare(x.DisplayName, y.DisplayName, StringComparison.OrdinalIgnoreCase);
                         break;
 
-                    case SortField.Size:
+                    case SortField.TotalSize:
                         result = x.Size.CompareTo(y.Size);
                         break;
 
@@ -132,7 +136,7 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
         }
 
         /// <summary>
-        /// This runs every second from the AsyncTimer. Only entries of kind uninstall are checked,
+        /// This runs every second from the AsyncTimer. Only entries with their own uninstaller are checked,
         /// and the check is whether their registry key still exists. This lets entries that were
         /// removed outside this page, or by a running uninstaller, drop off the list.
         /// </summary>
@@ -145,9 +149,9 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
                 // Missing entries are gathered first and removed afterwards, because removing from
                 // InstalledAppEntries while Where enumerates it would throw.
                 List<InstalledAppEntity> removedItemsAppEntites = new List<InstalledAppEntity>();
-                foreach (var item in uninstallerGroup.InstalledAppEntries.Where(x => x.UninstallerKind == UninstallerType.uninstall))
+                foreach (var item in uninstallerGroup.InstalledAppEntries.Where(x => x.UninstallerKind == UninstallerType.SimpleDelete))
                 {
-                    if (winRegistryUtility.IsRegeditPathExist(item.RegeditFullPath) == false && removedItemsAppEntites.Contains(item) == false)
+                    if (winRegistryUtility.DoesRegistryKeyExist(item.RegeditFullPath) == false && removedItemsAppEntites.Contains(item) == false)
                     {
                         removedItemsAppEntites.Add(item);
                     }
@@ -189,7 +193,7 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
             {
                 new SortGroup { Name = LocService.GetString(ResourcesKeys.General.ProgramName), IsSelected = true },
                 new SortGroup { Name = LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_AppsGroupPage_Sort_Size) },
-                new SortGroup { Name = LocService.GetString(ResourcesKeys.General.Date) }
+                new SortGroup { Name = LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_AppsGroupPage_Sort_Date) }
             },
                 SortOptions = new ObservableCollection<SortOption>
             {
@@ -257,13 +261,11 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
             SortField sortField = SortField.Name;
             string sortViewDescription = LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_AppsGroupPage_Sort_Name);
 
-            // The field is also matched by localized display name. CreateSortFilter builds the
-            // date group from General.Date, but this branch compares against the Sort_Date key, so
-            // date sorting is chosen only when both resources give the same text; otherwise the
-            // sort stays on Name.
+            // The field is also matched by localized display name, as CreateSortFilter names the
+            // groups.
             if (viewModel.SelectedGroup.Name.Equals(LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_AppsGroupPage_Sort_Size)))
             {
-                sortField = SortField.Size;
+                sortField = SortField.TotalSize;
                 sortViewDescription = LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_AppsGroupPage_Sort_Size);
             }
             else if (viewModel.SelectedGroup.Name.Equals(LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_AppsGroupPage_Sort_Date)))
@@ -315,17 +317,17 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
 
         /// <summary>
         /// The confirmation dialog is shown only when the list still has entries. With an empty
-        /// list, Answer stays at its default, so the page closes only if that default is
-        /// AnswerLeft. The overlay is shown only while the modal dialog is open.
+        /// list, Answer stays at its default, Left (Continue), so the page closes. The overlay is
+        /// shown only while the modal dialog is open.
         /// </summary>
         private void ClosePage()
         {
-            HostWindow mainWindow = (HostWindow)Window.GetWindow(this);
+            MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
             string mainText = LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_AppsInfoPage_Cancel_Info_Text);
             string left = LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_AppsInfoPage_Cancel_Info_Continue_Text);
             string right = LocService.GetString(ResourcesKeys.General.Cancel);
-            WindowQuestionLeftRight winShowMessageWindow = new WindowQuestionLeftRight(mainWindow, right,
-                EnumBtnPriority.Left, mainText, left);
+            WindowQuestionLeftRight winShowMessageWindow = new WindowQuestionLeftRight(mainWindow, mainText,
+                EnumBtnPriority.Left, left, right);
 
             if (uninstallerGroup.InstalledAppEntries.Any())
             {
@@ -334,7 +336,7 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
                 mainWindow.OverlayRectangle.Visibility = Visibility.Collapsed;
             }
 
-            if (winShowMessageWindow.Answer == Choice.AnswerLeft)
+            if (winShowMessageWindow.Answer == EnumBtnPriority.Left)
             {
                 NavigationService?.Navigate(new PageStart(uninstallerGroup));
                 mainWindow.SetMenuEnabled(true);
@@ -376,20 +378,11 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
             object selectedItem = dgInstalledApps.SelectedItem;
             if (selectedItem is InstalledAppEntity installedAppEntity)
             {
-                UninstallerApp uninstallerApp;
-                switch (installedAppEntity.UninstallerKind)
-                {
-                    case UninstallerType.uninstall:
-                        uninstallerApp = new StandardUninstaller();
-                        break;
-                    case UninstallerType.msi:
-                        uninstallerApp = new RegistryOnlyUninstaller();
-                        break;
-
-                    default:
-                        uninstallerApp = new StandardUninstaller();
-                        break;
-                }
+                // Store packages are removed through the package store, everything else through
+                // its registry uninstall command.
+                IUninstallerApp uninstallerApp = installedAppEntity.UninstallerKind == UninstallerType.Windows
+                    ? new PackageUninstaller()
+                    : new RegeditUninstaller();
 
 
                 // Entries that only remain in the registry take the key-deletion path. The
@@ -401,7 +394,7 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
                 }
 
 
-                HostWindow mainWindow = (HostWindow)Window.GetWindow(this);
+                MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                 string mainText = LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_DeleteApp_QuestionText);
                 string left = LocService.GetString(ResourcesKeys.General.Cancel);
                 string right = LocService.GetString(ResourcesKeys.General.Continue);
@@ -412,9 +405,9 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
                 winShowMessageWindow.ShowDialog();
                 mainWindow.OverlayRectangle.Visibility = Visibility.Collapsed;
 
-                // Here the left button is Cancel. In ClosePage the left button is Continue, so
-                // AnswerLeft means the opposite in the two dialogs.
-                if (winShowMessageWindow.Answer == Choice.AnswerLeft)
+                // Here the left button is Cancel (also the answer when the dialog is closed). In
+                // ClosePage the left button is Continue, so Left means the opposite in the two dialogs.
+                if (winShowMessageWindow.Answer == EnumBtnPriority.Left)
                 {
                     return;
                 }
@@ -422,7 +415,7 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
                 // The uninstall runs off the UI thread. UpdateDataGrid is passed as the callback
                 // that drops the entry when it finishes. The continuation only reports faults;
                 // cancellation and success show nothing.
-                Task.Run(() => uninstallerApp.UninstallAppAsync(installedAppEntity, UpdateDataGrid, this._cts.Token))
+                Task.Run(() => uninstallerApp.UninstallApp(installedAppEntity, UpdateDataGrid, this._cts.Token))
 
                 .ContinueWith(task =>
                 {
@@ -476,7 +469,7 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
                         return;
                     }
 
-                    HostWindow mainWindow = (HostWindow)Window.GetWindow(this);
+                    MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                     string mainText = LocService.GetString(ResourcesKeys.ControlModules.Uninstaller.UninstallerAppsPage_RemoveApp_QuestionText);
                     string left = LocService.GetString(ResourcesKeys.General.Cancel);
                     string right = LocService.GetString(ResourcesKeys.General.Continue);
@@ -487,16 +480,16 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
                     winShowMessageWindow.ShowDialog();
                     mainWindow.OverlayRectangle.Visibility = Visibility.Collapsed;
 
-                    if (winShowMessageWindow.Answer == Choice.AnswerLeft)
+                    if (winShowMessageWindow.Answer == EnumBtnPriority.Left)
                     {
                         return;
                     }
                     // The subkey is opened first only to confirm it exists. If it is missing,
                     // nothing is deleted and nothing is reported.
-                    string registryPath = winRegistryUtility.GetSubPath(installedAppEntity.RegeditFullPath);
-                    RegistryKey rootKey = winRegistryUtility.GetRoot(winRegistryUtility.GetBaseRootRegistryWithSubPath(installedAppEntity.RegeditFullPath));
+                    string registryPath = winRegistryUtility.GetSubKey(installedAppEntity.RegeditFullPath);
+                    RegistryKey rootKey = winRegistryUtility.GetBaseKeyFromString(winRegistryUtility.GetBaseKey(installedAppEntity.RegeditFullPath));
 
-                    using (RegistryKey subKey = rootKey.OpenSubKey(winRegistryUtility.GetSubPath(installedAppEntity.RegeditFullPath)))
+                    using (RegistryKey subKey = rootKey.OpenSubKey(registryPath))
                     {
                         if (subKey != null)
                         {

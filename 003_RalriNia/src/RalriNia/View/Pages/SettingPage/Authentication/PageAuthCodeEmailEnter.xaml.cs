@@ -102,7 +102,7 @@ public partial class PageAuthCodeEmailEnter : Page
         {
             ShowProgressBar(Visibility.Visible);
             string emailToSend = emailRecipient;
-            var result = await AuthManagment.Instance.AuthSelfMail.AuthAndSendMail(emailToSend, tbReceivedAuthCode.GetText());
+            var result = await AuthManagment.Instance.AuthSelfMail.AuthCheckCode(emailToSend, tbReceivedAuthCode.GetText());
             // An empty or null result means the code was accepted; any other text is the server's
             // message shown to the user.
             if (string.IsNullOrEmpty(result))
@@ -112,7 +112,7 @@ public partial class PageAuthCodeEmailEnter : Page
                 Window.GetWindow(this).Close();
 
                 await TelemetryService.SendAuthTelemetry("ENTER".ToString(),
-                    emailToSend != emailRecipient ? true : false, "youremail@youremail.com");
+                    emailToSend != emailRecipient ? true : false, _scene);
             }
             else
             {
@@ -142,7 +142,7 @@ public partial class PageAuthCodeEmailEnter : Page
             ShowProgressBar(Visibility.Visible);
 
             string emailToSend = emailRecipient;
-            var result = await AuthManagment.Instance.AuthSelfMail.SendAuthCode(emailToSend);
+            var result = await AuthManagment.Instance.AuthSelfMail.AuthSendCode(emailToSend);
             if (string.IsNullOrEmpty(result))
             {
                 // The countdown restarts only after the server confirms a new code was sent; on

@@ -9,6 +9,7 @@ using Shared.Services;
 using Shared.Utilities;
 using RalriNia.View.Base;
 using RalriNia.View.DialogWindow;
+using RalriNia.Controller.Utilities;
 
 namespace RalriNia.View.Pages.SettingPage.Authentication
 {
@@ -41,7 +42,7 @@ namespace RalriNia.View.Pages.SettingPage.Authentication
                 // overlay and the code request.
                 await TelemetryService.SendAuthTelemetry("email", true, _scene);
                 ShowProgressBar(Visibility.Visible);
-                string error = await AuthManagment.Instance.AuthSelfMail.SendCode(tbEmailEnter.GetText());
+                string error = await AuthManagment.Instance.AuthSelfMail.AuthSendCode(tbEmailEnter.GetText());
                 // An empty error string means the code was sent and the page moves on to code
                 // entry.
                 if (string.IsNullOrEmpty(error))
