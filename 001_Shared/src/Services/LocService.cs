@@ -9,7 +9,7 @@ namespace Shared.Services
     public static class LocService
     {
         private static readonly ResourceManager resourceManager =
-            new ResourceManager("Shared.Properties.Strings", typeof(LocService).Assembly);
+            new ResourceManager("Shared.Properties.Strings", typeof(LocService).Assembly) { IgnoreCase = true };
 
         /// <summary>
         /// A key with no text gives the key itself.
