@@ -55,6 +55,7 @@ namespace RalriNia.View.Pages.Apps.Autorun
             _isInitializing = true;
 
             InitializeComponent();
+            tbSearchBox.SearchTextChanged += SearchTextBox_OnTextChanged;
 
             // Dialogs shown by StartupApprovalManager are owned by this page from the moment it is
             // constructed.

@@ -41,6 +41,7 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
         public PageUninstallerAppsDetails(UninstallerGroup uninstallerGroup)
         {
             InitializeComponent();
+            tbSearchBox.SearchTextChanged += SearchTextBox_OnTextChanged;
             winRegistryUtility = new WinRegistryUtility();
             this.uninstallerGroup = uninstallerGroup;
             Loaded += PageResultDetails_Loaded;
@@ -136,9 +137,10 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
         }
 
         /// <summary>
-        /// This runs every second from the AsyncTimer. Only entries with their own uninstaller are checked,
-        /// and the check is whether their registry key still exists. This lets entries that were
-        /// removed outside this page, or by a running uninstaller, drop off the list.
+        /// This runs every second from the AsyncTimer. Only entries with their own (not MSI)
+        /// uninstaller are checked, and the check is whether their registry key still exists. This
+        /// lets entries that were removed outside this page, or by a running uninstaller, drop off
+        /// the list.
         /// </summary>
         private async Task UpdateUITimer()
         {
