@@ -38,7 +38,6 @@ namespace Shared.Services
             public const string Continue = "General_Continue";
             public const string SortedBy = "General_SortedBy";
             public const string ProgramName = "General_ProgramName";
-            public const string Date = "General_Date";
         }
 
         public static class ControlModules

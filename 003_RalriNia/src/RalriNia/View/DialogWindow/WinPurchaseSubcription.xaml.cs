@@ -31,6 +31,8 @@ namespace RalriNia.View.DialogWindow
         {
             if (MainFrame.Content is PagePayproSubscription page)
                 _ = page.ProcessLastTariff();
+            else if (MainFrame.Content is PageSubscriptionPayment paymentPage)
+                paymentPage.ProcessAuth();
         }
 
         public void SetOverlay(Visibility value)
