@@ -8,7 +8,6 @@ using Microsoft.Win32;
 public partial class StartupApprovalChecker
 {
 	private const string RunKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-	private const string StartupApprovedRunKey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
 
 	private readonly RegistryKey _rootKey;
 	private readonly string _approvedKeyPath;

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using AdvancedSharpAdbClient.Exceptions;
@@ -56,33 +55,28 @@ namespace AdvancedSharpAdbClient
             ExecuteRemoteCommandAsync(command, device, receiver, cancellationToken);
     }
 
-    public enum StartServerResult { AlreadyRunning, RestartedOutdatedDaemon, Started }
+    public enum StartServerResult { AlreadyRunning, Started }
 
     public class AdbServer
     {
-        // Starts the server with the adb program at adbPath when none answers. With
-        // restartServerIfNewer, a running server older than that program is restarted.
+        // Starts the server with the adb program at adbPath when none answers; a running server
+        // is kept (the program passes restartServerIfNewer false).
         public async Task<StartServerResult> StartServerAsync(string adbPath, bool restartServerIfNewer, CancellationToken cancellationToken = default)
         {
-            int serverVersion;
             try
             {
                 using var socket = new AdbSocket(new AdbClient().EndPoint);
                 socket.SendRequest("host:version");
-                serverVersion = Convert.ToInt32(socket.ReadString(), 16);
+                return StartServerResult.AlreadyRunning;
             }
-            catch (SocketException)
+            catch (SocketException) { }
+            await Task.Run(() =>
             {
-                await RunAsync(adbPath, "start-server", false, cancellationToken);
-                return StartServerResult.Started;
-            }
-            if (!restartServerIfNewer) return StartServerResult.AlreadyRunning;
-            // "Android Debug Bridge version 1.0.41": the last number is the server protocol version.
-            var match = Regex.Match(await RunAsync(adbPath, "version", true, cancellationToken), @"version \d+\.\d+\.(\d+)");
-            if (!match.Success || int.Parse(match.Groups[1].Value) <= serverVersion) return StartServerResult.AlreadyRunning;
-            StopServer();
-            await RunAsync(adbPath, "start-server", false, cancellationToken);
-            return StartServerResult.RestartedOutdatedDaemon;
+                using var process = Process.Start(new ProcessStartInfo(adbPath, "start-server") { UseShellExecute = false, CreateNoWindow = true });
+                process.WaitForExit();
+                if (process.ExitCode != 0) throw new AdbException($"\"{adbPath} start-server\" exited with code {process.ExitCode}");
+            }, cancellationToken);
+            return StartServerResult.Started;
         }
 
         public void StopServer()
@@ -90,17 +84,6 @@ namespace AdvancedSharpAdbClient
             using var socket = new AdbSocket(new AdbClient().EndPoint);
             socket.SendRequest("host:kill");
         }
-
-        private static Task<string> RunAsync(string path, string arguments, bool readOutput, CancellationToken cancellationToken) =>
-            Task.Run(() =>
-            {
-                using var process = Process.Start(new ProcessStartInfo(path, arguments)
-                    { UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = readOutput });
-                var output = readOutput ? process.StandardOutput.ReadToEnd() : "";
-                process.WaitForExit();
-                if (process.ExitCode != 0) throw new AdbException($"\"{path} {arguments}\" exited with code {process.ExitCode}");
-                return output;
-            }, cancellationToken);
     }
 
     public class SyncService : IDisposable

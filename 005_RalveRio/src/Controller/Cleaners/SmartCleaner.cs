@@ -239,8 +239,9 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 		{
 			ConsoleOutputReceiver rd = new();
 			// Each '|'-separated mask becomes a case-insensitive suffix match, e.g. "a|b" gives
-			// "-iname *a -o -iname *b", and "cache" matches names ending in "cache".
-			var tamss = mask.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(m => $"*{m}").ToArray();
+			// "-iname '*a' -o -iname '*b'", and "cache" matches names ending in "cache". Quoted so
+			// the shell (started in /) does not expand it against / (e.g. /cache).
+			var tamss = mask.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(m => $"'*{m}'").ToArray();
 			var dataLower = string.Join(" -o -iname ", tamss);
 			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -iname {dataLower}", rd, cancellationToken);
 

@@ -191,7 +191,7 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
         if (!File.Exists(_ADB_PATH))
             throw new Exception("ADB 工具文件未就绪");
 
-        // Up to 5 attempts, 1.5 s apart. Any result (started, already running, restarted) means
+        // Up to 5 attempts, 1.5 s apart. Either result (started, already running) means
         // the server runs and ends the loop.
         for (var i = 0; i < maxRetries; i++)
         {

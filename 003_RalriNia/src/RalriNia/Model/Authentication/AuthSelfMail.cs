@@ -15,12 +15,15 @@ namespace RalriNia.Model.Authentication;
 /// </summary>
 public class AuthSelfMail
 {
+    // The program's setting SignInMailApiUrl first, else this client's own server.
+    private static readonly string ApiUrl = System.Configuration.ConfigurationManager.AppSettings[nameof(SettingsUtility.SignInMailApiUrl)] ?? "https://auth.example/api/auth/";
+
     // Функция для отправки кода подтверждения
     public async Task<string> AuthSendCode(string _email)
     {
         string email = _email;
         string _token = "YOUR_API_TOKEN";
-        string url = SettingsUtility.SignInMailApiUrl + "sendmail";
+        string url = ApiUrl + "sendmail";
 
         // A new client for each call, disposed afterwards.
         using (var client = new HttpClient())
@@ -75,7 +78,7 @@ public class AuthSelfMail
     // Функция для проверки кода подтверждения
     public async Task<string> AuthCheckCode(string email, string verificationCode)
     {
-        string url = SettingsUtility.SignInMailApiUrl + "login";
+        string url = ApiUrl + "login";
         string _token = "YOUR_API_TOKEN";
 
         using (var client = new HttpClient())

@@ -821,11 +821,10 @@ namespace RalriNia.View.Pages
             };
 
             // Установка Image.Source в зависимости от IsChecked
-            triggerIsChecked.Setters.Add(new Setter(Image.SourceProperty, bindingImageCheckedSource, "CheckedImage"));
+            triggerIsChecked.Setters.Add(new Setter(Image.SourceProperty, bindingImageCheckedSource, "UnCheckedImage"));
             triggerUnChecked.Setters.Add(new Setter(Image.SourceProperty, bindingImageUnCheckedSource, "UnCheckedImage"));
-            // The checked and null setters target "CheckedImage" and "UnCheckedImage" by name, and
-            // only UnCheckedImage is defined in this template, so these names must match an
-            // element in the tree above.
+            // All three states set the box image, the only named element of this template (a
+            // setter naming an element the template lacks fails when the template is sealed).
             triggerNull.Setters.Add(new Setter(Image.SourceProperty, bindingImageNullSource, "UnCheckedImage"));
 
             // Устанавливаем триггер в контрол
@@ -1183,9 +1182,9 @@ namespace RalriNia.View.Pages
             // Создаем окно с вопросом
             WindowQuestionLeftRight windowQuestionLeftRight = new WindowQuestionLeftRight(Window.GetWindow(this) as MainWindow,
                 LocService.GetString("msgTxtConfirmCleaningBox"),
-                EnumBtnPriority.Left,
-                LocService.GetString("YesTxt"),
-                LocService.GetString("NoTxt"));
+                EnumBtnPriority.Rigth,
+                LocService.GetString("NoTxt"),
+                LocService.GetString("YesTxt"));
 
             // Отображаем диалоговое окно
             (Window.GetWindow(this) as MainWindow).OverlayRectangle.Visibility = Visibility.Visible;
@@ -1193,9 +1192,9 @@ namespace RalriNia.View.Pages
             (Window.GetWindow(this) as MainWindow).OverlayRectangle.Visibility = Visibility.Collapsed;
 
 
-            // Проверяем ответ пользователя: "Yes" is the left button (also the answer when the
-            // dialog is closed without a press).
-            if (windowQuestionLeftRight.Answer == EnumBtnPriority.Left)
+            // Проверяем ответ пользователя: "Yes" is the right button, so a dialog closed without
+            // a press (Left) cleans nothing.
+            if (windowQuestionLeftRight.Answer == EnumBtnPriority.Rigth)
             {
                 // PageClearing receives the same, already sorted and checked, groups.
                 NavigationService?.Navigate(new PageClearing(garbageGroups, IsSmartScan));
@@ -1204,7 +1203,7 @@ namespace RalriNia.View.Pages
 
         /// <summary>
         /// When nothing is checked, the results are dropped without asking. Otherwise the dialog is
-        /// shown first, and a false Answer (the right-hand "Rescan" button) drops them. Any other
+        /// shown first, and the right-hand "Rescan" answer (Rigth) drops them. Any other
         /// answer keeps the page.
         /// </summary>
         private void btnReturnBack_Click(object sender, RoutedEventArgs e)

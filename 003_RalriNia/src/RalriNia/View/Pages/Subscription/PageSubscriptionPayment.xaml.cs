@@ -173,7 +173,7 @@ namespace RalriNia.View.Pages.Subscription {
 
 		/// <summary>
 		/// Every path that does not end in a confirmed purchase falls through to PaymentError: a
-		/// closed or failed purchase window, an error from UpdatePurchaseInfoAsync, an empty URL,
+		/// closed or failed purchase window, an error from Activate_ProductFromSite, an empty URL,
 		/// or an exception. Only the success branch returns early.
 		/// </summary>
 		private async Task PurchaseByUrl(string purchaseUrl, bool isShowLoader, string product_id) {
@@ -374,14 +374,12 @@ namespace RalriNia.View.Pages.Subscription {
 		private void link_SendCode_Click(object sender, RoutedEventArgs e) => btnEmailContinue_Click(sender, e);
 
 		/// <summary>
-		/// A complete code signs in with the address entered above; on success the page goes on
-		/// to linking.
+		/// A complete code signs in with the address entered above; on success, saving the token
+		/// moves the page on to linking (WinPurchaseSubcription.ProcessLastTariff calls ProcessAuth).
 		/// </summary>
 		private async void tbReceivedAuthCode_ValidationPassed() {
 			var error = await AuthManagment.Instance.AuthSelfMail.AuthCheckCode(tbEmailEnter.GetText(), tbReceivedAuthCode.GetText());
-			if (string.IsNullOrEmpty(error))
-				ProcessAuth();
-			else
+			if (!string.IsNullOrEmpty(error))
 				new WindowErrorShow((IJWindow)Window.GetWindow(this), error, LocService.GetString("Label_BadAuthCode")).ShowDialog();
 		}
 
@@ -402,8 +400,8 @@ namespace RalriNia.View.Pages.Subscription {
 		}
 
 		/// <summary>
-		/// This transparent border sits over the start button in the same grid cell. On mouse-up it
-		/// only sends telemetry.
+		/// This transparent border lies under the start button in the same grid cell, so it gets the
+		/// click only while the button is disabled. On mouse-up it only sends telemetry.
 		/// </summary>
 		private async void DisablePaymentClick(object sender, System.Windows.Input.MouseButtonEventArgs e) {
 			try {
