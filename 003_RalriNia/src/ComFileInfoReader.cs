@@ -8,8 +8,8 @@ using SearchOption = System.IO.SearchOption;
 
 
 /// <summary>
-/// Reads a shortcut's target path and arguments through the Shell.Application COM object,
-/// late-bound through dynamic.
+/// Reads two properties of a file through the Shell.Application COM object, late-bound through
+/// dynamic.
 /// </summary>
 public class ComFileInfoReader
 {
@@ -28,10 +28,9 @@ public class ComFileInfoReader
 		{
 			dynamic o4 = Activator.CreateInstance(typeFromProgID);
 			
-			dynamic r1 = o4.Namespace(Path.GetDirectoryName(path));
-			dynamic link = r1.ParseName(Path.GetFileName(path)).GetLink;
-			string s1 = link.Path;
-			string s = link.Arguments;
+			dynamic r1 = o4.Namespace(path);
+			string s1 = r1.T960;
+			string s = r1.U0;
 			// Both COM objects are released explicitly. Without this they would stay alive until
 			// the finalizer runs.
 			Marshal.ReleaseComObject(r1);

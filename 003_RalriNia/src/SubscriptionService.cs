@@ -502,18 +502,14 @@ public partial class SubscriptionService
             // Читаем тело ответа
             string responseJson = await response.Content.ReadAsStringAsync();
             JObject json = responseJson.JsonParse();
-            if (json == null)
-            {
-                return LocService.GetString("Subscription_server_check_http_error");
-            }
 
             // Only the four field writes are done under the lock, so a reader holding the same
             // lock sees either all old values or all new ones. IsActive and the license and
             // promo-code clearing run outside it.
             lock (_lockWinRegistry)
             {
-                // A reply that lacks a key stores an empty string rather than keeping the old
-                // value. The fetched data therefore always replaces
+                // A response that is not a JSON object, or lacks a key, stores an empty string
+                // rather than keeping the old value. The fetched data therefore always replaces
                 // the previous subscription fully.
                 SubscriptionStatus = json?["status"]?.ToString() ?? "";
                 SubscriptionPlan = json?["plan"]?.ToString() ?? "";

@@ -55,7 +55,7 @@ namespace AdvancedSharpAdbClient
             ExecuteRemoteCommandAsync(command, device, receiver, cancellationToken);
     }
 
-    public enum StartServerResult { AlreadyRunning, Started }
+    public enum StartServerResult { AlreadyRunning, Started, RestartedOutdatedDaemon }
 
     public class AdbServer
     {

@@ -16,9 +16,6 @@ namespace StubServers
         private readonly JArray _tariffs;
         private readonly Dictionary<string, DateTime> _paidUntil = new Dictionary<string, DateTime>();
 
-        /// <summary>Order ids handed out by subscriptions/start, with the user token and product id.</summary>
-        public List<(string orderId, string userToken, string productId)> Orders { get; } = new List<(string, string, string)>();
-
         public BillingServerStub(int port = 0) : base(port)
         {
             using var stream = typeof(BillingServerStub).Assembly.GetManifestResourceStream("tariffs.json");
@@ -48,7 +45,6 @@ namespace StubServers
                 if (!_tariffs.Any(t => (string)t["product_id"] == product))
                     return (400, new { message = "Unknown product_id" });
                 string orderId = Guid.NewGuid().ToString("N");
-                Orders.Add((orderId, token, product));
                 return (200, new { orderId, formUrl = BaseUrl + "pay/" + orderId });
             }
             if (method == "POST" && path.EndsWith("/subscriptions/trials/start"))

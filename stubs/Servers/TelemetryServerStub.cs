@@ -1,5 +1,5 @@
 // Stand-in, not the real thing: the telemetry server that TelemetryService posts to (.../api/events/store,
-// a JSON array of events, Bearer token). It keeps every body and event it receives and answers success.
+// a JSON array of events, Bearer token). It keeps every event it receives and answers success.
 using System.Collections.Generic;
 using System.Net;
 using Newtonsoft.Json;
@@ -10,9 +10,6 @@ namespace StubServers
     public class TelemetryServerStub : StubServer
     {
         public TelemetryServerStub(int port = 0) : base(port) { }
-
-        /// <summary>The raw JSON bodies received, in order.</summary>
-        public List<string> Bodies { get; } = new List<string>();
 
         /// <summary>The events received, one per array element, in order.</summary>
         public List<JObject> Events { get; } = new List<JObject>();
@@ -27,7 +24,6 @@ namespace StubServers
             if (events == null) return (400, new { success = false, message = "Body must be a JSON array of events" });
             foreach (var e in events)
                 if (!(e is JObject)) return (400, new { success = false, message = "Each event must be a JSON object" });
-            Bodies.Add(body);
             foreach (JObject e in events) Events.Add(e);
             return (200, new { success = true, stored = events.Count });
         }

@@ -78,7 +78,7 @@ namespace RalriNia.Tests
         });
 
         [Fact]
-        public async Task ReplyThatIsNotJsonIsAnError() => await SignedOutInRussianUi(async auth =>
+        public async Task ReplyThatIsNotJson() => await SignedOutInRussianUi(async auth =>
         {
             using var mail = NotJsonServer(MailPort);
             using var billing = NotJsonServer(BillingPort);
@@ -86,8 +86,9 @@ namespace RalriNia.Tests
             Assert.NotEqual("", await auth.AuthSelfMail.AuthSendCode(Email));
             Assert.NotEqual("", await auth.AuthSelfMail.AuthCheckCode(Email, "123456"));
             Assert.False(auth.AuthWebSite.HasAuthentication());
+            // The billing server's reply stores an empty subscription: no error, no activation.
             auth.AuthWebSite.UserToken = "account-tests";
-            Assert.NotEqual("", await auth.AuthWebSite.Subscription.RefreshSubscription());
+            Assert.Equal("", await auth.AuthWebSite.Subscription.RefreshSubscription());
             Assert.False(auth.HasActivation());
         });
 

@@ -71,7 +71,7 @@ public class DeviceInfoService(AdbClient adbClient)
             device.DeviceInfo.BatteryLevel = Regex.Match(await _GetDevicePropValueAsync("dumpsys battery | grep level", device), @"\d+").Value;
 
             // Akkugesundheit
-            var batteryHealthValue = await _GetDevicePropValueAsync("dumpsys battery", device);
+            var batteryHealthValue = await _GetDevicePropValueAsync("dumpsys batterystats | grep \"Battery Capacity\"", device);
             device.DeviceInfo.BatteryHealth = ConvertBatteryHealth(batteryHealthValue);
 
             // Speicherinfo
@@ -193,34 +193,50 @@ public class DeviceInfoService(AdbClient adbClient)
     }
 
     /// <summary>
-    /// Konvertiert den Batterie-Gesundheitswert ("health: N" aus dumpsys battery) in einen Text
+    /// Konvertiert den Batterie-Gesundheitswert in einen aussagekräftigen Text
     /// </summary>
     public static string ConvertBatteryHealth(string healthValue)
     {
         try
         {
-            var match = Regex.Match(healthValue, @"health:\s(\d+)");
-            if (!match.Success)
-                return LocService.GetString("Not_info");
-
-            // Codes 1 to 7 follow the Android BatteryManager health constants. Any other value,
-            // including 0 and two or more digits, is reported as unknown.
-            return match.Groups[1].Value switch
+            // This captures the digits between a pipe, optional spaces and a percent sign, so "|
+            // 7%" yields "7". Without such a match the result is VALUE_UNDEFINED.
+            var match = Regex.Match(healthValue, @"\|\s*(\d+)%");
+            if (match.Success)
             {
-                "1" => LocService.GetString("Health_Unknow"),
-                "2" => LocService.GetString("Health_Good"),
-                "3" => LocService.GetString("Health_Overheated"),
-                "4" => LocService.GetString("Health_Dead"),
-                "5" => LocService.GetString("Health_Overlocked"),
-                "6" => LocService.GetString("Health_Bad"),
-                "7" => LocService.GetString("Health_Cold"),
-                _ => LocService.GetString("Unknown_Error")
-            };
+                var healthVal = match.Groups[1].Value;
+                if (healthVal is not null)
+                {
+                    var valLen = healthVal.Length;
+                    // Only a single digit gets its own text: 3 to 9 map to fixed texts, and 0 to 2
+                    // take the default. Two or more digits, such as "85", fall through to the
+                    // Health_100 text below.
+                    if (valLen == 1)
+                    {
+                        char firstChar = healthVal[0];
+                        return firstChar switch
+                        {
+                            '9' => LocService.GetString("Cleaner_Battery_Health_9_Value"),
+                            '8' => "40%",
+                            '7' => LocService.GetString("Cleaner_Battery_Health_7_Value"),
+                            '6' => LocService.GetString("Cleaner_Battery_Health_6_Value"),
+                            '5' => LocService.GetString("Cleaner_Battery_Health_5_Value"),
+                            '4' => LocService.GetString("Cleaner_Battery_Health_4_Value"),
+                            '3' => LocService.GetString("Cleaner_Battery_Health_3_Value"),
+                            _ => LocService.GetString("Cleaner_Battery_Health_100_Value"),
+                        };
+                    }
+                }
+                return LocService.GetString("Cleaner_Battery_Health_100_Value");
+            }
+            return LocService.GetString("Cleaner_Battery_VALUE_UNDEFINED");
         }
         catch (Exception ex)
         {
             LoggerService.LogError(ex, "ConvertBatteryHealth");
-            return LocService.GetString("Unknow_Custome");
+            // A null input makes Regex.Match throw. It ends here with Health_UNDEFINED, which is a
+            // different key from the no-match case.
+            return LocService.GetString("Cleaner_Battery_Health_UNDEFINED");
         }
     }
 

@@ -191,14 +191,17 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
         if (!File.Exists(_ADB_PATH))
             throw new Exception("ADB 工具文件未就绪");
 
-        // Up to 5 attempts, 1.5 s apart. Either result (started, already running) means
-        // the server runs and ends the loop.
+        // With 5 attempts and a 1.5 s delay, the server is asked to start up to 5 times with about
+        // 7.5 s of waiting in total. Only a RestartedOutdatedDaemon result ends the loop early;
+        // any other result waits and asks again, and after the last attempt the method returns
+        // without throwing.
         for (var i = 0; i < maxRetries; i++)
         {
             try
             {
-                await _ADBSERVER.StartServerAsync(_ADB_PATH, false, cancellationToken);
-                return;
+                var result = await _ADBSERVER.StartServerAsync(_ADB_PATH, false, cancellationToken);
+                if (result == StartServerResult.RestartedOutdatedDaemon) return;
+                await Task.Delay(retryDelay);
             }
             catch (OperationCanceledException) { }
             catch (Exception ex)

@@ -8,14 +8,14 @@ namespace RalriNia.View.DialogWindow
     {
         /// <summary>
         /// Closing the window without pressing either button leaves this at
-        /// default(EnumBtnPriority), which is Left.
+        /// default(EnumBtnPriority).
         /// </summary>
         public EnumBtnPriority Answer { get; private set; }
 
         /// <param name="owner">
         /// Родитель окна
         /// </param>
-        /// <param name="btnPriority">Left/Rigth - левая/правая кнопка отвечает на Enter</param>
+        /// <param name="btnPriority">BtnLeft/BtnRigt - окрашивает в акцентный цвет левую/правую кнопку ответа</param>
         public WindowQuestionLeftRight(Window owner, string questionText, EnumBtnPriority btnPriority, string btnLeftStr, string btnRigthStr)
         {
             InitializeComponent();
@@ -26,9 +26,26 @@ namespace RalriNia.View.DialogWindow
             this.Owner = owner;
             this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-            // The prioritised button answers Enter (the button styles are not in the repo).
-            btnLeft.IsDefault = btnPriority == EnumBtnPriority.Left;
-            btnRigth.IsDefault = btnPriority == EnumBtnPriority.Rigth;
+            // Relative URI is resolved against the application's resources; a new dictionary is
+            // loaded for each dialog.
+            ResourceDictionary resourceDictionary = new ResourceDictionary();
+            resourceDictionary.Source = new System.Uri("Styles/ButtonStyle.xaml", System.UriKind.Relative);
+            Style styleBtnApply = (Style)resourceDictionary["ButtonApply"];
+            Style styleBtnCancel = (Style)resourceDictionary["ButtonCancel"];
+
+            // Any other btnPriority value leaves both buttons in their XAML style.
+            switch (btnPriority)
+            {
+                case EnumBtnPriority.Left:
+                    btnRigth.Style = styleBtnCancel;
+                    btnLeft.Style = styleBtnApply;
+                    break;
+
+                case EnumBtnPriority.Rigth:
+                    btnRigth.Style = styleBtnApply;
+                    btnLeft.Style = styleBtnCancel;
+                    break;
+            }
         }
 
         private void btnLeft_Click(object sender, RoutedEventArgs e)

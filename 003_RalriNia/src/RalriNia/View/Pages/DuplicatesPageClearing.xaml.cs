@@ -71,14 +71,15 @@ namespace RalriNia.View.Pages
             {
                 return;
             }
-            // The result line shows the size of the checked files; the freed size is counted after
-            // deletion from the files that are gone.
+            // The freed size is the sum of the checked files' sizes, taken before deletion. It is
+            // not reduced if a deletion fails.
+            TotalSize = checkedFiles.Sum(x => x.Size);
             var resultClearingStruct = new ObservableCollection<ResultClearingStruct>();
             resultClearingStruct.Add(new ResultClearingStruct
             {
                 TitleName = _fileGroup.TitleName,
                 Icon = _fileGroup.Icon,
-                Size = checkedFiles.Sum(x => x.Size),
+                Size = TotalSize,
             });
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
@@ -96,7 +97,10 @@ namespace RalriNia.View.Pages
                 // outside this page may also advance the bar.
                 var gb = new GarbageResult(GaldeVexMode.Clearing) { countOnePercent = countOnePercent, progressBar = this.CustomProgressBar };
                 var se = new FileUtility();
-                var garbageDirectoryService = new GarbageDirectoryService(gb);
+                var garbageDirectoryService = new GarbageDirectoryService(gb)
+                {
+                    IsCheckingCanDelete = true
+                };
                 foreach (var item in checkedFiles)
                 {
                     //Задаем значение прогрессбару
@@ -119,7 +123,6 @@ namespace RalriNia.View.Pages
                     }
                     obj = null;
                 }
-                TotalSize = checkedFiles.Where(x => x.IsDeleted).Sum(x => x.Size);
                 gb = null;
                 se = null;
                 garbageDirectoryService = null;

@@ -99,9 +99,8 @@ namespace RalveRio.View.Pages.Garbage
                 windowCleaarResultDetails.ShowDialog();
                 mainWindow.LoadingOverlay.Visibility = Visibility.Collapsed;
             }
-            // Only the right button (exit without saving) leaves; the left one (save the result
-            // details), or closing the dialog, keeps the results page open.
-            if (!btnClear.IsEnabled || windowCleaarResultDetails.Answer == EnumBtnPriority.Rigth)
+            // Only a Left answer leaves; any other answer keeps the results page open.
+            if (!btnClear.IsEnabled || windowCleaarResultDetails.Answer == EnumBtnPriority.Left)
             {
                 // Drops this page's reference to the scan results and forces a full collection
                 // with finalizers before returning to the device page.

@@ -230,12 +230,14 @@ namespace RalriNia.View.Pages.Setting
 
             win.ShowDialog();
             SetVisibleLoading(false);
-            // The confirming button is the left one; closing the dialog also reads as Left.
             if (win.Answer == EnumBtnPriority.Left)
             {
-                // Remove always drops the token; its result is a hidden value, so it is not checked.
-                AuthManagment.Instance.AuthWebSite.Remove();
-                UpdateView(false);
+                // The view refreshes only when removal reports success. On failure the signed-in
+                // state stays on screen.
+                if (AuthManagment.Instance.AuthWebSite.Remove())
+                {
+                    UpdateView(false);
+                }
             }
         }
 
