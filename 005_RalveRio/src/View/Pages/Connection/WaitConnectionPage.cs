@@ -57,11 +57,9 @@ namespace RalveRio.View.Pages.Connection
         private void NavigateToPage()
         {
             // A relative pack URI built from Loc and the page number; for example, page 3 loads
-            // /us/Resources/Images/InstructionGuide/Page_3.png. The images don't ship with the
-            // program, so a missing one leaves the image empty.
+            // /us/Resources/Images/InstructionGuide/Page_3.png.
             string imageUri = $"/{_instructionPageVm.Loc}/Resources/Images/InstructionGuide/Page_{_instructionPageVm.CurrentPage}.png";
-            try { imgInstruction.Source = new BitmapImage(new Uri(imageUri, UriKind.Relative)); }
-            catch (Exception ex) { imgInstruction.Source = null; LoggerService.LogError(ex, imageUri); }
+            imgInstruction.Source = new BitmapImage(new Uri(imageUri, UriKind.Relative));
             _instructionPageVm.ManualHeader = _pageTexts[_instructionPageVm.CurrentPage].Header;
             // Steps is cleared and refilled so the list shows only the current page's lines.
             _instructionPageVm.Steps.Clear();
