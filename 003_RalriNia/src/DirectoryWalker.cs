@@ -40,17 +40,22 @@ public class DirectoryWalker : DirectoryWalkerBase
         // would otherwise tie up a pool thread.
         var producer = Task.Factory.StartNew(() =>
         {
-            ScanRecursive(rootDir, includeSubDirectories, buffer, cancellationToken, true);
-
-            // semnalizează consumatorului că nu mai vine nimic
-            buffer.CompleteAdding();
+            try
+            {
+                ScanRecursive(rootDir, includeSubDirectories, buffer, cancellationToken, true);
+            }
+            finally
+            {
+                // semnalizează consumatorului că nu mai vine nimic
+                buffer.CompleteAdding();
+            }
             StatusReported?.Invoke($" Căutarea în {directoryPath} s-a finalizat.");
         }, TaskCreationOptions.LongRunning);
 
         try
         {
             // Astea rulează pe Thread-ul cel care a apelat awaiter (UI!)
-            foreach (var dir in buffer.GetConsumingEnumerable(cancellationToken))
+            while (await Task.Run(() => TakeNext(buffer, cancellationToken)) is DirectoryInfo dir)
                 DirectoryVisited?.Invoke(dir);
         }
         catch (OperationCanceledException)

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 
 public class DirectoryWalkerBase
 {
@@ -23,6 +25,14 @@ public class DirectoryWalkerBase
     { return includeSubDirectories ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;}
     protected void EnsureDirectoryExists(string path)
     {if (!Directory.Exists(path)) throw new DirectoryNotFoundException($"Directorul {path} nu există.");}
+
+    /// <summary>
+    /// Blocks until the producer queues the next item; null once it has completed adding and the
+    /// queue is empty. Scans run it through Task.Run, so their events stay on the awaiting thread
+    /// without blocking it.
+    /// </summary>
+    protected static T TakeNext<T>(BlockingCollection<T> buffer, CancellationToken cancellationToken) where T : class
+    { return buffer.TryTake(out T next, Timeout.Infinite, cancellationToken) ? next : null; }
 
 
     
