@@ -71,7 +71,7 @@ public class DuplicateFinder : DirectoryWalkerBase
         {
             // Groups are handed to listeners on the caller's thread as soon as the producer
             // confirms them, before the whole scan finishes.
-            foreach (var dupGroup in resultsQueue.GetConsumingEnumerable(token))
+            while (await Task.Run(() => TakeNext(resultsQueue, token)) is List<DuplicateFileInfo> dupGroup)
             {
                 DuplicatesFound?.Invoke(root, dupGroup);
             }
