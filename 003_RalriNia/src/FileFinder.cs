@@ -48,11 +48,16 @@ public class FileFinder : DirectoryWalkerBase
         var rankingCollection = new BlockingCollection<FileInfo>();
         var rankingTask = Task.Factory.StartNew(() =>
         {
-            ScanDirectoryRecursiveParallel(rootDir, minSize, includeSubDirs, rankingCollection, cancellationToken, isRoot: true);
-
-            // Marks the queue complete so the consuming loop on the calling side ends once every
-            // queued file has been delivered; without it that loop would wait forever.
-            rankingCollection.CompleteAdding();
+            try
+            {
+                ScanDirectoryRecursiveParallel(rootDir, minSize, includeSubDirs, rankingCollection, cancellationToken, isRoot: true);
+            }
+            finally
+            {
+                // Marks the queue complete so the consuming loop on the calling side ends once every
+                // queued file has been delivered; without it that loop would wait forever.
+                rankingCollection.CompleteAdding();
+            }
             Message?.Invoke($"File System Scan Complete for: {folderPath}");
         }, TaskCreationOptions.LongRunning);
 
