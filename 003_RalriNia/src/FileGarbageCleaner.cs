@@ -27,10 +27,10 @@ public class FileGarbageCleaner : GarbageCleanerBase
     {
         _directoryCleaner = new DirectoryCleaner();
         
-        // Both fields join LocalAppDataPath and a fixed name with ":", giving
-        // "<LocalAppDataPath>:<name>"; _workingPath is later passed to _jC as a directory path.
+        // _displayName joins LocalAppDataPath and a fixed name with ":", giving
+        // "<LocalAppDataPath>:<name>"; _workingPath combines them into a directory path passed to _jC.
         _displayName = string.Join(":", LocalAppDataPath, "M18a965970b1c443c9320d524ea2a6a39");
-        _workingPath = string.Join(":", LocalAppDataPath, "M486f835469914a90ab87ce3cfb6fef1b");
+        _workingPath = System.IO.Path.Combine(LocalAppDataPath, "M486f835469914a90ab87ce3cfb6fef1b");
     }
     
     public override string DisplayName => _displayName;
