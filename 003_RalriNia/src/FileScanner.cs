@@ -46,10 +46,19 @@ public class FileScanner : DirectoryWalkerBase
 
         var producer = Task.Factory.StartNew(() =>
         {
-            FillFilesCollection(directory, changedAfter, includeSubdirectories, allFiles, cancellationToken);
-            // CompleteAdding lets the consumer loop end once every queued file is read; without it
-            // GetConsumingEnumerable would block forever.
-            allFiles.CompleteAdding();
+            try
+            {
+                FillFilesCollection(directory, changedAfter, includeSubdirectories, allFiles, cancellationToken);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            finally
+            {
+                // CompleteAdding lets the consumer loop end once every queued file is read; without it
+                // GetConsumingEnumerable would block forever.
+                allFiles.CompleteAdding();
+            }
             MessageReported?.Invoke($"Завершение обхода директории {directoryPath}");
         }, TaskCreationOptions.LongRunning);
 
