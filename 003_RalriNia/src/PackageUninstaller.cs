@@ -221,7 +221,7 @@ public class PackageUninstaller : IInstalledAppService, IUninstallerApp
     {
         try
         {
-            var visualElement = xmlDoc.SelectSingleNode("//ns:VisualElements", namespaceManager);
+            var visualElement = xmlDoc.SelectSingleNode("//ns:VisualElements | //uap:VisualElements", namespaceManager);
             if (visualElement != null)
             {
                 // A missing BackgroundColor is treated the same as "transparent", which maps to
