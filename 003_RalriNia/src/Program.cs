@@ -85,7 +85,7 @@ public partial class SingleInstanceApplication : Application
     {
         try
         {
-            using (NamedPipeClientStream client = new NamedPipeClientStream(Shared.Installation.Manifest.AppRegistryId, Shared.Installation.Manifest.TelemetryGuid, PipeDirection.Out))
+            using (NamedPipeClientStream client = new NamedPipeClientStream(".", Shared.Installation.Manifest.AppRegistryId, PipeDirection.Out))
             {
                 // Waits at most one second for the listener; on a timeout the exception is logged
                 // and Shutdown is not called.
