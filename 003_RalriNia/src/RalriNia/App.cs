@@ -107,7 +107,7 @@ namespace RalriNia
                             }
                         default:
                             {
-                                LoggerService.LogInfo("An unknown program launch key was passed " + key);
+                                LoggerService.LogInfo("An unknown program launch key was passed");
                                 break;
                             }
                     }
