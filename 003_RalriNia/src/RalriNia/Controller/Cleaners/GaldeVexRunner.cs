@@ -23,11 +23,11 @@ namespace RalriNia.Controller.Cleaners
         /// </summary>
         public  async Task<List<GarbageGroup>> RunGroups(GarbageGroup selectedGarbageGroup)
         {
+            var garbageGroups = new List<GarbageGroup>();
             try
             {
                 var garbageResult = new GarbageResult(GaldeVexMode.Analize);
                 var lstGabageGroups = new ConfigCleaner().GetGabageGroups().OfType<GarbageGroup>().ToList();
-                var garbageGroups = new List<GarbageGroup>();
 
                 if (selectedGarbageGroup.Tag == EnumCleanerMenu.SmartScan)
                 {
@@ -58,6 +58,10 @@ namespace RalriNia.Controller.Cleaners
                     garbageGroups.Add(garbageGroup);
                 }
 
+                return garbageGroups;
+            }
+            catch (OperationCanceledException)
+            {
                 return garbageGroups;
             }
             catch (Exception ex)
