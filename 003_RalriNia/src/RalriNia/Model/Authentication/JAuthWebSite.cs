@@ -121,7 +121,7 @@ public class SignInMailClient
                     else
                     {
                         AuthManagment.Instance.AuthWebSite.UserToken = token;
-                        AuthManagment.Instance.AuthWebSite.SetAuthType(c, Module.fl<string>(1217120741));
+                        AuthManagment.Instance.AuthWebSite.SetAuthType(recipientEmail, Module.fl<string>(1217120741));
                         AuthManagment.Instance.SaveData();
                         empty = Module.fk<string>(-1356907322);
                     }
