@@ -1,6 +1,7 @@
 using System.Data.SQLite;
 using System.IO;
 using RalriNia.Controller.Cleaners.Browsers;
+using RalriNia.Model;
 using Xunit;
 
 namespace RalriNia.Tests
@@ -39,6 +40,19 @@ namespace RalriNia.Tests
             {
                 Directory.Delete(dir, true);
             }
+        }
+
+        [Fact]
+        public void CategoryUnderVisibleAppCountsCheckedFilesAndFolderContents()
+        {
+            var inner = new GarbageDirectory { Items = { new GarbageFile { Size = 5 }, new GarbageFile { Size = 7, IsChecked = false } } };
+            var category = new GarbageCategory
+            {
+                Parent = new GarbageApp(),
+                GarbageDirectory = new GarbageDirectory { Items = { new GarbageFile { Size = 100 }, new GarbageFile { Size = 20, IsChecked = false }, inner } }
+            };
+
+            Assert.Equal(105, category.TotalSize);
         }
     }
 }

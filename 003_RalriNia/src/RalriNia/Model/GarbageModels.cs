@@ -56,16 +56,17 @@ namespace RalriNia.Model
         {
             try
             {
-                // When the parent app is visible, check state is ignored and each direct child
-                // adds its Size field; a subdirectory also matches GarbageFile and adds Size, not
-                // its TotalSize.
+                // When the parent app is visible, each checked or indeterminate direct file adds
+                // its Size field; a subdirectory adds its TotalSize.
                 if (Parent is GarbageApp garbageApp && garbageApp.IsVisible)
                 {
                     long totalSize = 0;
 
                     foreach (var file in this.GetChild)
                     {
-                        if (file is GarbageFile gf)
+                        if (file is GarbageDirectory dir)
+                            totalSize += dir.TotalSize;
+                        else if (file is GarbageFile gf && gf.IsCheckedOrNull())
                             totalSize += gf.Size;
                     }
 
