@@ -23,7 +23,7 @@ namespace RalriNia.View.DialogWindow
             Owner = (Window)parentWindow;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-            // The overlay is shown here; the close button hides it again.
+            // The overlay is shown here; the close and OK buttons hide it again.
             parentWindow.SetOverlay(Visibility.Visible);
         }
 
@@ -36,6 +36,7 @@ namespace RalriNia.View.DialogWindow
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
+            parentWindow?.SetOverlay(Visibility.Collapsed);
             Result = true;
             Close();
         }
