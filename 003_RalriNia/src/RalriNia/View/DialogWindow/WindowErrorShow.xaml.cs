@@ -12,11 +12,13 @@ namespace RalriNia.View.DialogWindow
         {
             InitializeComponent();
 
-            if (parentWindow is null) return;
-            this.parentWindow = parentWindow;
-            this.Owner = (Window)parentWindow;
-            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            parentWindow.SetOverlay(Visibility.Visible);
+            if (parentWindow != null)
+            {
+                this.parentWindow = parentWindow;
+                this.Owner = (Window)parentWindow;
+                this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                parentWindow.SetOverlay(Visibility.Visible);
+            }
 
             this.tbErrorTitle.Text = title;
             this.tbErrorText.Text = errorText;
