@@ -42,10 +42,11 @@ namespace RalriNia.View.DialogWindow
             this.CloseProgramItems.ItemsSource = garbageApps;
             this.CloseProgramItems.Items.Refresh();
 
-            // An empty list closes the dialog, even when called from the constructor.
+            // An empty list closes the dialog; before the window is loaded, the close waits for Loaded.
             if (garbageApps.Count == 0)
             {
-                CloseWindow();
+                if (IsLoaded) CloseWindow();
+                else Loaded += (s, args) => CloseWindow();
             }
         }
 
