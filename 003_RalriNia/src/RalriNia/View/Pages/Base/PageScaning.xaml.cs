@@ -115,8 +115,8 @@ namespace RalriNia.View.Pages.Base
             {
                 await ExecuteGarbageGroupTaskAsync(selectedGarbageGroup);
 
-                // page is only assigned inside the garbage task; if that task throws before the
-                // assignment, page is still null here.
+                // page is assigned inside the garbage task; if that task throws before the
+                // assignment, its catch supplies an empty results page instead.
                 this.NavigationService?.Navigate(page);
 
                 return;
@@ -249,8 +249,15 @@ namespace RalriNia.View.Pages.Base
             }
             catch (Exception ex) 
             {
-                // Any failure, including cancellation, yields an empty list, and the exception is
-                // not logged, unlike the other scan methods.
+                // Any failure, including cancellation, yields an empty list and, if none was built,
+                // an empty results page.
+                Shared.Services.LoggerService.LogError(ex, "Error task");
+
+                if (this.page == null)
+                {
+                    this.page = new PageResultDetails(new List<GarbageGroup>(), this.IsSmartScan);
+                }
+
                 return new List<GarbageGroup>();
             }
             finally
