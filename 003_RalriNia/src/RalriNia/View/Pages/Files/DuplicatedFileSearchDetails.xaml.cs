@@ -234,7 +234,7 @@ namespace RalriNia.View.Pages.Files
         private static bool IsClickOnCheckBox(DependencyObject source)
         {
             // Проверяем, не был ли клик по CheckBox
-            while (source != null && (!(source is Border)))
+            while (source != null && (!(source is Border) || ((Border)source).TemplatedParent is CheckBox))
             {
                 if (source is CheckBox)
                     return true;
