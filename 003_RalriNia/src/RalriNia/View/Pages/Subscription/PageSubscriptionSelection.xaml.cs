@@ -41,6 +41,7 @@ namespace RalriNia.View.Pages.Subscription
             tblockPromocode.DataContext = _model;
 
             Loaded += PageSubscriptionSelection_Loaded;
+            Unloaded += (s, e) => AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged -= OnTaskStatusChanged;
             AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged += OnTaskStatusChanged;
         }
 
@@ -94,6 +95,8 @@ namespace RalriNia.View.Pages.Subscription
 
         private async void PageSubscriptionSelection_Loaded(object sender, RoutedEventArgs e)
         {
+            AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged -= OnTaskStatusChanged;
+            AuthManagment.Instance.AuthWebSite.Subscription.StatusChanged += OnTaskStatusChanged;
             try
             {
                 await LoadTariffs(_preloadedTariffs);
