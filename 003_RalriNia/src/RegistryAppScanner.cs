@@ -286,7 +286,7 @@ public partial class RegistryAppScanner : IInstalledAppService
             case UninstallAction.InstallModify:
                 // The "B" format puts the code in braces, giving for example "MsiExec.exe /X{...}"
                 // for Uninstall. The /qn switch runs the removal with no UI.
-                return string.Format("MsiExec.exe {0:B}", productCode);
+                return string.Format("MsiExec.exe /I{0:B}", productCode);
             case UninstallAction.QuietUninstall:
                 return string.Format("MsiExec.exe /qn /X{0:B}", productCode);
             case UninstallAction.Uninstall:
