@@ -161,9 +161,10 @@ public class UserCacheCleaner : ProfileCleaner
             // queued at most once per call.
             if (b.IsAnalizeMode)
             {
-                _directoryCleaner._jC(_userDataPath, "Crashpad", DeleteMode._fA, directoryService);
-                _directoryCleaner._jC(_userDataPath, "Local Storage", DeleteMode._qB, directoryService);
-                _directoryCleaner._jC(_userDataPath, "webPlus", DeleteMode._IB, directoryService);
+                var userDataRoot = _userDataPath.TrimEnd('*').TrimEnd('\\');
+                _directoryCleaner._jC(userDataRoot, "Crashpad", DeleteMode._fA, directoryService);
+                _directoryCleaner._jC(userDataRoot, "Local Storage", DeleteMode._qB, directoryService);
+                _directoryCleaner._jC(userDataRoot, "webPlus", DeleteMode._IB, directoryService);
             }
 
             // The user-data root still ends in the wildcard segment here. That is the same string
