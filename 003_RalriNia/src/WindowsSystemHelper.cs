@@ -22,6 +22,8 @@ public class WindowsSystemHelper
 
     private const int DWMWA_CAPTION_COLOR = 35;
     private const int DWMWA_TEXT_COLOR = 36;
+    private const int DWMWA_USE_IMMERSIVE_DARK_MODE = 20;
+    private const int DWMWA_COLOR_DEFAULT = unchecked((int)0xFFFFFFFF);
 
     [DllImport("shell32.dll", CharSet = CharSet.Auto, SetLastError = true)]
     private static extern void SHChangeNotify(uint wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2);
@@ -186,8 +188,8 @@ public class WindowsSystemHelper
         {
             int enable = enabled;
             // The size passed is 4, the byte size of an int, to match the ref value.
-            DwmSetWindowAttribute(windowwork, DWMWA_CAPTION_COLOR, ref enable, Marshal.SizeOf(typeof(int)));
-            int use = 1;
+            DwmSetWindowAttribute(windowwork, DWMWA_USE_IMMERSIVE_DARK_MODE, ref enable, Marshal.SizeOf(typeof(int)));
+            int use = DWMWA_COLOR_DEFAULT;
             DwmSetWindowAttribute(windowwork, DWMWA_TEXT_COLOR, ref use, Marshal.SizeOf(typeof(int)));
         }
     }
@@ -199,7 +201,7 @@ public class WindowsSystemHelper
         try
         {
             string fileExts = "Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\FileExts\\.url";
-            string userChoice = "HKEY_CURRENT_USER\\" + fileExts + "\\UserChoice";
+            string userChoice = fileExts + "\\UserChoice";
             using RegistryKey openShell = Registry.CurrentUser.OpenSubKey(userChoice);
             if (openShell != null)
             {
@@ -275,10 +277,15 @@ public class WindowsSystemHelper
                     // waited on.
                     service.Stop();
                 }
-                // When the wait runs out, WaitForStatus throws a TimeoutException. The general
-                // catch below handles it and returns false, so a timeout ends the loop rather than
-                // moving on to the next attempt.
-                service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(timeoutMs));
+                // When the wait runs out, WaitForStatus throws a TimeoutException. It is caught
+                // here, so a timeout moves on to the next attempt rather than ending the loop.
+                try
+                {
+                    service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(timeoutMs));
+                }
+                catch (System.ServiceProcess.TimeoutException)
+                {
+                }
                 // ServiceController caches Status, so it must be refreshed before the check below
                 // or the stale value would be read.
                 service.Refresh();
