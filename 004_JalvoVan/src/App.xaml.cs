@@ -11,7 +11,7 @@ public partial class App : System.Windows.Application
     private const int DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE_V2 = -4; // Per Monitor V2 (Windows 10 1703+)
 
     [System.Runtime.InteropServices.DllImport("user32.dll")]
-    private static extern bool SetProcessDpiAwarenessContext(int dpiFlag);
+    private static extern bool SetProcessDpiAwarenessContext(System.IntPtr dpiFlag);
 
     /// <summary>
     /// async void is required by the override signature; exceptions after the first await would not
@@ -21,7 +21,7 @@ public partial class App : System.Windows.Application
     {
         // DPI Awareness
 #pragma warning disable CA1416
-        SetProcessDpiAwarenessContext(DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE_V2);
+        SetProcessDpiAwarenessContext(new System.IntPtr(DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE_V2));
 #pragma warning restore CA1416
 
         // Exception Handler
@@ -64,8 +64,9 @@ public partial class App : System.Windows.Application
         }
         catch (System.Exception ex)
         {
-            // Startup failures are only logged, so the app can keep running with no window shown.
+            // Startup failures are logged and the app is shut down, since no window may be shown.
             Shared.Services.LoggerService.LogError(ex, StringResources.ResourceLookup.GetString("LOG_APP_LOADING_ERROR", StringResources.Culture));
+            System.Windows.Application.Current.Shutdown(-1);
         }
     }
 
