@@ -50,7 +50,7 @@ public class DeviceInfoProvider(AdbClient adbConnectX)
             deviceConnected.DeviceInfo.Imei = ExtractQuotedValues(await ExecuteCommandAsync("service call iphonesubinfo 1", deviceConnected));
 
             deviceConnected.ReportProgress(LocService.GetString("QR battery"), 52);
-            deviceConnected.DeviceInfo.BatteryLevel = await ExecuteCommandAsync("dumpsys battery", deviceConnected);
+            deviceConnected.DeviceInfo.BatteryLevel = Regex.Match(await ExecuteCommandAsync("dumpsys battery", deviceConnected), @"level:\s*(\d+)").Groups[1].Value;
             deviceConnected.DeviceInfo.BatteryHealth = MapBatteryHealth((await ExecuteCommandAsync("dumpsys battery", deviceConnected)));
 
             deviceConnected.ReportProgress(LocService.GetString("QR storage"), 55);
@@ -203,8 +203,8 @@ public class DeviceInfoProvider(AdbClient adbConnectX)
             await Task.Run(() => Directory.CreateDirectory(appTempDir));
 
             var removeOutput = await ExecuteCommandAsync($@"rm /sdcard/{imageFileName}", deviceConnected);
-            await PullScreenshotAsync(deviceConnected, imageFileName, localFilePath);
             var imageTake = await CaptureScreenshotOnDeviceAsync(deviceConnected);
+            await PullScreenshotAsync(deviceConnected, @"/sdcard/screenshot.png", localFilePath);
             // An existing screenshot is replaced only when the capture reports success. If there
             // is no screenshot yet, the pulled file is always loaded.
             if (imageTake || deviceConnected.DeviceInfo.ScreenShot == null)
@@ -315,8 +315,12 @@ public class DeviceInfoProvider(AdbClient adbConnectX)
     {
         try
         {
-            // The df output is not used; parsing only looks at the two later outputs.
-            await ExecuteCommandAsync("df", connectedDevice);
+            // The df output is parsed first; the two later outputs are tried only when it gives nothing.
+            var dfOutput = await ExecuteCommandAsync("df", connectedDevice);
+            if (TryParseStorage(dfOutput, connectedDevice))
+            {
+                return;
+            }
 
             var wmSizeOutput = await ExecuteCommandAsync("wm size", connectedDevice);
             if (TryParseStorage(wmSizeOutput, connectedDevice))
