@@ -49,13 +49,13 @@ public class DeviceViewModel : System.ComponentModel.INotifyPropertyChanged
     public AdvancedSharpAdbClient.Models.DeviceData DeviceData
     {
         get => _deviceData;
-        set => SetField(ref _deviceData, value);
+        set { if (SetField(ref _deviceData, value)) OnPropertyChanged(nameof(DeviceName)); }
     }
 
     public DeviceDetails DeviceInfo
     {
         get => _deviceInfo;
-        set => SetField(ref _deviceInfo, value);
+        set { if (SetField(ref _deviceInfo, value)) OnPropertyChanged(nameof(DeviceName)); }
     }
 
     public int InfoFetchProgress
