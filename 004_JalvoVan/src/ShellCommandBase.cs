@@ -129,7 +129,7 @@ public abstract class ShellCommandBase
                 {
                     if (!dir.StartsWith("total"))
                         if (!dir.Equals("Complete"))
-                            data.Add(Path + "/" + dir.Trim());
+                            data.Add(dir.Trim());
                 }
             }
             Receiver = null;
