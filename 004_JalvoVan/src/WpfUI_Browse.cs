@@ -98,10 +98,10 @@ public class CheckStateHelper
                     {
                         objNull.Add(slave.IsChecked);
                     }
-                    // A null child counts as checked here, so all-checked or indeterminate
-                    // children with no false child make the parent checked only when none is null;
+                    // A null child does not count as checked here, so the parent is checked
+                    // only when every child is checked;
                     // mixed values fall through to null.
-                    if (objNull.All((data) => data.HasValue ? data.GetValueOrDefault() : true))
+                    if (objNull.All((data) => data.HasValue ? data.GetValueOrDefault() : false))
                     {
                         parentMaster.IsChecked = true;
                     }
