@@ -41,13 +41,18 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 
 			foreach (string tpath in tPaths)
 			{
-				// The first root that exists wins. If neither exists, path stays empty and every
-				// stage still runs with it.
+				// The first root that exists wins. If neither exists, path stays empty and no
+				// stage runs.
 				if (await IsDirectoryExistsAsync(tpath, cancellationToken))
 				{
 					path = tpath;
 					break;
 				}
+			}
+
+			if (string.IsNullOrEmpty(path))
+			{
+				return result;
 			}
 
 			OnCategoryChanged(LocService.GetString("Also_deleting_files_found"));
