@@ -40,13 +40,13 @@ public class JDevice : INotifyPropertyChanged
     public DeviceData DeviceData
     {
         get => _deviceData;
-        set => SetField(ref _deviceData, value);
+        set { if (SetField(ref _deviceData, value)) OnPropertyChanged(nameof(DeviceName)); }
     }
 
     public DeviceInfo DeviceInfo
     {
         get => _deviceInfo;
-        set => SetField(ref _deviceInfo, value);
+        set { if (SetField(ref _deviceInfo, value)) OnPropertyChanged(nameof(DeviceName)); }
     }
 
     public int InfoFetchProgress
