@@ -52,6 +52,9 @@ public class FileFinder : DirectoryWalkerBase
             {
                 ScanDirectoryRecursiveParallel(rootDir, minSize, includeSubDirs, rankingCollection, cancellationToken, isRoot: true);
             }
+            catch (OperationCanceledException)
+            {
+            }
             finally
             {
                 // Marks the queue complete so the consuming loop on the calling side ends once every
@@ -65,7 +68,7 @@ public class FileFinder : DirectoryWalkerBase
         {
             // Passing the token lets the drain loop stop even while it is waiting on an empty
             // queue, which throws OperationCanceledException and is handled below.
-            foreach (var file in rankingCollection.GetConsumingEnumerable(cancellationToken))
+            while (await Task.Run(() => TakeNext(rankingCollection, cancellationToken)) is FileInfo file)
             {
                 FileFound?.Invoke(file);
             }
@@ -104,9 +107,17 @@ public class FileFinder : DirectoryWalkerBase
         var rankingCollection = new BlockingCollection<FileInfo>();
         var rankingTask = Task.Factory.StartNew(() =>
         {
-            ScanDirectoryUnfiltered(rootDir, includeSubDirs, rankingCollection, cancellationToken, isRoot: true);
-
-            rankingCollection.CompleteAdding();
+            try
+            {
+                ScanDirectoryUnfiltered(rootDir, includeSubDirs, rankingCollection, cancellationToken, isRoot: true);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            finally
+            {
+                rankingCollection.CompleteAdding();
+            }
             Message?.Invoke($"File System Scan Complete for: {folderPath}");
         }, TaskCreationOptions.LongRunning);
 
@@ -115,7 +126,7 @@ public class FileFinder : DirectoryWalkerBase
         try
         {
             // Drain the queue and keep only the N largest files seen so far.
-            foreach (var file in rankingCollection.GetConsumingEnumerable(cancellationToken))
+            while (await Task.Run(() => TakeNext(rankingCollection, cancellationToken)) is FileInfo file)
             {
                 topHeap.Add(file);
                 // The list grows to at most n + 1 entries before it is sorted and cut back to n.

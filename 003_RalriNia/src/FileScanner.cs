@@ -56,7 +56,7 @@ public class FileScanner : DirectoryWalkerBase
             finally
             {
                 // CompleteAdding lets the consumer loop end once every queued file is read; without it
-                // GetConsumingEnumerable would block forever.
+                // the loop would wait forever.
                 allFiles.CompleteAdding();
             }
             MessageReported?.Invoke($"Завершение обхода директории {directoryPath}");
@@ -66,7 +66,7 @@ public class FileScanner : DirectoryWalkerBase
         {
             // Raises FileFound on the calling context, one file at a time, while the producer is
             // still walking; cancelling ends the loop through OperationCanceledException.
-            foreach (var file in allFiles.GetConsumingEnumerable(cancellationToken))
+            while (await Task.Run(() => TakeNext(allFiles, cancellationToken)) is FileInfo file)
             {
                 FileFound?.Invoke(file);
             }
@@ -190,10 +190,19 @@ public class FileScanner : DirectoryWalkerBase
 
         var producer = Task.Factory.StartNew(() =>
         {
-            // Uses the overload without a date filter, so every visible file reaches the consumer.
-            FillFilesCollection(directory, includeSubdirectories, allFiles, cancellationToken);
-            // Marks the queue complete so the consuming loop below can finish after the walk.
-            allFiles.CompleteAdding();
+            try
+            {
+                // Uses the overload without a date filter, so every visible file reaches the consumer.
+                FillFilesCollection(directory, includeSubdirectories, allFiles, cancellationToken);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            finally
+            {
+                // Marks the queue complete so the consuming loop below can finish after the walk.
+                allFiles.CompleteAdding();
+            }
             MessageReported?.Invoke($"Завершение обхода директории {directoryPath} для поиска старых файлов.");
         }, TaskCreationOptions.LongRunning);
 
@@ -203,7 +212,7 @@ public class FileScanner : DirectoryWalkerBase
         {
             // Files arrive in the order the walk adds them, so the list is not ordered until the
             // trim or the final sort.
-            foreach (var file in allFiles.GetConsumingEnumerable(cancellationToken))
+            while (await Task.Run(() => TakeNext(allFiles, cancellationToken)) is FileInfo file)
             {
                 topFiles.Add(file);
                 if (topFiles.Count > count)
