@@ -18,7 +18,7 @@ namespace RalriNia.Controller.Services
         /// Prepares the scan results for the details page: drops what holds nothing, links every
         /// node to its parent and applies the recommended defaults.
         /// </summary>
-        public void _uM(List<GarbageGroup> garbageGroups, bool isSmartScan)
+        public void PrepareResults(List<GarbageGroup> garbageGroups, bool isSmartScan)
         {
             foreach (var garbageGroup in garbageGroups)
             {

@@ -235,7 +235,7 @@ namespace RalriNia.View.Pages.Base
                     // The results are prepared before the details page reads them.
                     var cleanerService = new Controller.Services.GarbageCleanupService();
 
-                    cleanerService._uM(garbageGroups, this.IsSmartScan);
+                    cleanerService.PrepareResults(garbageGroups, this.IsSmartScan);
 
                     // PageResultDetails is a WPF page, so it must be built on the UI thread rather
                     // than on the pool thread running this task.
