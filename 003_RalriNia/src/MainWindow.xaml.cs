@@ -48,7 +48,7 @@ public partial class MainWindow : Window, IJWindow
 
     private async Task SendTelemetryAsync(string message)
     {
-        await TelemetryService.SendSomethingAsync(message);
+        await TelemetryService.SendEventAsync(message);
     }
 
     private void OnWindowClosed(object sender, EventArgs e)

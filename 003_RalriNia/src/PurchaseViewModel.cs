@@ -349,7 +349,7 @@ public class PurchaseViewModel : Shared.Model.BaseViewModel
                 $"{LocService.GetString("Greetings")}" +
                 $" {AuthManagment.Instance.AuthWebSite.AuthService}" +
                 $"{LocService.GetString("YourSubFeedback")}");
-        await TelemetryService.SendSomethingAsync("OpenPayment");
+        await TelemetryService.SendEventAsync("OpenPayment");
     }
     #endregion // Methods
 }

@@ -60,7 +60,7 @@ namespace RalriNia.Tests
             using var server = new TelemetryServerStub(TelemetryPort);
             server.Start();
 
-            await TelemetryService.SendSomethingAsync("account_tests");
+            await TelemetryService.SendEventAsync("account_tests");
 
             var e = Assert.Single(server.Events);
             Assert.Equal("account_tests", (string)e["event_name"]);

@@ -142,15 +142,14 @@ namespace Shared.Services
             string country = locale == "ru-RU" ? "ru" : "com";
 
             string url = EventsUrl(country);
-            string token = _token;
             string version = Shared.Utilities.AssemblyUtility.AssemblyVersion;
-            StringBuilder logger = new StringBuilder();
+            StringBuilder logText = new StringBuilder();
             try
             {
                 var os = GALDEVEX_CustomActions.WMIUtility.GetOS(out string osError);
                 if (!string.IsNullOrEmpty(osError))
                 {
-                    logger.Append($" InnerTelemetry error {osError}");
+                    logText.Append($" InnerTelemetry error {osError}");
                 }
                 data.event_time = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                 data.source_name = $"GALDEVEX Cleaner";
@@ -162,23 +161,23 @@ namespace Shared.Services
                     data.payload = new ExpandoObject();
                 data.payload.device_uuid = new WindowsUtility().GetDeviceUUID();
                 var body = new List<TelemetryRequestData>() { data }.Serialize();
-                logger.Append($" TELEMETRY started {body.Serialize()}");
+                logText.Append($" TELEMETRY started {body.Serialize()}");
                 using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
                 using (StringContent content = new StringContent(body, Encoding.UTF8, "application/json"))
                 {
-                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _token);
                     using (HttpResponseMessage response = await client.PostAsync(url, content))
                     {
                         string responseText = await response.Content.ReadAsStringAsync();
-                        logger.Append($" response: {responseText}");
+                        logText.Append($" response: {responseText}");
                     }
                 }
             }
             catch (Exception e)
             {
-                logger.Append($" Telemetry request to {url} failed - {e} {data}");
+                logText.Append($" Telemetry request to {url} failed - {e} {data}");
             }
-            LoggerService.LogInfo($"{logger}");
+            LoggerService.LogInfo($"{logText}");
         }
 
         private static void InnerSendTelemetry(TelemetryRequestData data)
@@ -187,15 +186,14 @@ namespace Shared.Services
             string country = locale == "ru-RU" ? "ru" : "com";
 
             string url = EventsUrl(country);
-            string token = _token;
             string version = Shared.Utilities.AssemblyUtility.AssemblyVersion;
-            StringBuilder logger = new StringBuilder();
+            StringBuilder logText = new StringBuilder();
             try
             {
                 var os = GALDEVEX_CustomActions.WMIUtility.GetOS(out string osError);
                 if (!string.IsNullOrEmpty(osError))
                 {
-                    logger.Append($" InnerTelemetry error {osError}");
+                    logText.Append($" InnerTelemetry error {osError}");
                 }
                 data.event_time = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
                 data.source_name = $"GALDEVEX Cleaner";
@@ -207,26 +205,26 @@ namespace Shared.Services
                     data.payload = new ExpandoObject();
                 data.payload.device_uuid = new WindowsUtility().GetDeviceUUID();
                 var body = new List<TelemetryRequestData>() { data }.Serialize();
-                logger.Append($" TELEMETRY started {body.Serialize()}");
+                logText.Append($" TELEMETRY started {body.Serialize()}");
 
                 using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
                 {
                     using (StringContent content = new StringContent(body, Encoding.UTF8, "application/json"))
                     {
-                        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", _token);
                         using (HttpResponseMessage response = client.PostAsync(url, content).Result)
                         {
                             string responseText = response.Content.ReadAsStringAsync().Result;
-                            logger.Append($" response: {responseText}");
+                            logText.Append($" response: {responseText}");
                         }
                     }
                 }
             }
             catch (Exception e)
             {
-                logger.Append($" Telemetry request to {url} failed - {e} {data}");
+                logText.Append($" Telemetry request to {url} failed - {e} {data}");
             }
-            LoggerService.LogInfo($"{logger}");
+            LoggerService.LogInfo($"{logText}");
         }
 
         /// <summary>
@@ -292,7 +290,7 @@ namespace Shared.Services
             }
         }
 
-        public static void SendSomething(string eventName)
+        public static void SendEvent(string eventName)
         {
             try
             {
@@ -309,7 +307,7 @@ namespace Shared.Services
             }
         }
 
-        public static async Task SendSomethingAsync(string eventName)
+        public static async Task SendEventAsync(string eventName)
         {
             try
             {

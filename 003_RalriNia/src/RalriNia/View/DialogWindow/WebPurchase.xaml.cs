@@ -55,7 +55,7 @@ namespace RalriNia.View.DialogWindow
 						webView.Source = new Uri(initialUrl);
 					}
 
-					await TelemetryService.SendSomethingAsync("WebPurchase:Start");
+					await TelemetryService.SendEventAsync("WebPurchase:Start");
 				}
 				catch (Exception ex)
 				{

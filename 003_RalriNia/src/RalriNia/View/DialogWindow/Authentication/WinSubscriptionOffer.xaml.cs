@@ -78,7 +78,7 @@ public partial class WinSubscriptionOffer : Window, IJWindow
             // Detached first so the telemetry call runs only on the first Loaded, even if the
             // window is loaded again.
             Loaded -= WinSubscriptionOffer_Loaded;
-            await TelemetryService.SendSomethingAsync("");
+            await TelemetryService.SendEventAsync("");
         }
         catch (Exception ex)
         {
@@ -178,7 +178,7 @@ public partial class WinSubscriptionOffer : Window, IJWindow
             // Stored first, so that status events raised during telemetry or sign-in see a
             // purchase in progress.
             _lastOffer = JTariff;
-            await TelemetryService.SendSomethingAsync("");
+            await TelemetryService.SendEventAsync("");
             await this.ProcessLastOffer();
         }
     }
@@ -322,7 +322,7 @@ public partial class WinSubscriptionOffer : Window, IJWindow
                         // it still runs.
                         DialogResult = false;
 
-                        await TelemetryService.SendSomethingAsync("");
+                        await TelemetryService.SendEventAsync("");
                     }
                     else
                     {

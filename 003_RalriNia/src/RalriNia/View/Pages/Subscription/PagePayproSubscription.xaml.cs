@@ -123,7 +123,7 @@ namespace RalriNia.View.Pages.Subscription
             await CheckActivationUpdateStatus(activator);
 
 
-            await TelemetryService.SendSomethingAsync("PurchaseOpenScreen");
+            await TelemetryService.SendEventAsync("PurchaseOpenScreen");
 
             SetVisibleLoading(false);
         }

@@ -53,7 +53,7 @@ namespace RalriNia.View.Pages.Subscription {
 			_vm.IsAuthentication = true;
 
 			try {
-				await TelemetryService.SendSomethingAsync("paymentpage_open");
+				await TelemetryService.SendEventAsync("paymentpage_open");
 			}
 			catch (Exception ex) {
 				LoggerService.LogError(ex, "Failed to send payment page open telemetry");
@@ -81,7 +81,7 @@ namespace RalriNia.View.Pages.Subscription {
 
 				ShowProgressBar(Visibility.Visible);
 
-				await TelemetryService.SendSomethingAsync("paymentpage_payment_start");
+				await TelemetryService.SendEventAsync("paymentpage_payment_start");
 
 				// A missing promo code is sent as an empty string, never as null, so the key is
 				// always present.
@@ -132,7 +132,7 @@ namespace RalriNia.View.Pages.Subscription {
 			ShowProgressBar(Visibility.Hidden);
 
 			try {
-				await TelemetryService.SendSomethingAsync("paymentpage_payment_error");
+				await TelemetryService.SendEventAsync("paymentpage_payment_error");
 			}
 			catch (Exception exception) {
 				LoggerService.LogError(exception, "ERROR paymentPage");
@@ -164,7 +164,7 @@ namespace RalriNia.View.Pages.Subscription {
 			ShowProgressBar(Visibility.Visible);
 
 			try {
-				await TelemetryService.SendSomethingAsync("paymentpage_payment_success");
+				await TelemetryService.SendEventAsync("paymentpage_payment_success");
 			}
 			catch (Exception exception) {
 				LoggerService.LogError(exception, "ERROR paymentPage");
@@ -265,7 +265,7 @@ namespace RalriNia.View.Pages.Subscription {
 
 		private async void btnEmailContinue_Click(object sender, RoutedEventArgs e) {
 			try {
-				await TelemetryService.SendSomethingAsync("paymentpage_auth_email_start");
+				await TelemetryService.SendEventAsync("paymentpage_auth_email_start");
 			}
 			catch (Exception exception) {
 				LoggerService.LogError(exception, "ERROR paymentPage");
@@ -405,7 +405,7 @@ namespace RalriNia.View.Pages.Subscription {
 		/// </summary>
 		private async void DisablePaymentClick(object sender, System.Windows.Input.MouseButtonEventArgs e) {
 			try {
-				await TelemetryService.SendSomethingAsync("paymentpage_restart_click");
+				await TelemetryService.SendEventAsync("paymentpage_restart_click");
 			}
 			catch (Exception exception) {
 				LoggerService.LogError(exception, "ERROR paymentPage");
