@@ -30,7 +30,6 @@ public class DirectoryWalker : DirectoryWalkerBase
         // This mutates the shared settings object, so a caller-supplied WalkSettings keeps the
         // last recursive choice after the walk.
         _options.SetRecursive(includeSubDirectories);
-        SearchOption searchOption = ToSearchOption(includeSubDirectories);
         var rootDir=new DirectoryInfo(directoryPath);
         StatusReported?.Invoke( $"Căutare foldere goale în: {directoryPath}");
 

@@ -276,19 +276,19 @@ public class DuplicateFinder : DirectoryWalkerBase
         // Sample length is a fifth of the file, capped at BYTES_TO_HASH. For example, a 3000-byte
         // file gives 600, so 600 bytes from each end go into a 3000-byte buffer and the rest stays
         // zero. A file under 5 bytes gives 0, which is raised to 1.
-        var partialHashTwoHundreadConsecutiveBytes= (int)Math.Min(BYTES_TO_HASH, fileSize / MAX_REPEAT_ITERATIONS);
+        var sampleLength = (int)Math.Min(BYTES_TO_HASH, fileSize / MAX_REPEAT_ITERATIONS);
 
-        if (partialHashTwoHundreadConsecutiveBytes <= 0)
-            partialHashTwoHundreadConsecutiveBytes= 1; // fallback to bytes for very small files
+        if (sampleLength <= 0)
+            sampleLength = 1; // fallback to bytes for very small files
 
-        var chunk = new byte[partialHashTwoHundreadConsecutiveBytes * MAX_REPEAT_ITERATIONS];
+        var chunk = new byte[sampleLength * MAX_REPEAT_ITERATIONS];
 
         // Read first bytes
-        stream.Read(chunk, 0, partialHashTwoHundreadConsecutiveBytes);
+        stream.Read(chunk, 0, sampleLength);
 
         // Read last bytes
-        stream.Seek(-partialHashTwoHundreadConsecutiveBytes, SeekOrigin.End);
-        stream.Read(chunk, partialHashTwoHundreadConsecutiveBytes, partialHashTwoHundreadConsecutiveBytes);
+        stream.Seek(-sampleLength, SeekOrigin.End);
+        stream.Read(chunk, sampleLength, sampleLength);
 
         // The hash covers the whole buffer, including the unfilled zero tail. Since files in a
         // group share a size, their tails are the same length.
@@ -307,7 +307,7 @@ public class DuplicateFinder : DirectoryWalkerBase
         if (offset >= fileSize) offset = BYTES_TO_HASH;
 
         stream.Seek(offset, SeekOrigin.Begin);
-        int toRead = (int)Math.Min(1024, fileSize - offset);
+        int toRead = (int)Math.Min(BYTES_TO_HASH, fileSize - offset);
         // Files of 1024 bytes or less have nothing to read here. They all get the same key, so
         // they stay grouped and are left to the full hash.
         if (toRead <= 0) return "";

@@ -50,7 +50,7 @@ public class DuplicateScanController : IFileTaskService
         _fileScanner.DirectoryVisited += OnScannerDirectoryVisited;
         _fileScanner.MessageReported += OnScannerMessageReported;
         _fileScanner.FileFound += OnScannerFileFound;
-        _fileScanner.LatestFileFound += OnScannerLatestFileFound;
+        _fileScanner.OldestFileFound += OnScannerOldestFileFound;
 
         _duplicateFinder.StatusChanged += OnDuplicateStatusChanged;
         _duplicateFinder.FolderScanStarted += OnDuplicateFolderScanStarted;
@@ -63,38 +63,34 @@ public class DuplicateScanController : IFileTaskService
     /// Each method awaits one scanner and returns when it finishes. Cancellation and exceptions
     /// pass straight through to the caller.
     /// </summary>
-    public async Task SetSizeAsync(string rootPath, long maxSize, bool includeHidden, CancellationToken cancellationToken)
+    public async Task FindLargeFilesAsync(string folderPath, long minSize, bool includeSubfolders, CancellationToken cancellationToken)
     {
-        await _fileFinder.ScanFilesAsync(rootPath, maxSize, includeHidden, cancellationToken);
+        await _fileFinder.ScanFilesAsync(folderPath, minSize, includeSubfolders, cancellationToken);
     }
 
-    public async Task SetEnabledAsync(string folderPath, bool recursive, CancellationToken cancellationToken)
+    public async Task FindEmptyFoldersAsync(string folderPath, bool includeSubfolders, CancellationToken cancellationToken)
     {
-        await _directoryWalker.WalkAsync(folderPath, recursive, cancellationToken);
+        await _directoryWalker.WalkAsync(folderPath, includeSubfolders, cancellationToken);
     }
 
-    public async Task SetFirstIntegerAsync(string startPath, int maxDepth, bool followLinks, CancellationToken cancellationToken)
+    public async Task FindLargestFilesAsync(string folderPath, int count, bool includeSubfolders, CancellationToken cancellationToken)
     {
-        await _fileFinder.FindTopFilesAsync(startPath, maxDepth, followLinks, cancellationToken);
+        await _fileFinder.FindTopFilesAsync(folderPath, count, includeSubfolders, cancellationToken);
     }
 
-    public async Task SetModifiedAsync(string folderPath, System.DateTime since, bool includeSubfolders, CancellationToken cancellationToken)
+    public async Task FindModifiedSinceAsync(string folderPath, System.DateTime changedAfter, bool includeSubfolders, CancellationToken cancellationToken)
     {
-        await _fileScanner.StreamFilesAsync(folderPath, since, includeSubfolders, cancellationToken);
+        await _fileScanner.StreamFilesAsync(folderPath, changedAfter, includeSubfolders, cancellationToken);
     }
 
-    /// <summary>
-    /// The filePath, blockSize and verify arguments are passed as they stand to the latest-files
-    /// scan.
-    /// </summary>
-    public async Task SetSecondIntegerAsync(string filePath, int blockSize, bool verify, CancellationToken cancellationToken)
+    public async Task FindOldestFilesAsync(string folderPath, int count, bool includeSubfolders, CancellationToken cancellationToken)
     {
-        await _fileScanner.GetLatestFilesAsync(filePath, blockSize, verify, cancellationToken);
+        await _fileScanner.GetOldestFilesAsync(folderPath, count, includeSubfolders, cancellationToken);
     }
 
-    public async Task SaveFolderSelectionAsync(Shared.Model.Files.SelectedFolderModel folder, bool force, CancellationToken cancellationToken)
+    public async Task FindDuplicatesAsync(Shared.Model.Files.SelectedFolderModel folder, bool includeSubfolders, CancellationToken cancellationToken)
     {
-        await _duplicateFinder.ScanAsync(folder, force, cancellationToken);
+        await _duplicateFinder.ScanAsync(folder, includeSubfolders, cancellationToken);
     }
     #endregion
 
@@ -161,10 +157,10 @@ public class DuplicateScanController : IFileTaskService
     }
 
     /// <summary>
-    /// Files reported by the latest-files pass are raised as FileRejected, not FileMatched.
+    /// Files reported by the oldest-files pass are raised as FileRejected, not FileMatched.
     /// Listeners that tell the two apart depend on this split.
     /// </summary>
-    private void OnScannerLatestFileFound(FileInfo file)
+    private void OnScannerOldestFileFound(FileInfo file)
     {
         FileRejected?.Invoke(file);
     }

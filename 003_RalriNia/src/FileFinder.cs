@@ -41,7 +41,6 @@ public class FileFinder : DirectoryWalkerBase
         _settings.SetMaxFileSize(minSize);
         _settings.SetRecursive(includeSubDirs);
 
-        var mode = ToSearchOption(includeSubDirs);
         var rootDir = new DirectoryInfo(folderPath);
         Message?.Invoke($"Scanning for files larger than {FormatBytes(minSize)} in: {folderPath}");
 
@@ -100,7 +99,6 @@ public class FileFinder : DirectoryWalkerBase
         _settings.SetMaxDepth(n);
         _settings.SetRecursive(includeSubDirs);
 
-        var mode = ToSearchOption(includeSubDirs);
         var rootDir = new DirectoryInfo(folderPath);
         Message?.Invoke($"Scanning for top {n} largest files in: {folderPath}");
 

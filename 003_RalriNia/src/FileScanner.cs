@@ -11,7 +11,7 @@ public class FileScanner : DirectoryWalkerBase
     private readonly WalkSettings _settings;
 
     public event Action<FileInfo> FileFound;
-    public event Action<FileInfo> LatestFileFound;
+    public event Action<FileInfo> OldestFileFound;
     public event Action<string> MessageReported;
     public event Action<string> DirectoryVisited;
 
@@ -38,7 +38,6 @@ public class FileScanner : DirectoryWalkerBase
         _settings.SetModifiedAfter(changedAfter);
         _settings.SetRecursive(includeSubdirectories);
 
-        var searchOption = ToSearchOption(includeSubdirectories);
         var directory = new DirectoryInfo(directoryPath);
 
         MessageReported?.Invoke($"Начало поиска новых файлов с {changedAfter.ToShortDateString()} в директории: {directoryPath}");
@@ -171,7 +170,7 @@ public class FileScanner : DirectoryWalkerBase
     /// <param name="cancellationToken">Токен отмены.</param>
     /// <returns>Задача завершения поиска.</returns>
     /// <exception cref="ArgumentException">Если количество некорректно.</exception>
-    public async Task GetLatestFilesAsync(string directoryPath, int count, bool includeSubdirectories, CancellationToken cancellationToken)
+    public async Task GetOldestFilesAsync(string directoryPath, int count, bool includeSubdirectories, CancellationToken cancellationToken)
     {
         EnsureDirectoryExists(directoryPath);
         // Zero or a negative count is rejected before the walk starts, since the trimming below
@@ -182,7 +181,6 @@ public class FileScanner : DirectoryWalkerBase
         _settings.SetMaxDepth(count);
         _settings.SetRecursive(includeSubdirectories);
 
-        var searchOption = ToSearchOption(includeSubdirectories);
         var directory = new DirectoryInfo(directoryPath);
 
         MessageReported?.Invoke($"Начало поиска {count} самых старых файлов в директории: {directoryPath}");
@@ -229,7 +227,7 @@ public class FileScanner : DirectoryWalkerBase
             {
                 // Raised only after the whole walk has been consumed, in ascending LastWriteTime
                 // order, so nothing is reported when the search is cancelled.
-                LatestFileFound?.Invoke(file);
+                OldestFileFound?.Invoke(file);
             }
         }
         catch (OperationCanceledException)

@@ -4,19 +4,19 @@ using System.Threading.Tasks;
 using System.Threading;
 
 /// <summary>
-/// Stores scan results for each path. isDeep marks results from a deep scan.
+/// The file scans of a folder; includeSubfolders takes its subfolders in.
 /// </summary>
 public interface IFileTaskService
 {
-	Task SetSizeAsync(string filePath, long fileSize, bool isDeep, CancellationToken cancellationToken);
+	Task FindLargeFilesAsync(string folderPath, long minSize, bool includeSubfolders, CancellationToken cancellationToken);
 
-	Task SetModifiedAsync(string filePath, DateTime dateTime, bool isDeep, CancellationToken cancellationToken);
+	Task FindModifiedSinceAsync(string folderPath, DateTime changedAfter, bool includeSubfolders, CancellationToken cancellationToken);
 
-	Task SetFirstIntegerAsync(string folderPath, int filesCounter, bool isDeep, CancellationToken cancellationToken);
+	Task FindLargestFilesAsync(string folderPath, int count, bool includeSubfolders, CancellationToken cancellationToken);
 
-	Task SetSecondIntegerAsync(string regKey, int count, bool isDeep, CancellationToken cancellationToken);
+	Task FindOldestFilesAsync(string folderPath, int count, bool includeSubfolders, CancellationToken cancellationToken);
 
-	Task SetEnabledAsync(string param, bool isDeep, CancellationToken cancellationToken);
+	Task FindEmptyFoldersAsync(string folderPath, bool includeSubfolders, CancellationToken cancellationToken);
 
-	Task SaveFolderSelectionAsync(SelectedFolderModel folder, bool isDeep, CancellationToken cancellationToken);
+	Task FindDuplicatesAsync(SelectedFolderModel folder, bool includeSubfolders, CancellationToken cancellationToken);
 }

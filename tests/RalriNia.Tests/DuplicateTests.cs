@@ -35,7 +35,7 @@ namespace RalriNia.Tests
             var controller = new DuplicateScanController();
             controller.DuplicatesFound += fileGroup.AddDuplicates;
             foreach (var folder in fileGroup.SelectedFolders.Where(x => x.IsSelected))
-                await controller.SaveFolderSelectionAsync(folder, true, CancellationToken.None);
+                await controller.FindDuplicatesAsync(folder, true, CancellationToken.None);
             return fileGroup;
         }
 

@@ -174,7 +174,7 @@ namespace RalriNia.View.Pages.Base
 
                     try
                     {
-                        await fileSearcher.SaveFolderSelectionAsync(folder, true, _fileCancellationTokenSource.Token);
+                        await fileSearcher.FindDuplicatesAsync(folder, true, _fileCancellationTokenSource.Token);
                     }
                     catch (DirectoryNotFoundException ex)
                     {
