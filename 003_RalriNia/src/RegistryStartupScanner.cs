@@ -40,47 +40,45 @@ public partial class RegistryStartupScanner : IStartupEntryScanner
             {
                 return list;
             }
-			foreach (string text in registryKey.GetValueNames())
+			foreach (string valueName in registryKey.GetValueNames())
             {
                 try
                 {
                     // The unnamed default value and names already recorded are skipped.
-                    if (string.IsNullOrEmpty(text) || seen.Contains(text.ToLowerInvariant()))
+                    if (string.IsNullOrEmpty(valueName) || seen.Contains(valueName.ToLowerInvariant()))
                     {
                         continue;
                     }
                     // A value that is not a string is turned into text through ToString. A null or
                     // empty result is skipped.
-                    string value = registryKey.GetValue(text)?.ToString();
+                    string value = registryKey.GetValue(valueName)?.ToString();
                     if (string.IsNullOrEmpty(value))
                     {
                         continue;
                     }
                     // A command line with no path that can be resolved is left out.
-                    string text2 = new RalriNia.Controller.Utilities.WindowsUtility().SeparateArgsFromCommand(value)?.FileName;
-                    if (string.IsNullOrEmpty(text2))
+                    string executablePath = new RalriNia.Controller.Utilities.WindowsUtility().SeparateArgsFromCommand(value)?.FileName;
+                    if (string.IsNullOrEmpty(executablePath))
                     {
                         continue;
                     }
                     bool isEnabled = new StartupApprovalChecker(_rootKey, string.Equals(_subKeyPath, Wow64RunKey, StringComparison.OrdinalIgnoreCase)
-                        ? StartupApprovedRun32Key : StartupApprovedRunKey).IsApproved(text);
-                    (string, string) tuple = _programInfoResolver.GetVersionAndDescription(text2, text);
-                    string item = tuple.Item1;
-                    string item2 = tuple.Item2;
-                    StartupEntry item3 = new StartupEntry
+                        ? StartupApprovedRun32Key : StartupApprovedRunKey).IsApproved(valueName);
+                    string description = _programInfoResolver.GetVersionAndDescription(executablePath, valueName).Item2;
+                    StartupEntry entry = new StartupEntry
                     {
-                        Caption = item2,
-                        ExecutablePath = text2,
+                        Caption = description,
+                        ExecutablePath = executablePath,
                         IsEnabled = isEnabled,
                         Location = _location,
-                        StartupApprovedTag = text
+                        StartupApprovedTag = valueName
                     };
-                    list.Add(item3);
+                    list.Add(entry);
                     // The name is recorded only after the entry is added, so a failed entry can
                     // still be matched by a later scanner.
-                    seen.Add(text.ToLowerInvariant());
+                    seen.Add(valueName.ToLowerInvariant());
                     // Shows the caption of the current entry on the scanning page as progress.
-                    RalriNia.View.Pages.Base.PageScaning.UpdateGroupName(item3.Caption);
+                    RalriNia.View.Pages.Base.PageScaning.UpdateGroupName(entry.Caption);
                 }
                 catch (Exception)
                 {

@@ -11,19 +11,19 @@ public partial class StartupFolderScanner : IStartupEntryScanner
     /// The entries' Location: the hive (HKCU or HKLM) and the StartupApproved key that holds
     /// their on/off values.
     /// </summary>
-    private readonly string _fileName;
+    private readonly string _location;
     private readonly string _folderPath;
     private readonly ProgramInfoResolver _programInfoResolver;
     private readonly ComFileInfoReader _fileInfoReader;
 
     private const string StartupApprovedFolderKey = "Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\StartupApproved\\StartupFolder";
 
-    public StartupFolderScanner(string fileName, string folderPath, ProgramInfoResolver serviceScanner, ComFileInfoReader shButil)
+    public StartupFolderScanner(string location, string folderPath, ProgramInfoResolver programInfoResolver, ComFileInfoReader fileInfoReader)
     {
-        _fileName = fileName;
+        _location = location;
         _folderPath = folderPath;
-        _programInfoResolver = serviceScanner;
-        _fileInfoReader = shButil;
+        _programInfoResolver = programInfoResolver;
+        _fileInfoReader = fileInfoReader;
     }
 
     /// <summary>
@@ -37,7 +37,7 @@ public partial class StartupFolderScanner : IStartupEntryScanner
         {
             return list;
         }
-        var approval = new StartupApprovalChecker(_fileName.StartsWith("HKLM") ? Registry.LocalMachine : Registry.CurrentUser, StartupApprovedFolderKey);
+        var approval = new StartupApprovalChecker(_location.StartsWith("HKLM") ? Registry.LocalMachine : Registry.CurrentUser, StartupApprovedFolderKey);
         foreach (string file in Directory.GetFiles(_folderPath))
         {
             try
@@ -60,7 +60,7 @@ public partial class StartupFolderScanner : IStartupEntryScanner
                     Caption = _programInfoResolver.GetVersionAndDescription(target, Path.GetFileNameWithoutExtension(name)).Item2,
                     ExecutablePath = target,
                     IsEnabled = approval.IsApproved(name),
-                    Location = _fileName,
+                    Location = _location,
                     StartupApprovedTag = name
                 };
                 list.Add(entry);
