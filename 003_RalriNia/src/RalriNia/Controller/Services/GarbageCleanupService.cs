@@ -85,7 +85,7 @@ namespace RalriNia.Controller.Services
             }
         }
 
-        public void SetValueIsacAndParent(GarbageBase garbageBase, bool? value)
+        public void SetIsCheckedAndParent(GarbageBase garbageBase, bool? value)
         {
             garbageBase.IsChecked = value;
             ReviewParentStatus(garbageBase);
@@ -112,7 +112,7 @@ namespace RalriNia.Controller.Services
         /// <summary>
         /// Refreshes the sizes shown for every node and returns the checked total.
         /// </summary>
-        public long CecuilateTotalStorage(List<GarbageGroup> garbageGroups, bool isSmartScan)
+        public long CalculateTotalStorage(List<GarbageGroup> garbageGroups, bool isSmartScan)
         {
             foreach (var garbageGroup in garbageGroups)
             {

@@ -95,9 +95,9 @@ namespace RalriNia.View.Pages
 
                 // GarbageResult receives the per-file progress step and the progress bar, so code
                 // outside this page may also advance the bar.
-                var gb = new GarbageResult(GaldeVexMode.Clearing) { countOnePercent = countOnePercent, progressBar = this.CustomProgressBar };
-                var se = new FileUtility();
-                var garbageDirectoryService = new GarbageDirectoryService(gb)
+                var garbageResult = new GarbageResult(GaldeVexMode.Clearing) { countOnePercent = countOnePercent, progressBar = this.CustomProgressBar };
+                var fileUtility = new FileUtility();
+                var garbageDirectoryService = new GarbageDirectoryService(garbageResult)
                 {
                     IsCheckingCanDelete = true
                 };
@@ -106,7 +106,7 @@ namespace RalriNia.View.Pages
                     //Задаем значение прогрессбару
 
                     // Если мы попали сюда, удаляем файл
-                    se.DeleteFile(item.FullName, garbageDirectoryService);
+                    fileUtility.DeleteFile(item.FullName, garbageDirectoryService);
                     // A copy already gone before the delete counts as deleted too.
                     item.IsDeleted = !File.Exists(item.FullName);
                     // The progress bar belongs to the UI thread, so each step is marshalled
@@ -114,17 +114,17 @@ namespace RalriNia.View.Pages
                     // the bar moves by 25 each time and ends near 100.
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        gb.progressBar.Value += countOnePercent;
+                        garbageResult.progressBar.Value += countOnePercent;
                     });
-                    var obj = resultClearingStruct.Where(x => x.TitleName.Equals(_fileGroup.TitleName)).FirstOrDefault();
-                    if (obj != null)
+                    var resultRow = resultClearingStruct.Where(x => x.TitleName.Equals(_fileGroup.TitleName)).FirstOrDefault();
+                    if (resultRow != null)
                     {
-                        obj.IsDeleted = true;
+                        resultRow.IsDeleted = true;
                     }
-                    obj = null;
+                    resultRow = null;
                 }
-                gb = null;
-                se = null;
+                garbageResult = null;
+                fileUtility = null;
                 garbageDirectoryService = null;
             }
 

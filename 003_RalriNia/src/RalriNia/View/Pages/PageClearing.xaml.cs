@@ -84,10 +84,10 @@ namespace RalriNia.View.Pages
                     if (appItems.Count > 0)
                     {
                         var window = Window.GetWindow(this);
-                        var w = new WindowProgramToClose((MainWindow)window, appItems);
+                        var closeAppsDialog = new WindowProgramToClose((MainWindow)window, appItems);
                         // The dialog is modal, so the loop below runs only after the user closes
                         // it.
-                        w.ShowDialog();
+                        closeAppsDialog.ShowDialog();
                         // Apps that still remain in appItems after the dialog closes are excluded
                         // from cleaning. They are unchecked along with their parents and children
                         // so that MainClear and the later filtering treat them as kept.
@@ -102,7 +102,7 @@ namespace RalriNia.View.Pages
                                 if (appItemsName.Contains(appItem.Name))
                                 {
                                     appItem.IsChecked = false;
-                                    garbageCleanupService.SetValueIsacAndParent(appItem, false);
+                                    garbageCleanupService.SetIsCheckedAndParent(appItem, false);
                                     garbageCleanupService.UncheckedChilds(appItem);
                                 }
                             }
@@ -137,12 +137,12 @@ namespace RalriNia.View.Pages
                 foreach (var item in garbageGroups)
                 {
                     item.IsChecked = false;
-                    garbageCleanupService.SetValueIsacAndParent(item, false);
+                    garbageCleanupService.SetIsCheckedAndParent(item, false);
                     garbageCleanupService.UncheckedChilds(item);
                 }
                 // Totals are recomputed only after the unchecked filter, so they reflect just the
                 // items that were left behind.
-                new GarbageCleanupService().CecuilateTotalStorage(garbageGroups, IsSmartScan);
+                new GarbageCleanupService().CalculateTotalStorage(garbageGroups, IsSmartScan);
 
                 
 

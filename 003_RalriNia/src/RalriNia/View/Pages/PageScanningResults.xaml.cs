@@ -71,28 +71,28 @@ namespace RalriNia.View.Pages
             }
             else
             {
-                MainWindow jWindow = (MainWindow)Window.GetWindow(this);
+                MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
                 var ContinueBtnText = LocService.GetString("btnContine");
                 var BtnBackText = LocService.GetString("btnBack");
                 var Description = LocService.GetString("WindowQuestionLeftRight_GoToClear");
-                var winLeftTopQuestion_ = new WindowQuestionLeftRight(jWindow, Description, EnumBtnPriority.Rigth, BtnBackText, ContinueBtnText);
+                var confirmDialog = new WindowQuestionLeftRight(mainWindow, Description, EnumBtnPriority.Rigth, BtnBackText, ContinueBtnText);
                 // The overlay is shown before the modal dialog and hidden after it returns, since
                 // ShowDialog blocks until the dialog closes.
-                jWindow.OverlayRectangle.Visibility = Visibility.Visible;
+                mainWindow.OverlayRectangle.Visibility = Visibility.Visible;
 
                 // A loaded details page counts as prior review; only an unvisited details page
                 // triggers the confirmation dialog.
                 if (pageResultDetails.PageIsLoaded == false)
                 {
-                    winLeftTopQuestion_.ShowDialog();
+                    confirmDialog.ShowDialog();
                 }
 
-                jWindow.OverlayRectangle.Visibility = Visibility.Hidden;
+                mainWindow.OverlayRectangle.Visibility = Visibility.Hidden;
 
                 // The confirmation is skipped once the details page has loaded, so in that case
                 // its Answer is never read and navigation goes straight to clearing.
                 if (pageResultDetails.PageIsLoaded ||
-                    winLeftTopQuestion_.Answer == EnumBtnPriority.Rigth)
+                    confirmDialog.Answer == EnumBtnPriority.Rigth)
                 {
                     if (NavigationService != null)
                     {
@@ -104,34 +104,34 @@ namespace RalriNia.View.Pages
          
         private void btnBackToStart_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow jWindow = (MainWindow)Window.GetWindow(this);
+            MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
             var ContinueBtnText = LocService.GetString("btnBackToStart");
             var BtnBackText = LocService.GetString("btnCancel");
             var Description = LocService.GetString("WindowQuestionLeftRight_BackToStart");
-            var winLeftTopQuestion_ = new WindowQuestionLeftRight (jWindow, Description , EnumBtnPriority.Rigth, BtnBackText, ContinueBtnText);
+            var confirmDialog = new WindowQuestionLeftRight (mainWindow, Description , EnumBtnPriority.Rigth, BtnBackText, ContinueBtnText);
 
             // The Clear button state stands in for "something is selected"; with nothing selected
             // there is nothing to lose, so no confirmation is asked.
             if (btnClear.IsEnabled)
             {
-                jWindow.OverlayRectangle.Visibility = Visibility.Visible;
-                winLeftTopQuestion_.ShowDialog();
-                jWindow.OverlayRectangle.Visibility = Visibility.Hidden;
+                mainWindow.OverlayRectangle.Visibility = Visibility.Visible;
+                confirmDialog.ShowDialog();
+                mainWindow.OverlayRectangle.Visibility = Visibility.Hidden;
             }
 
             // BackToStart on the scan groups runs only after the user agrees or when nothing is
             // selected.
-            if (btnClear.IsEnabled == false || winLeftTopQuestion_.Answer == EnumBtnPriority.Rigth)
+            if (btnClear.IsEnabled == false || confirmDialog.Answer == EnumBtnPriority.Rigth)
             {
-                var BrActivation = new GarbageCleanupService();
-                BrActivation.BackToStart(garbageGroups);
+                var cleanupService = new GarbageCleanupService();
+                cleanupService.BackToStart(garbageGroups);
 
                 if (NavigationService != null)
                 {
                     // The menu is re-enabled only when navigation actually happens; without a
                     // NavigationService the page stays and the menu keeps its state.
-                    NavigationService.Navigate(new PageStart(jWindow.CurrentGroup));
-                    jWindow.SetMenuEnabled(true);
+                    NavigationService.Navigate(new PageStart(mainWindow.CurrentGroup));
+                    mainWindow.SetMenuEnabled(true);
                 }
             }
         }

@@ -55,9 +55,7 @@ namespace RalriNia.View.Pages.Base
 
             this.selectedGroup = selectedGroup;
 
-            // The cast to int means Tag must be a boxed int or EnumCleanerMenu value; any other
-            // boxed type throws InvalidCastException here, in the constructor.
-            IsSmartScan = (int)selectedGroup.Tag == (int)EnumCleanerMenu.SmartScan;
+            IsSmartScan = selectedGroup.Tag == EnumCleanerMenu.SmartScan;
 
             this.Loaded += PageGarbageScaning_Loaded;
             this.Unloaded += PageScanning_Unloaded;
@@ -228,9 +226,9 @@ namespace RalriNia.View.Pages.Base
                 {
                     Controller.Utilities.AsyncHelper.Init(new CancellationTokenSource());
 
-                    var _fileSearcher = new Controller.Cleaners.GaldeVexRunner();
+                    var runner = new Controller.Cleaners.GaldeVexRunner();
 
-                    List<GarbageGroup> garbageGroups = await _fileSearcher.RunGroups(selectedGarbageGroup);
+                    List<GarbageGroup> garbageGroups = await runner.RunGroups(selectedGarbageGroup);
 
                     // The results are prepared before the details page reads them.
                     var cleanerService = new Controller.Services.GarbageCleanupService();

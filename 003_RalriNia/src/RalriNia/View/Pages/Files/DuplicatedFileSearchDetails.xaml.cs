@@ -69,11 +69,11 @@ namespace RalriNia.View.Pages.Files
         private void btnReturnBack_Click(object sender, RoutedEventArgs e)
         {
             var mainWindow = (MainWindow)Window.GetWindow(this);
-            var button1Content = LocService.GetString("js_popup_btn_yes");
-            var button2Content = LocService.GetString("js_popup_btn_No");
+            var yesText = LocService.GetString("js_popup_btn_yes");
+            var noText = LocService.GetString("js_popup_btn_No");
 
             var message = LocService.GetString("js_popup_areyousure");
-            var questionWindow = new WindowQuestionLeftRight(mainWindow, message, EnumBtnPriority.Rigth, button1Content, button2Content);
+            var questionWindow = new WindowQuestionLeftRight(mainWindow, message, EnumBtnPriority.Rigth, yesText, noText);
             // The overlay dims the main window only while the modal dialog is open. ShowDialog
             // blocks until the dialog closes.
             mainWindow.OverlayRectangle.Visibility = Visibility.Visible;
@@ -116,13 +116,13 @@ namespace RalriNia.View.Pages.Files
             }
             var mainWindow = (MainWindow)Window.GetWindow(this);
 
-            var button1Content = LocService.GetString("js_filedelete_yes");
-            var button2Content = LocService.GetString("js_filedelete_no");
+            var yesText = LocService.GetString("js_filedelete_yes");
+            var noText = LocService.GetString("js_filedelete_no");
             var message = LocService.GetString("js_filedelete_message");
 
             // The button texts are passed in reverse order: the left button shows the "no" text and
             // the right one the "yes" text. That is why the check below tests Rigth.
-            var questionWindow = new WindowQuestionLeftRight(mainWindow, message, EnumBtnPriority.Rigth, button2Content, button1Content);
+            var questionWindow = new WindowQuestionLeftRight(mainWindow, message, EnumBtnPriority.Rigth, noText, yesText);
             mainWindow.OverlayRectangle.Visibility = Visibility.Visible;
             questionWindow.ShowDialog();
             mainWindow.OverlayRectangle.Visibility = Visibility.Collapsed;
