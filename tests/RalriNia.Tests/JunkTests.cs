@@ -26,7 +26,7 @@ namespace RalriNia.Tests
                 File.WriteAllText(Path.Combine(dir, "Bookmarks"),
                     "{\"roots\":{\"bookmark_bar\":{\"type\":\"folder\",\"children\":[{\"type\":\"url\",\"url\":\"https://kept.example\"}]}}}");
 
-                // SqlLiteUtility, through the browser cleaner's history clearing.
+                // SqliteUtility, through the browser cleaner's history clearing.
                 Assert.True(new Chromium().ClearChromeHistory(dir, "History"));
 
                 using (var connection = new SQLiteConnection("Data Source=" + history))

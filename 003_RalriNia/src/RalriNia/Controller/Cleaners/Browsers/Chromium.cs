@@ -22,11 +22,11 @@ namespace RalriNia.Controller.Cleaners.Browsers
     /// </summary>
     public class Chromium : BaseCleaner
     {
-        private SqlLiteUtility sqlLiteUtility;
+        private SqliteUtility sqliteUtility;
 
         public Chromium()
         {
-            sqlLiteUtility = new SqlLiteUtility();
+            sqliteUtility = new SqliteUtility();
         }
 
         public override List<GarbageCategory> GetCategories(GarbageResult garbageResult)
@@ -111,11 +111,11 @@ namespace RalriNia.Controller.Cleaners.Browsers
 
                         // Order matters: the bitmap and favicon filters read icon_mapping after
                         // its rows have been removed.
-                        statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "icon_mapping", whereClause);
+                        statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "icon_mapping", whereClause);
                         whereClause = "WHERE icon_id NOT IN (SELECT DISTINCT icon_id FROM icon_mapping)";
-                        statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "favicon_bitmaps", whereClause);
+                        statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "favicon_bitmaps", whereClause);
                         whereClause = "WHERE id NOT IN (SELECT DISTINCT icon_id FROM icon_mapping)";
-                        statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "favicons", whereClause);
+                        statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "favicons", whereClause);
                     }
                     else if (historyVersion == 3)
                     {
@@ -128,7 +128,7 @@ namespace RalriNia.Controller.Cleaners.Browsers
                             whereClause = "WHERE id NOT IN (SELECT DISTINCT favicon_id FROM History.urls)";
                         }
 
-                        statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "favicons", whereClause);
+                        statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "favicons", whereClause);
                     }
                     else
                     {
@@ -137,7 +137,7 @@ namespace RalriNia.Controller.Cleaners.Browsers
                         throw new InvalidOperationException($"{sqlitePath} is version {historyVersion}");
                     }
 
-                    sqlLiteUtility.ExecuteSQLite3(sqlitePath, statements);
+                    sqliteUtility.ExecuteSQLite3(sqlitePath, statements);
                 }
                 return true;
             }
@@ -176,12 +176,12 @@ namespace RalriNia.Controller.Cleaners.Browsers
                         whereClause = "WHERE id NOT IN (" + bookmarkIdString + ")";
                     }
 
-                    string statements = sqlLiteUtility.GetCmdForClearTable(sqlitePath, "urls", whereClause);
+                    string statements = sqliteUtility.GetCmdForClearTable(sqlitePath, "urls", whereClause);
 
                     // Clear the visits table
-                    statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "visits", "");
+                    statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "visits", "");
 
-                    statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "keyword_search_terms", "");
+                    statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "keyword_search_terms", "");
 
                     // Version read from meta decides which download and segment tables exist:
                     // downloads from 20, downloads_url_chains also from 28.
@@ -190,19 +190,19 @@ namespace RalriNia.Controller.Cleaners.Browsers
                     {
                         if (historyVersion >= 28)
                         {
-                            statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "downloads", "");
-                            statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "downloads_url_chains", "");
+                            statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "downloads", "");
+                            statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "downloads_url_chains", "");
                         }
                         else
                         {
-                            statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "downloads", "");
+                            statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "downloads", "");
                         }
 
-                        statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "segments", "");
-                        statements += sqlLiteUtility.GetCmdForClearTable(sqlitePath, "segment_usage", "");
+                        statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "segments", "");
+                        statements += sqliteUtility.GetCmdForClearTable(sqlitePath, "segment_usage", "");
                     }
 
-                    sqlLiteUtility.ExecuteSQLite3(sqlitePath, statements);
+                    sqliteUtility.ExecuteSQLite3(sqlitePath, statements);
                 }
                 return true;
             }
@@ -222,7 +222,7 @@ namespace RalriNia.Controller.Cleaners.Browsers
 
             // Only the first returned value is used; a database with no version row would throw
             // here.
-            return sqlLiteUtility.GetSqliteInt(historyDb, "select value from meta where key='version'")[0];
+            return sqliteUtility.GetSqliteInt(historyDb, "select value from meta where key='version'")[0];
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace RalriNia.Controller.Cleaners.Browsers
             {
                 // One parameterised query per bookmark URL; only the first matching id is kept, so
                 // any further rows with the same url are not protected.
-                List<int> matches = sqlLiteUtility.GetSqliteInt(
+                List<int> matches = sqliteUtility.GetSqliteInt(
                     historyPath,
                     "SELECT id FROM urls WHERE url = @url",
                     new SQLiteParameter("@url", url)

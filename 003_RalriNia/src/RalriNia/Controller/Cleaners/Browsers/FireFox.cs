@@ -23,7 +23,7 @@ namespace RalriNia.Controller.Cleaners.Browsers
         private readonly string mainPath;
         private readonly string profileDefault;
         private readonly FileUtility fileUtility;
-        private SqlLiteUtility sqlLiteUtility;
+        private SqliteUtility sqliteUtility;
         #endregion
 
 
@@ -31,7 +31,7 @@ namespace RalriNia.Controller.Cleaners.Browsers
         public FireFox() : base()
         {
             fileUtility = new FileUtility();
-            sqlLiteUtility = new SqlLiteUtility();
+            sqliteUtility = new SqliteUtility();
             // mainPath and profileDefault are both built under the roaming AppData, and the cache
             // patterns use LocalApplicationData instead.
             mainPath = string.Join("\\", AppData, "Mozilla\\Firefox");
@@ -207,40 +207,40 @@ namespace RalriNia.Controller.Cleaners.Browsers
                 string sql = "";
                 // Most statements reference moz_places, so they are added only when it exists.
                 // Missing tables are skipped rather than failing the whole script.
-                bool moz_placesExisted = sqlLiteUtility.TableExists(path, "moz_places");
+                bool moz_placesExisted = sqliteUtility.TableExists(path, "moz_places");
 
                 if (moz_placesExisted)
                 {
                     // Only places without a bookmark are removed, so bookmarks keep their target
                     // rows. The remaining ones lose their visit stats below.
                     string whereClause = "where id in (select moz_places.id from moz_places left join moz_bookmarks on moz_bookmarks.fk = moz_places.id where moz_bookmarks.id is null);";
-                    sql += sqlLiteUtility.GetCmdForClearTable(path, "moz_places", whereClause);
+                    sql += sqliteUtility.GetCmdForClearTable(path, "moz_places", whereClause);
                     sql += "update moz_places set visit_count=0, frecency=-1, last_visit_date=null;";
 
                     // Runs after the moz_places delete so annotations of just-removed places
                     // become orphans and are included.
                     whereClause = "where id in (select moz_annos.id from moz_annos left join moz_places on moz_annos.place_id = moz_places.id where moz_places.id is null);";
-                    sql += sqlLiteUtility.GetCmdForClearTable(path, "moz_annos", whereClause);
+                    sql += sqliteUtility.GetCmdForClearTable(path, "moz_annos", whereClause);
                 }
 
-                if (moz_placesExisted && sqlLiteUtility.TableExists(path, "moz_favicons"))
+                if (moz_placesExisted && sqliteUtility.TableExists(path, "moz_favicons"))
                 {
                     // Keeps only favicons still referenced by a surviving place, which is why this
                     // depends on moz_places.
                     string whereClause = "where id not in (select favicon_id from moz_places where favicon_id is not null);";
-                    sql += sqlLiteUtility.GetCmdForClearTable(path, "moz_favicons", whereClause);
+                    sql += sqliteUtility.GetCmdForClearTable(path, "moz_favicons", whereClause);
                 }
 
-                if (moz_placesExisted && sqlLiteUtility.TableExists(path, "moz_origins"))
+                if (moz_placesExisted && sqliteUtility.TableExists(path, "moz_origins"))
                 {
                     // Keeps origins still used by a surviving place, then resets their frecency to
                     // match the reset places.
                     string whereClause = "where id not in (select distinct origin_id from moz_places)";
-                    sql += sqlLiteUtility.GetCmdForClearTable(path, "moz_origins", whereClause);
+                    sql += sqliteUtility.GetCmdForClearTable(path, "moz_origins", whereClause);
                     sql += "update moz_origins set frecency=-1;";
                 }
 
-                if (sqlLiteUtility.TableExists(path, "moz_meta"))
+                if (sqliteUtility.TableExists(path, "moz_meta"))
                 {
                     sql += "delete from moz_meta where key like 'origin_frecency_%';";
                 }
@@ -253,18 +253,18 @@ namespace RalriNia.Controller.Cleaners.Browsers
                 {
                     // Typed-input entries are kept only for places that survived the delete above.
                     string whereClause = "where place_id not in (select distinct id from moz_places)";
-                    sql += sqlLiteUtility.GetCmdForClearTable(path, "moz_inputhistory", whereClause);
+                    sql += sqliteUtility.GetCmdForClearTable(path, "moz_inputhistory", whereClause);
                 }
 
-                if (sqlLiteUtility.TableExists(path, "moz_hosts"))
+                if (sqliteUtility.TableExists(path, "moz_hosts"))
                 {
-                    sql += sqlLiteUtility.GetCmdForClearTable(path, "moz_hosts", "");
+                    sql += sqliteUtility.GetCmdForClearTable(path, "moz_hosts", "");
                     sql += "delete from moz_hosts;";
                 }
 
                 // All statements go to the database as one script built above. If it throws, the
                 // catch logs it and reports false.
-                sqlLiteUtility.ExecuteSQLite3(path, sql);
+                sqliteUtility.ExecuteSQLite3(path, sql);
                 return true;
             }
             catch (Exception ex)
@@ -294,21 +294,21 @@ namespace RalriNia.Controller.Cleaners.Browsers
                 // database or directly on places.sqlite. {1} appends an extra filter.
                 string queryGetUrls = "select url from {0}moz_places where id in (select distinct fk from {0}moz_bookmarks where fk is not null){1}";
                 string whereClause = "where page_url not in (" + string.Format(queryGetUrls, "places.", "") + ")";
-                sql += sqlLiteUtility.GetCmdForClearTable(path, "moz_pages_w_icons", whereClause);
+                sql += sqliteUtility.GetCmdForClearTable(path, "moz_pages_w_icons", whereClause);
                 // Links to pages removed in the previous step are dropped, so the icon lookup
                 // below sees only icons still in use.
                 whereClause = "where page_id not in (select id from moz_pages_w_icons)";
-                sql += sqlLiteUtility.GetCmdForClearTable(path, "moz_icons_to_pages", whereClause);
+                sql += sqliteUtility.GetCmdForClearTable(path, "moz_icons_to_pages", whereClause);
 
-                sqlLiteUtility.ExecuteSQLite3(path, sql);
+                sqliteUtility.ExecuteSQLite3(path, sql);
 
                 // Only icons that no page links to after the pruning above are candidates here, so
                 // this must follow the first ExecuteSQLite3.
-                var noPagesIcons = sqlLiteUtility.GetSqlitePair(
+                var noPagesIcons = sqliteUtility.GetSqlitePair(
                     path, "select id, icon_url from moz_icons where (id not in (select icon_id from moz_icons_to_pages))", null
                     );
 
-                var bookmarkedUrlsList = sqlLiteUtility.GetSQLiteValues<string>(
+                var bookmarkedUrlsList = sqliteUtility.GetSQLiteValues<string>(
                     placesPath, string.Format(queryGetUrls, "", " and url NOT LIKE 'javascript:%'"),
                     reader => reader[0].ToString(),
                     null
@@ -322,11 +322,11 @@ namespace RalriNia.Controller.Cleaners.Browsers
 
                 string iconIdsToDelete = string.Join(",", notMatchedIcons);
                 whereClause = $"where (id in ({iconIdsToDelete}))";
-                sql += sqlLiteUtility.GetCmdForClearTable(path, "moz_icons", whereClause);
+                sql += sqliteUtility.GetCmdForClearTable(path, "moz_icons", whereClause);
 
                 // sql still holds the attach statement and the earlier deletes, so this second run
                 // repeats them along with the moz_icons delete.
-                sqlLiteUtility.ExecuteSQLite3(path, sql);
+                sqliteUtility.ExecuteSQLite3(path, sql);
                 return true;
             }
             catch (Exception ex)

@@ -6,7 +6,7 @@ namespace RalriNia.Controller.Utilities
     /// <summary>
     /// Each call opens and closes its own connection to the database file at the given path.
     /// </summary>
-    internal class SqlLiteUtility
+    internal class SqliteUtility
     {
         public List<int> GetSqliteInt(string path, string sql, SQLiteParameter parameter = null)
         {
@@ -27,7 +27,7 @@ namespace RalriNia.Controller.Utilities
         /// </summary>
         public List<T> GetSQLiteValues<T>(string path, string sql, System.Func<SQLiteDataReader, T> rowFactory, SQLiteParameter parameter = null)
         {
-            var typeSet = new HashSet<T>();
+            var values = new HashSet<T>();
 
             using var connection = new SQLiteConnection("Data Source=" + path);
             connection.Open();
@@ -45,12 +45,12 @@ namespace RalriNia.Controller.Utilities
             {
                 if (rowFactory != null)
                 {
-                    T typeValue = rowFactory(reader);
-                    typeSet.Add(typeValue);
+                    T value = rowFactory(reader);
+                    values.Add(value);
                 }
             }
 
-            return new List<T>(typeSet);
+            return new List<T>(values);
         }
         
         public bool TableExists(string pathname, string table)
