@@ -18,13 +18,13 @@ using Windows.Management.Deployment;
 
 public class PackageUninstaller : IInstalledAppService, IUninstallerApp
 {
-    private WindowsUtility _windowsSystemHelper;
+    private WindowsUtility _windowsUtility;
     private WindowsUtility.EnumWindowsVersion _windowsVersion;
 
     public PackageUninstaller()
     {
-        _windowsSystemHelper = new WindowsUtility();
-        _windowsVersion = _windowsSystemHelper.GetWindowsVersion();
+        _windowsUtility = new WindowsUtility();
+        _windowsVersion = _windowsUtility.GetWindowsVersion();
     }
 
     public List<InstalledAppEntity> QueryApps() => GetInstalledApps();
@@ -141,8 +141,8 @@ public class PackageUninstaller : IInstalledAppService, IUninstallerApp
             namespaceManager.AddNamespace("uap", "http://schemas.microsoft.com/appx/manifest/uap/windows10");
 
             var packageNode = manifestXmlDoc.DocumentElement.SelectSingleNode("ns:Properties", namespaceManager);
-            var resourceNode = packageNode.SelectSingleNode("ns:DisplayName", namespaceManager)?.Value;
-            var displayName = GetResourceValue(resourceNode, installedLocation, package.Id.Name);
+            var displayNameResource = packageNode.SelectSingleNode("ns:DisplayName", namespaceManager)?.Value;
+            var displayName = GetResourceValue(displayNameResource, installedLocation, package.Id.Name);
 
             // Looks in the installed location first and then in the effective location, which
             // stays null when both paths are equal so the same PRI file is not read twice.
@@ -154,7 +154,7 @@ public class PackageUninstaller : IInstalledAppService, IUninstallerApp
 
             // Manifest references that could not be resolved still start with "ms-resource:" and
             // are skipped here; the installed folder's display name is the final fallback.
-            appEntity.DisplayName = GetFirstString(package.DisplayName, displayName, resourceNode) ?? package.InstalledLocation.DisplayName;
+            appEntity.DisplayName = GetFirstString(package.DisplayName, displayName, displayNameResource) ?? package.InstalledLocation.DisplayName;
 
             // Packages without a usable name are left out of the list.
             if (string.IsNullOrEmpty(appEntity.DisplayName))
@@ -167,8 +167,8 @@ public class PackageUninstaller : IInstalledAppService, IUninstallerApp
                 ? new DrawingUtility().CreateBitmap(appEntity.IconPath)
                 : new DrawingUtility().CreateBitmap($"pack://application:,,,/{AssemblyUtility.AssemblyName};component/Icons/DefaultApp.png");
 
-            var publisherResourceNode = packageNode.SelectSingleNode("ns:PublisherDisplayName", namespaceManager)?.Value;
-            var publisherDisplayName = GetResourceValue(publisherResourceNode, installedLocation, package.Id.Name);
+            var publisherResource = packageNode.SelectSingleNode("ns:PublisherDisplayName", namespaceManager)?.Value;
+            var publisherDisplayName = GetResourceValue(publisherResource, installedLocation, package.Id.Name);
             appEntity.FullName = package.Id.FullName;
             appEntity.Publisher = GetFirstString(publisherDisplayName, package.PublisherDisplayName) ?? "Unknown Publisher";
             appEntity.InstallationDate = package.InstalledDate.LocalDateTime;

@@ -82,7 +82,7 @@ namespace RalriNia.Controller.Cleaners
                 var garbageApps = new List<GarbageApp>();
                 var windowsUtility = new WindowsUtility();
 
-                foreach (var app in garbageGroup.types)
+                foreach (var cleanerType in garbageGroup.types)
                 {
                     if (AsyncHelper.IsCancellationRequested())
                     {
@@ -90,9 +90,9 @@ namespace RalriNia.Controller.Cleaners
                     }
 
                     // The cast throws if a listed type does not derive from BaseCleaner.
-                    var instance = (Cleaners.Base.BaseCleaner)Activator.CreateInstance(app);
+                    var cleaner = (Cleaners.Base.BaseCleaner)Activator.CreateInstance(cleanerType);
 
-                    if (!instance.IsInstalled())
+                    if (!cleaner.IsInstalled())
                     {
                         continue;
                     }
@@ -100,14 +100,14 @@ namespace RalriNia.Controller.Cleaners
                     var garbageApp = new GarbageApp();
 
                     garbageApp.Parent = garbageGroup;
-                    garbageApp.Name = instance.AppName;
-                    garbageApp.ProcessName = instance.ProcessName;
-                    garbageApp.TitleName = instance.AppName;
-                    garbageApp.IsVisible = instance.IsVisible;
-                    garbageApp.Icon = instance.Icon;
+                    garbageApp.Name = cleaner.AppName;
+                    garbageApp.ProcessName = cleaner.ProcessName;
+                    garbageApp.TitleName = cleaner.AppName;
+                    garbageApp.IsVisible = cleaner.IsVisible;
+                    garbageApp.Icon = cleaner.Icon;
                     garbageApp.Parent = garbageGroup;
 
-                    garbageApp.GarbageCategories = await instance.ExecutorCategoryFuncs(garbageResult, garbageApp);
+                    garbageApp.GarbageCategories = await cleaner.ExecutorCategoryFuncs(garbageResult, garbageApp);
                     garbageApps.Add(garbageApp);
                 }
 

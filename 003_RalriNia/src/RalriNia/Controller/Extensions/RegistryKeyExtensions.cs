@@ -6,10 +6,10 @@ namespace RalriNia.Controller.Extensions
 {
     public static class RegistryKeyExtensions
     {
-        public static string GetKeyName(this RegistryKey obj)
+        public static string GetKeyName(this RegistryKey key)
         {
             // Takes the text after the last backslash; a name without one comes back whole.
-            return obj.Name.Substring(obj.Name.LastIndexOf('\\') + 1);
+            return key.Name.Substring(key.Name.LastIndexOf('\\') + 1);
         }
 
         /// <summary>

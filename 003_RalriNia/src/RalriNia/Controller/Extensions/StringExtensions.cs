@@ -29,9 +29,9 @@ namespace RalriNia.Controller.Extensions
         /// <summary>
         /// For example, bytes 0x0A 0xFF become "0AFF".
         /// </summary>
-        public static string ToHexString(this byte[] ba)
+        public static string ToHexString(this byte[] bytes)
         {
-            string hex = BitConverter.ToString(ba);
+            string hex = BitConverter.ToString(bytes);
             return hex.Replace("-", "");
         }
 

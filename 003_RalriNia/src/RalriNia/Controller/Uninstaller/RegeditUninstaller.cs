@@ -142,7 +142,7 @@ namespace RalriNia.Controller.Uninstaller
                 {
                   fullPath = childKey.Name,
                   childKey = childKey,
-                  value = pair.Value
+                  is64Bit = pair.Value
                 });
               }
             }
@@ -158,7 +158,7 @@ namespace RalriNia.Controller.Uninstaller
               break;
             }
 
-            var app = TryGetInfoFromRegistry(childKey, regParentChild.fullPath, regParentChild.value);
+            var app = TryGetInfoFromRegistry(childKey, regParentChild.fullPath, regParentChild.is64Bit);
             if(app != null)
             {
               appEntriesList.Add(app);
@@ -614,7 +614,7 @@ namespace RalriNia.Controller.Uninstaller
     {
       public string fullPath;
       public RegistryKey childKey;
-      public bool value;
+      public bool is64Bit;
     }
 
     /// <summary>
@@ -688,7 +688,7 @@ namespace RalriNia.Controller.Uninstaller
       bool crashInName = targetString.Contains("crash", StringComparison.OrdinalIgnoreCase);
       // Executables are sorted ascending by name distance plus a penalty, so the closest
       // non-uninstaller comes first. OrderBy is stable, so ties keep the scan order.
-      return targets.Select(x => new { x, p = getPriority(x) }).OrderBy(x => SimplestDistance(x.x.Name, targetString, 3) + x.p).Select(x => x.x);
+      return targets.Select(x => new { file = x, penalty = getPriority(x) }).OrderBy(x => SimplestDistance(x.file.Name, targetString, 3) + x.penalty).Select(x => x.file);
 
       int getPriority(FileInfo fileInfo)
       {

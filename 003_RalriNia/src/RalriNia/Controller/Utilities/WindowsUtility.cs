@@ -193,16 +193,16 @@ namespace RalriNia.Controller.Utilities
         /// Each type must derive from BaseCleaner and have a parameterless constructor. Two types
         /// with the same AppName make Add throw.
         /// </summary>
-        public Dictionary<string, string> CheckAppsIsRunning(List<Type> apps)
+        public Dictionary<string, string> CheckAppsIsRunning(List<Type> cleanerTypes)
         {
             Dictionary<string, string> runningApps = [];
 
-            foreach (var app in apps)
+            foreach (var cleanerType in cleanerTypes)
             {
-                var appType = (BaseCleaner) Activator.CreateInstance(app);
-                if (appType.IsRunning())
+                var cleaner = (BaseCleaner) Activator.CreateInstance(cleanerType);
+                if (cleaner.IsRunning())
                 {
-                    runningApps.Add(appType.AppName, appType.ProcessName);
+                    runningApps.Add(cleaner.AppName, cleaner.ProcessName);
                 }
             }
 
@@ -279,24 +279,24 @@ namespace RalriNia.Controller.Utilities
             int splitIndex;
             const StringComparison InCmp = StringComparison.InvariantCulture;
 
-            int exeDotIndex = fullCommand.IndexOf(":\\", InCmp);
+            int driveSeparatorIndex = fullCommand.IndexOf(":\\", InCmp);
             int firstSpaceIndex = fullCommand.IndexOf(' ');
             // Taken only when a drive path exists and a space comes before it. With no separator
             // before the drive, everything up to the last space before it is the file, e.g.
             // rundll32.exe C:\Windows\x.dll,Entry gives "rundll32.exe" and "
             // C:\Windows\x.dll,Entry", whose leading space is kept.
-            if (firstSpaceIndex >= 0 && firstSpaceIndex < exeDotIndex)
+            if (firstSpaceIndex >= 0 && firstSpaceIndex < driveSeparatorIndex)
             {
                 //space found before drive:\ maybe file name with space before the path
                 int spaceBeforeDotIndex = fullCommand.IndexOfAny(SeparateArgsFromCommandInvalidChars,
-                    0, exeDotIndex - 1);
+                    0, driveSeparatorIndex - 1);
                 if (spaceBeforeDotIndex < 0)
                 {
                     int backSlashIndex = fullCommand.IndexOf('\\');
-                    if (backSlashIndex >=0 && backSlashIndex > exeDotIndex)
+                    if (backSlashIndex >=0 && backSlashIndex > driveSeparatorIndex)
                     {
                         //-dot found before full file path, we must split on drive path
-                        int indexOfLastSpaceBeforePath = fullCommand.LastIndexOf(' ', exeDotIndex);
+                        int indexOfLastSpaceBeforePath = fullCommand.LastIndexOf(' ', driveSeparatorIndex);
                         return new ProcessStartCommand(fullCommand.Substring(0, indexOfLastSpaceBeforePath).TrimEnd(Array.Empty<char>()), fullCommand.Substring(indexOfLastSpaceBeforePath));
                     }
                 }
@@ -404,8 +404,8 @@ namespace RalriNia.Controller.Utilities
         private ProcessStartCommand SeparateNonDottedCommand(string fullCommand)
         {           
             const StringComparison InCmp = StringComparison.InvariantCulture;          
-            int exeDotIndex = fullCommand.IndexOf(":\\", InCmp);
-            int searchShift = exeDotIndex < 0 ? 0 : exeDotIndex + 2; //:\ symbols
+            int driveSeparatorIndex = fullCommand.IndexOf(":\\", InCmp);
+            int searchShift = driveSeparatorIndex < 0 ? 0 : driveSeparatorIndex + 2; //:\ symbols
             char[] InvalidFileNameCharsWithoutLash = [.. SeparateArgsFromCommandInvalidChars.Except(['\\'])];
             if (searchShift > 0 && fullCommand.IndexOfAny(InvalidFileNameCharsWithoutLash, 0, searchShift - 2) >= 0)
               searchShift = 0;

@@ -834,11 +834,11 @@ namespace RalriNia.View.Pages
             customeCheckBox.Template = checkBoxTemplate;
 
             // Устанавливаем ioc привязку
-            var bindIocs = new Binding(nameof(GarbageBase.IsChecked));
+            var isCheckedBinding = new Binding(nameof(GarbageBase.IsChecked));
 
             // The binding stays on the model's IsChecked, so presets that change the model update
             // the boxes without rebuilding the tree.
-            customeCheckBox.SetBinding(ToggleButton.IsCheckedProperty, bindIocs);
+            customeCheckBox.SetBinding(ToggleButton.IsCheckedProperty, isCheckedBinding);
             customeCheckBox.Click += CheckBox_Click;                                // Устанавливаем обработчик события
 
             return customeCheckBox;
@@ -1075,7 +1075,7 @@ namespace RalriNia.View.Pages
             if (treeView != null && treeView.Items != null
             && ItemsControlChecked.ItemsSource is List<MenuCheckItem> items)
             {
-                var boolValue = true;
+                var noneChecked = true;
 
                 if (HasRecommendedGroup)
                 {
@@ -1118,13 +1118,13 @@ namespace RalriNia.View.Pages
                         {
                             if (garbageBase.IsCheckedOrNull())
                             {
-                                boolValue = false;
+                                noneChecked = false;
                                 break;
                             }
                         }
                     }
 
-                    AllCheckedToggleButton.DataContext = boolValue 
+                    AllCheckedToggleButton.DataContext = noneChecked 
                         ? items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.Recommended) 
                         : items.FirstOrDefault(x => x.enumGarbageChecked == EnumMenuCheck.AllIsChecked);
                 }

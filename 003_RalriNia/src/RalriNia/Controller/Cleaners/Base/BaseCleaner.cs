@@ -83,10 +83,9 @@ namespace RalriNia.Controller.Cleaners.Base
         {
             try
             {
-                var resultTask = await garbageCategory.funcClearing(garbageResult);
-                var garbageDirectory = resultTask?.GetModel() ?? new GarbageDirectory();
+                var directoryService = await garbageCategory.funcClearing(garbageResult);
 
-                return garbageDirectory;
+                return directoryService?.GetModel() ?? new GarbageDirectory();
             }
             catch (OperationCanceledException)
             {

@@ -216,9 +216,9 @@ namespace RalriNia.Controller.Cleaners.Browsers
         /// <summary>
         /// Retrieves the Chrome history version from the History database's meta table.
         /// </summary>
-        private int GetChromeHistoryVersion(string path, string fn = "History")
+        private int GetChromeHistoryVersion(string path, string fileName = "History")
         {
-            string historyDb = System.IO.Path.Combine(Path.GetDirectoryName(path), fn);
+            string historyDb = System.IO.Path.Combine(Path.GetDirectoryName(path), fileName);
 
             // Only the first returned value is used; a database with no version row would throw
             // here.
@@ -274,14 +274,14 @@ namespace RalriNia.Controller.Cleaners.Browsers
         /// </summary>
         private List<int> GetChromeBookmarkIds(string historyPath)
         {
-            string historyDb = System.IO.Path.Combine(Path.GetDirectoryName(historyPath), "Bookmarks");
+            string bookmarksPath = System.IO.Path.Combine(Path.GetDirectoryName(historyPath), "Bookmarks");
             
             // A missing Bookmarks file means nothing to protect, so an empty list leaves the urls
             // delete unfiltered.
-            if (!File.Exists(historyDb)) // chrome does not save bookmark
+            if (!File.Exists(bookmarksPath)) // chrome does not save bookmark
                 return new();
 
-            List<string> bookmarkUrls = GetChromeBookmarkUrls(historyDb);
+            List<string> bookmarkUrls = GetChromeBookmarkUrls(bookmarksPath);
             List<int> ids = new List<int>();
 
             foreach (string url in bookmarkUrls)

@@ -403,12 +403,11 @@ namespace RalriNia.Controller.Cleaners.ServiceGarbage
                         catch (IOException)
                         {
                         }
-                        catch (Exception ex3)
+                        catch (Exception ex)
                         {
                             // Any other per-file failure is logged with the file path, and the
                             // loop continues.
-                            Exception e = ex3;
-                            LoggerService.LogError(e, "Error clearing prefetch file" + file);
+                            LoggerService.LogError(ex, "Error clearing prefetch file" + file);
                         }
                     }
                 }
@@ -426,9 +425,8 @@ namespace RalriNia.Controller.Cleaners.ServiceGarbage
             {
                 return null;
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
-                Exception ex = ex4;
                 LoggerService.LogError(ex, "Error clearing Prefetch files");
                 return null;
             }

@@ -47,13 +47,13 @@ namespace RalriNia.View.Pages.Files
         private void btnBackToStart_Click(object sender, RoutedEventArgs e)
         {
             var window = (MainWindow)Window.GetWindow(this);
-            var srv = NavigationService;
-            if (srv != null)
+            var navigationService = NavigationService;
+            if (navigationService != null)
             {
                 // Found results are cleared only when navigation can actually happen, so the
                 // results stay in place if there is no NavigationService.
                 _fileGroup.CleanFound();
-                srv.Navigate(new Pages.Base.PageStart(window.CurrentGroup));
+                navigationService.Navigate(new Pages.Base.PageStart(window.CurrentGroup));
                 window.SetMenuEnabled(true);
             }
         }

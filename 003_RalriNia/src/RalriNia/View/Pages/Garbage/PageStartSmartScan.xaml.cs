@@ -34,10 +34,10 @@ namespace RalriNia.View.Pages.Garbage
             {
                 // The scanning page receives this page so it can navigate back here.
                 NavigationService.Navigate(new PageScaning(this, selectedGarbageGroup));
-                var wn = (MainWindow)Window.GetWindow(this);
+                var mainWindow = (MainWindow)Window.GetWindow(this);
                 // The menu is disabled once the scan page is shown. It is re-enabled elsewhere,
                 // for example by the duplicates page's back action.
-                wn.SetMenuEnabled(false);
+                mainWindow.SetMenuEnabled(false);
 
             }
         }
