@@ -9,7 +9,7 @@ using RalveRio.Controller.Connection;
 
 public partial class MainWindow2 : System.Windows.Window
 {
-    private readonly DeviceManager _adbHelper;
+    private readonly DeviceManager _deviceManager;
     private bool _hasInitialized = false;
 
     public MainWindow2()
@@ -17,15 +17,15 @@ public partial class MainWindow2 : System.Windows.Window
         InitializeComponent();
         // The shared device service is also the DataContext, so the list binds to its
         // Devices.Values.
-        _adbHelper = DeviceManager.Instance;
-        this.DataContext = _adbHelper;
+        _deviceManager = DeviceManager.Instance;
+        this.DataContext = _deviceManager;
 
         this.Loaded += MainWindow_Loaded;
 
         // Subscribe to events for auto-navigation
-        _adbHelper.DeviceAdded += AdbHelper_DeviceConnected;
-        _adbHelper.DeviceRemoved += AdbHelper_DeviceDisconnected;
-        _adbHelper.PropertyChanged += AdbHelper_PropertyChanged;
+        _deviceManager.DeviceAdded += DeviceManager_DeviceConnected;
+        _deviceManager.DeviceRemoved += DeviceManager_DeviceDisconnected;
+        _deviceManager.PropertyChanged += DeviceManager_PropertyChanged;
 
         // Subscribe to device selection changes
         DeviceList.SelectionChanged += DevicesListBox_SelectionChanged;
@@ -50,7 +50,7 @@ public partial class MainWindow2 : System.Windows.Window
     /// </summary>
     private void InitializeDeviceNavigation()
     {
-        if (_adbHelper.Devices.Count == 0)
+        if (_deviceManager.Devices.Count == 0)
         {
             // No devices - show wait connection page
             NavigateToWaitConnectionPage();
@@ -65,7 +65,7 @@ public partial class MainWindow2 : System.Windows.Window
         }
     }
 
-    private void AdbHelper_DeviceConnected(object sender, JDeviceEventArgs e)
+    private void DeviceManager_DeviceConnected(object sender, JDeviceEventArgs e)
     {
         this.Dispatcher.Invoke(() =>
         {
@@ -74,7 +74,7 @@ public partial class MainWindow2 : System.Windows.Window
             {
                 // Auto-navigation fires only when the new device is the first one present; later
                 // additions leave the current page alone.
-                if (_adbHelper.Devices.Count == 1) // Only if this is the first device
+                if (_deviceManager.Devices.Count == 1) // Only if this is the first device
                 {
                     NavigateToSpecificDevice(e.JDevice);
                     _hasInitialized = true;
@@ -83,12 +83,12 @@ public partial class MainWindow2 : System.Windows.Window
         });
     }
 
-    private void AdbHelper_DeviceDisconnected(object sender, JDeviceEventArgs e)
+    private void DeviceManager_DeviceDisconnected(object sender, JDeviceEventArgs e)
     {
         this.Dispatcher.Invoke(() =>
         {
             // Check if any devices remain
-            if (_adbHelper.Devices.Count == 0)
+            if (_deviceManager.Devices.Count == 0)
             {
                 NavigateToWaitConnectionPage();
                 _hasInitialized = false;
@@ -102,7 +102,7 @@ public partial class MainWindow2 : System.Windows.Window
             // If no item matches, the selection stays unchanged.
             if (selectedItem == null || (selectedItem is JDevice selectedDevice && selectedDevice.Equals(e.JDevice)))
             {
-                var firstDevice = _adbHelper.Devices.FirstOrDefault();
+                var firstDevice = _deviceManager.Devices.FirstOrDefault();
                 if (firstDevice.Value != null)
                 {
                     foreach (var item in DeviceList.Items)
@@ -118,16 +118,16 @@ public partial class MainWindow2 : System.Windows.Window
         });
     }
 
-    private void AdbHelper_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    private void DeviceManager_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         // This duplicates the empty check in DeviceRemoved for the case where the whole Devices
         // property is replaced.
-        if (e.PropertyName == nameof(_adbHelper.Devices))
+        if (e.PropertyName == nameof(_deviceManager.Devices))
         {
             this.Dispatcher.Invoke(() =>
             {
                 // Show the wait page when no devices remain
-                if (_adbHelper.Devices.Count == 0)
+                if (_deviceManager.Devices.Count == 0)
                 {
                     NavigateToWaitConnectionPage();
                 }
@@ -219,9 +219,9 @@ public partial class MainWindow2 : System.Windows.Window
     protected override void OnClosed(EventArgs e)
     {
         // Unsubscribe from events
-        _adbHelper.DeviceAdded -= AdbHelper_DeviceConnected;
-        _adbHelper.DeviceRemoved -= AdbHelper_DeviceDisconnected;
-        _adbHelper.PropertyChanged -= AdbHelper_PropertyChanged;
+        _deviceManager.DeviceAdded -= DeviceManager_DeviceConnected;
+        _deviceManager.DeviceRemoved -= DeviceManager_DeviceDisconnected;
+        _deviceManager.PropertyChanged -= DeviceManager_PropertyChanged;
         DeviceList.SelectionChanged -= DevicesListBox_SelectionChanged;
 
         base.OnClosed(e);

@@ -169,7 +169,7 @@ public class PdfReportGenerator
     static PdfReportGenerator() => GlobalFontSettings.UseWindowsFontsUnderWindows = true;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void SaveReportAs(JDevice deviceData)
+    public void SaveReportAs(JDevice device)
     {
         try
         {
@@ -179,10 +179,10 @@ public class PdfReportGenerator
                 saveFile.Title = LocService.GetString("Share_Text1008");
                 // Falls back to a fixed name when the device or its info is null so the dialog
                 // always has a default file name.
-                saveFile.FileName = $"MobileCleanerReport_{deviceData?.DeviceInfo?.Model ?? "No Model"}.pdf";
+                saveFile.FileName = $"MobileCleanerReport_{device?.DeviceInfo?.Model ?? "No Model"}.pdf";
                 if(saveFile.ShowDialog() == DialogResult.OK)
                 {
-                    GenerateProfessionalPdfReport(saveFile.FileName, deviceData);
+                    GenerateProfessionalPdfReport(saveFile.FileName, device);
                     // Opens the saved file with its associated viewer; a failure here is logged
                     // like a generation error even though the file was already written.
                     System.Diagnostics.Process.Start(saveFile.FileName);
@@ -195,13 +195,13 @@ public class PdfReportGenerator
         }
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void GenerateProfessionalPdfReport(string filePath, JDevice deviceData)
+    private void GenerateProfessionalPdfReport(string filePath, JDevice device)
     {
         if (string.IsNullOrWhiteSpace(filePath))
             throw new ArgumentException("ใส่ Path Ng");
 
-        if (deviceData == null)
-            throw new ArgumentNullException(nameof(deviceData));
+        if (device == null)
+            throw new ArgumentNullException(nameof(device));
 
         string directory = Path.GetDirectoryName(filePath);
         // Directory.Exists returns false for a null or empty directory, and CreateDirectory then
@@ -212,7 +212,7 @@ public class PdfReportGenerator
         }
 
         PdfDocument document = new PdfDocument();
-        document.Info.Title = LocService.GetString("Title_Report_UI_NAME") + " - " + deviceData.DeviceName;
+        document.Info.Title = LocService.GetString("Title_Report_UI_NAME") + " - " + device.DeviceName;
 
         PdfPage page = document.AddPage();
         XGraphics gfx = XGraphics.FromPdfPage(page);
@@ -242,14 +242,14 @@ public class PdfReportGenerator
         // ----------------------------------------------------
         // Title
         // ----------------------------------------------------
-        gfx.DrawString(deviceData.DeviceName ?? LocService.GetString("Device_Product_Info_0"), titleFont,textBrush,new XRect(40, y, pageWidth - 80, 50),XStringFormats.TopLeft);
+        gfx.DrawString(device.DeviceName ?? LocService.GetString("Device_Product_Info_0"), titleFont,textBrush,new XRect(40, y, pageWidth - 80, 50),XStringFormats.TopLeft);
 
         y += 42;
 
         // ----------------------------------------------------
         // Device Information
         // ----------------------------------------------------
-        foreach (ShowDeviceInfoProperty item in deviceData.DeviceInfo.ShowDeviceInfoProperties)
+        foreach (ShowDeviceInfoProperty item in device.DeviceInfo.ShowDeviceInfoProperties)
         {
             gfx.DrawString(item.Name,labelFont,textBrush,40,y);
             // A null value is replaced by this literal text, not by a localised string.
@@ -269,12 +269,12 @@ public class PdfReportGenerator
         // ----------------------------------------------------
         // Storage
         // ----------------------------------------------------
-        if (deviceData.DeviceInfo?.DeviceInfoStorage?.Total > 0)
+        if (device.DeviceInfo?.DeviceInfoStorage?.Total > 0)
         {
             y += 30;
 
             string storageTitle = LocService.GetString("Device_Name_3");
-            string storageValue = $"{SharedFileUtility.FormatFileSize(deviceData.DeviceInfo.DeviceInfoStorage.Used)} / {SharedFileUtility.FormatFileSize(deviceData.DeviceInfo.DeviceInfoStorage.Total)}";
+            string storageValue = $"{SharedFileUtility.FormatFileSize(device.DeviceInfo.DeviceInfoStorage.Used)} / {SharedFileUtility.FormatFileSize(device.DeviceInfo.DeviceInfoStorage.Total)}";
 
             XSize storageValueSize = gfx.MeasureString(storageValue, labelFont);
 
@@ -283,7 +283,7 @@ public class PdfReportGenerator
             y += 35;
             // Clamped to 0–100 so the used bar never goes negative or wider than the background;
             // for example 150 becomes 100.
-            double safeUsedPercent = Math.Min(100,Math.Max(0,deviceData.DeviceInfo.DeviceInfoStorage.UsedInPercent));
+            double safeUsedPercent = Math.Min(100,Math.Max(0,device.DeviceInfo.DeviceInfoStorage.UsedInPercent));
             double graphWidth = pageWidth - 80;
             // On a 595-point-wide page the bar is 515 wide, so 40 percent used draws 206 points.
             double graphUsed = graphWidth * (safeUsedPercent / 100.0);

@@ -161,30 +161,30 @@ namespace JalvoVan.View.Pages
                        button.DataContext is MainMenuItem jMenuItem)
                 {
 
-                    BaseCleaner gcService = null;
+                    BaseCleaner cleaner = null;
 
                     // These names must match the Name values set on the two buttons in the
                     // constructor.
                     switch (jMenuItem.Name)
                     {
                         case "SMARTSCAN":
-                            gcService = new SmartCleaner(jDevice);
+                            cleaner = new SmartCleaner(jDevice);
                             break;
                         case "APPSCACHE":
-                            gcService = new AppCacheCleaner(jDevice);
+                            cleaner = new AppCacheCleaner(jDevice);
 
                             break;
 
                     }
 
-                    // For any other name gcService stays null and nothing happens.
-                    if (gcService != null)
+                    // For any other name cleaner stays null and nothing happens.
+                    if (cleaner != null)
                     {
                         var navigationService = NavigationService;
                         if (navigationService != null)
                         {
                             // Начинаем навигацию
-                            navigationService.Navigate(new PageScaning(jDevice, gcService));
+                            navigationService.Navigate(new PageScaning(jDevice, cleaner));
 
                             ((MainWindow2)Window.GetWindow(this)).SetLoadingState(false);
                         }
