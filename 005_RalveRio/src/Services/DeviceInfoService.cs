@@ -46,32 +46,32 @@ public class DeviceInfoService(AdbClient adbClient)
             device.OnProgressChanged(LocService.GetString("Cleaner_Info_Reading_Device_Info_Running"), 10);
 
             // Modellname
-            device.DeviceInfo.Model = await _GetDevicePropValueAsync("getprop ro.product.model", device);
+            device.DeviceInfo.Model = await _RunShellCommandAsync("getprop ro.product.model", device);
 
             // Marketingname
-            device.DeviceInfo.Marketname = await _GetDevicePropValueAsync("getprop ro.config.marketing_name", device);
+            device.DeviceInfo.Marketname = await _RunShellCommandAsync("getprop ro.config.marketing_name", device);
 
             // Hersteller
-            device.DeviceInfo.Manufacturer = await _GetDevicePropValueAsync("getprop ro.product.manufacturer", device);
+            device.DeviceInfo.Manufacturer = await _RunShellCommandAsync("getprop ro.product.manufacturer", device);
 
             // Android-Version
-            device.DeviceInfo.AndroidVersion = await _GetDevicePropValueAsync("getprop ro.build.version.release", device);
+            device.DeviceInfo.AndroidVersion = await _RunShellCommandAsync("getprop ro.build.version.release", device);
 
             // Build-Nummer
-            device.DeviceInfo.BuildNumber = await _GetDevicePropValueAsync("getprop ro.build.display.id", device);
+            device.DeviceInfo.BuildNumber = await _RunShellCommandAsync("getprop ro.build.display.id", device);
 
             // Seriennummer
-            device.DeviceInfo.SerialNumber = await _GetDevicePropValueAsync("getprop ro.serialno", device);
+            device.DeviceInfo.SerialNumber = await _RunShellCommandAsync("getprop ro.serialno", device);
 
             //IMEI
-            var imei = await _GetDevicePropValueAsync("service call iphonesubinfo 1", device);
-            device.DeviceInfo.Imei = _ExtractImeiAsync(imei);
+            var imeiOutput = await _RunShellCommandAsync("service call iphonesubinfo 1", device);
+            device.DeviceInfo.Imei = _ExtractImei(imeiOutput);
 
             // Akkustand
-            device.DeviceInfo.BatteryLevel = Regex.Match(await _GetDevicePropValueAsync("dumpsys battery | grep level", device), @"\d+").Value;
+            device.DeviceInfo.BatteryLevel = Regex.Match(await _RunShellCommandAsync("dumpsys battery | grep level", device), @"\d+").Value;
 
             // Akkugesundheit
-            var batteryHealthValue = await _GetDevicePropValueAsync("dumpsys batterystats | grep \"Battery Capacity\"", device);
+            var batteryHealthValue = await _RunShellCommandAsync("dumpsys batterystats | grep \"Battery Capacity\"", device);
             device.DeviceInfo.BatteryHealth = ConvertBatteryHealth(batteryHealthValue);
 
             // Speicherinfo
@@ -150,7 +150,7 @@ public class DeviceInfoService(AdbClient adbClient)
     /// Liefert die gefundenen Werte durch Komma getrennt
     /// oder undefined falls keine gefunden.
     /// </summary>
-    private string _ExtractImeiAsync(string output)
+    private string _ExtractImei(string output)
     {
         try
         {
@@ -243,7 +243,7 @@ public class DeviceInfoService(AdbClient adbClient)
     /// <summary>
     /// Führt einen ADB-Befehl aus und gibt das Ergebnis als Text zurück
     /// </summary>
-    private async Task<string> _GetDevicePropValueAsync(string command, JDevice device)
+    private async Task<string> _RunShellCommandAsync(string command, JDevice device)
     {
         try
         {
@@ -286,7 +286,7 @@ public class DeviceInfoService(AdbClient adbClient)
         try
         {
             // Speicherinfo vom Gerät abrufen mit 'df' Befehl
-            var dfOutput = await _GetDevicePropValueAsync("df /data", device);
+            var dfOutput = await _RunShellCommandAsync("df /data", device);
 
             // Ermitteln der Speicherinfomationen aus der Ausgabe
             if (_SetStorageInfoFromOutput(dfOutput, device))
@@ -302,7 +302,7 @@ public class DeviceInfoService(AdbClient adbClient)
             foreach (var path in alternativePaths)
             {
                 // Befehl ausführen
-                var altOutput = await _GetDevicePropValueAsync($"df {path}", device);
+                var altOutput = await _RunShellCommandAsync($"df {path}", device);
 
                 // Prüfen ob die Ausgabe Infomationen enthält
                 if (!_SetStorageInfoFromOutput(altOutput, device))
@@ -384,21 +384,21 @@ public class DeviceInfoService(AdbClient adbClient)
             var screenshotFilenameOnDevice = @"/sdcard/temp_screenshot_" + Guid.NewGuid().ToString() + ".png";
 
             // temporäre Verzeichnis im User-Pfad (Zugriffsberechtigung)
-            var tempDirPathOnDevice = System.IO.Path.Combine(
+            var localTempDir = System.IO.Path.Combine(
                 System.IO.Path.GetTempPath(),
                 AssemblyUtility.ApplicationName, "temp"
             );
 
             var tempFilePath = System.IO.Path.Combine(
-                tempDirPathOnDevice,
+                localTempDir,
                 $"temp_screenshot_" + Guid.NewGuid().ToString() + ".png"
             );
 
             // Creating an existing directory is a no-op, so this is safe on every call.
-            var result = await Task.Run(() => Directory.CreateDirectory(tempDirPathOnDevice));
+            await Task.Run(() => Directory.CreateDirectory(localTempDir));
 
             // Screenshot auf dem Gerät erstellen
-            await _GetDevicePropValueAsync($"screencap -p {screenshotFilenameOnDevice}", device);
+            await _RunShellCommandAsync($"screencap -p {screenshotFilenameOnDevice}", device);
 
             // Screenshot als Datei vom Gerät abrufen
             await _PullScreenshotAsync(device, screenshotFilenameOnDevice, tempFilePath);
@@ -409,11 +409,11 @@ public class DeviceInfoService(AdbClient adbClient)
                 // This runs when the pulled file exists, or when no screenshot has been set yet.
                 // If the file is absent, opening it throws inside UpdateImage, which logs the
                 // error and leaves ScreenShot unchanged.
-                await _CgetScreenshotAsync(device, tempFilePath);
+                await _LoadScreenshotAsync(device, tempFilePath);
             }
 
             // temporäre Datei auf dem Gerät löschen
-            await _GetDevicePropValueAsync($"rm {screenshotFilenameOnDevice}", device);
+            await _RunShellCommandAsync($"rm {screenshotFilenameOnDevice}", device);
         }
         catch (OperationCanceledException)
         {
@@ -449,7 +449,7 @@ public class DeviceInfoService(AdbClient adbClient)
     /// <summary>
     /// Helper-Methode zum Abrufen des Screenshots
     /// </summary>
-    private async Task _CgetScreenshotAsync(JDevice device, string localPath)
+    private async Task _LoadScreenshotAsync(JDevice device, string localPath)
     {
         // Application.Current must exist, because the bitmap is built and assigned on its
         // dispatcher.

@@ -88,8 +88,6 @@ public class AppCacheCleaner : BaseCleaner
             var apps = await this.ListDirectoriesAsync(actualDataDir, cancellationToken);
 
             // 处理每个应用
-            var consoleReceiver = new ConsoleOutputReceiver();
-
             foreach (var app in apps)
             {
                 // 更新当前正在处理的项目

@@ -32,20 +32,20 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 
 		try
 		{
-			List<string> tPaths = [
+			List<string> dataRoots = [
 				"storage/emulated/0/Android/data/",
 				"storage/emulated/0/sdcard/Android/data/"
 			];
 
 			string path = "";
 
-			foreach (string tpath in tPaths)
+			foreach (string root in dataRoots)
 			{
 				// The first root that exists wins. If neither exists, path stays empty and no
 				// stage runs.
-				if (await IsDirectoryExistsAsync(tpath, cancellationToken))
+				if (await IsDirectoryExistsAsync(root, cancellationToken))
 				{
-					path = tpath;
+					path = root;
 					break;
 				}
 			}
@@ -89,14 +89,12 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 
 	private async Task SearchTempFolderAsync(GarbageGroup result, string path, CancellationToken cancellationToken)
 	{
-		GarbageCategory resGroup = new GarbageCategory
+		GarbageCategory category = new GarbageCategory
 		{
 			Name = "TempFolder",
 			IsVisible = false
 		};
-		resGroup.GarbageFiles = await FindByMaskAsync(path, "cache", cancellationToken, true);
-		GarbageCategory result2 = resGroup;
-		resGroup = null;
+		category.GarbageFiles = await FindByMaskAsync(path, "cache", cancellationToken, true);
 
 		GarbageApp garbageApp = new GarbageApp
 		{
@@ -105,7 +103,7 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 			Description = LocService.GetString("S_TempFolder_Desc"),
 			GarbageCategories =
 			[
-				result2
+				category
 			],
 			Icon = new()
 			{
@@ -117,7 +115,7 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 		};
 
 		// The back-link is set here because the category must exist before the app that lists it.
-		result2.Parent = garbageApp;
+		category.Parent = garbageApp;
 		result.GarbageApps.Add(garbageApp);
 	}
 
@@ -127,15 +125,13 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 
 	private async Task SearchAdsFolderAsync(GarbageGroup result, string path, CancellationToken cancellationToken)
 	{
-		GarbageCategory resGroup = new GarbageCategory
+		GarbageCategory category = new GarbageCategory
 		{
 			Name = "AdsFolder",
 			IsVisible = false,
 			IsChecked = false
 		};
-		resGroup.GarbageFiles = await FindByMaskAsync(path, "TempCache", cancellationToken, false);
-		GarbageCategory result2 = resGroup;
-		resGroup = null;
+		category.GarbageFiles = await FindByMaskAsync(path, "TempCache", cancellationToken, false);
 
 		GarbageApp garbageApp = new GarbageApp
 		{
@@ -144,7 +140,7 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 			Description = LocService.GetString("S_AdsFolder_Desc"),
 			GarbageCategories =
 			[
-				result2
+				category
 			],
 			Icon = new()
 			{
@@ -157,7 +153,7 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 			IsNotRecommended = true
 		};
 
-		result2.Parent = garbageApp;
+		category.Parent = garbageApp;
 		result.GarbageApps.Add(garbageApp);
 	}
 
@@ -167,16 +163,14 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 
 	private async Task SearchOptFolderAsync(GarbageGroup result, string path, CancellationToken cancellationToken)
 	{
-		GarbageCategory resGroup = new GarbageCategory
+		GarbageCategory category = new GarbageCategory
 		{
 			Name = "OtherJunkFiles",
 			IsVisible = false,
 			IsChecked = false
 		};
 
-		resGroup.GarbageFiles = await FindDirectoriesAsync(path, cancellationToken, false);
-		GarbageCategory result2 = resGroup;
-		resGroup = null;
+		category.GarbageFiles = await FindDirectoriesAsync(path, cancellationToken, false);
 
 		GarbageApp garbageApp = new GarbageApp
 		{
@@ -185,7 +179,7 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 			Description = LocService.GetString("S_OptFolder_Desc"),
 			GarbageCategories =
 			[
-				result2
+				category
 			],
 			Icon = new()
 			{
@@ -198,20 +192,18 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 			IsNotRecommended = true
 		};
 
-		result2.Parent = garbageApp;
+		category.Parent = garbageApp;
 		result.GarbageApps.Add(garbageApp);
 	}
 
 	private async Task SearchOtherJunkFilesAsync(GarbageGroup result, string path, CancellationToken cancellationToken)
 	{
-		GarbageCategory resGroup = new GarbageCategory
+		GarbageCategory category = new GarbageCategory
 		{
 			Name = "OtherJunkFiles",
 			IsVisible = false
 		};
-		resGroup.GarbageFiles = await FindLooseFilesAsync(path, cancellationToken);
-		GarbageCategory result2 = resGroup;
-		resGroup = null;
+		category.GarbageFiles = await FindLooseFilesAsync(path, cancellationToken);
 
 		GarbageApp garbageApp = new GarbageApp
 		{
@@ -220,7 +212,7 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 			Description = LocService.GetString("Other_junk_desc"),
 			GarbageCategories =
 			[
-				result2
+				category
 			],
 			Icon = new()
 			{
@@ -231,43 +223,43 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 			Parent = result
 		};
 
-		result2.Parent = garbageApp;
+		category.Parent = garbageApp;
 		result.GarbageApps.Add(garbageApp);
 	}
 
 	#endregion
-	private async Task<List<GarbageFile>> FindByMaskAsync(string path, string mask, CancellationToken cancellationToken, bool SuchSymbols = true)
+	private async Task<List<GarbageFile>> FindByMaskAsync(string path, string mask, CancellationToken cancellationToken, bool isChecked = true)
 	{
 		List<GarbageFile> result = [];
 
 		try
 		{
-			ConsoleOutputReceiver rd = new();
+			ConsoleOutputReceiver receiver = new();
 			// Each '|'-separated mask becomes a case-insensitive suffix match, e.g. "a|b" gives
 			// "-iname '*a' -o -iname '*b'", and "cache" matches names ending in "cache". Quoted so
 			// the shell (started in /) does not expand it against / (e.g. /cache).
-			var tamss = mask.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(m => $"'*{m}'").ToArray();
-			var dataLower = string.Join(" -o -iname ", tamss);
-			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -iname {dataLower}", rd, cancellationToken);
+			var namePatterns = mask.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Select(m => $"'*{m}'").ToArray();
+			var inameExpression = string.Join(" -o -iname ", namePatterns);
+			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -iname {inameExpression}", receiver, cancellationToken);
 
 			cancellationToken.ThrowIfCancellationRequested();
 
-			string[] csba = rd.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-			foreach (var item in csba)
+			string[] lines = receiver.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			foreach (var item in lines)
 			{
 				cancellationToken.ThrowIfCancellationRequested();
-				GarbageFile? fd = await GetFileInfoAsync(item, cancellationToken, SuchSymbols);
+				GarbageFile? file = await GetFileInfoAsync(item, cancellationToken, isChecked);
 
 				cancellationToken.ThrowIfCancellationRequested();
 
 				// Entries with no readable info, or that the user may not delete, are dropped.
-				if (fd is not null && CanUserDelete(fd.Permissions))
+				if (file is not null && CanUserDelete(file.Permissions))
 				{
-					result.Add(fd);
+					result.Add(file);
 				}
 			}
 
-			csba = null;
+			lines = null;
 
 			return result;
 		}
@@ -286,34 +278,34 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 		}
 	}
 
-	private async Task<List<GarbageFile>> FindDirectoriesAsync(string path, CancellationToken cancellationToken, bool SuchSymbols)
+	private async Task<List<GarbageFile>> FindDirectoriesAsync(string path, CancellationToken cancellationToken, bool isChecked)
 	{
 		List<GarbageFile> result = [];
 
 		try
 		{
-			ConsoleOutputReceiver rd = new();
+			ConsoleOutputReceiver receiver = new();
 			// Lists every directory at any depth below the root. The root itself is excluded by
 			// -path.
-			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -type d ! -path {path}", rd, cancellationToken);
+			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -type d ! -path {path}", receiver, cancellationToken);
 
 			cancellationToken.ThrowIfCancellationRequested();
 
-			string[] csba = rd.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-			foreach (var item in csba)
+			string[] lines = receiver.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			foreach (var item in lines)
 			{
 				cancellationToken.ThrowIfCancellationRequested();
-				GarbageFile? fd = await GetFileInfoAsync(item, cancellationToken, SuchSymbols);
+				GarbageFile? file = await GetFileInfoAsync(item, cancellationToken, isChecked);
 
 				cancellationToken.ThrowIfCancellationRequested();
 
-				if (fd is not null && CanUserDelete(fd.Permissions))
+				if (file is not null && CanUserDelete(file.Permissions))
 				{
-					result.Add(fd);
+					result.Add(file);
 				}
 			}
 
-			csba = null;
+			lines = null;
 
 			return result;
 		}
@@ -337,39 +329,39 @@ public class SmartCleaner(JDevice device) : BaseCleaner(device)
 
 		try
 		{
-			ConsoleOutputReceiver rd = new();
+			ConsoleOutputReceiver receiver = new();
 			// find's -o binds looser than the implied -and, so this matches (files named *.* not
 			// accessed for over 2 minutes) or (anything named *butterfly* other than the root).
 			// -maxdepth 1 limits both branches to direct children.
-			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -amin +2 -maxdepth 1 -type f -name '*.*' -o -name '*butterfly*' ! -path {path}", rd, cancellationToken);
+			await jDevice.AdbClient.ExecuteShellCommandAsync(jDevice.DeviceData, $"find {path} -amin +2 -maxdepth 1 -type f -name '*.*' -o -name '*butterfly*' ! -path {path}", receiver, cancellationToken);
 
 			cancellationToken.ThrowIfCancellationRequested();
 
-			string[] csba = rd.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-			foreach (var item in csba)
+			string[] lines = receiver.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			foreach (var item in lines)
 			{
 				cancellationToken.ThrowIfCancellationRequested();
 
-				GarbageFile? fd = await GetFileInfoAsync(item, cancellationToken, true);
+				GarbageFile? file = await GetFileInfoAsync(item, cancellationToken, true);
 
 				cancellationToken.ThrowIfCancellationRequested();
 
-				if (fd is not null && CanUserDelete(fd.Permissions))
+				if (file is not null && CanUserDelete(file.Permissions))
 				{
 					// The *butterfly* branch can return directories, so empty ones are skipped
 					// here.
-					if (fd.IsDirectory && await IsDirectoryEmptyAsync(fd.Path, cancellationToken))
+					if (file.IsDirectory && await IsDirectoryEmptyAsync(file.Path, cancellationToken))
 					{
 						continue;
 					}
 
-					result.Add(fd);
+					result.Add(file);
 				}
 
-				fd = null;
+				file = null;
 			}
 
-			csba = null;
+			lines = null;
 
 			return result;
 		}

@@ -220,26 +220,26 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
     /// </summary>
     private Task EstablishTcpConnectionAsync()
     {
-        var temp = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         try
         {
-            return Task.Factory.FromAsync(temp.BeginConnect("127.0.0.1", 5037, null, null),
+            return Task.Factory.FromAsync(socket.BeginConnect("127.0.0.1", AdbClient.AdbServerPort, null, null),
                 r =>
                 {
                     try
                     {
-                        temp.EndConnect(r);
+                        socket.EndConnect(r);
                         return true;
                     }
                     finally
                     {
-                        temp.Close();
+                        socket.Close();
                     }
                 });
         }
         catch (Exception ex)
         {
-            temp.Close();
+            socket.Close();
             throw new Exception("连接 ADB Server 失败", ex);
         }
     }
@@ -307,13 +307,13 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
         await _OPERATION_SEMAPHORE.WaitAsync();
 
         // 使用局部客户端实例
-        var defaultAdbClient = new AdbClient();
+        var adbClient = new AdbClient();
         try
         {
-            var deviceInfo = new DeviceInfoService(defaultAdbClient);
+            var deviceInfoService = new DeviceInfoService(adbClient);
             jDevice.DeviceInfoReceived += OnDeviceInfoReceived;
 
-            await deviceInfo.GetDeviceInfoAsync(jDevice);
+            await deviceInfoService.GetDeviceInfoAsync(jDevice);
         }
         catch (OperationCanceledException)
         {
@@ -337,7 +337,7 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
     /// <summary>添加或更新设备（返回完整 JDevice 实例）</summary>
     private JDevice AddOrUpdateDevice(DeviceData deviceData)
     {
-        var isFirstQuery = false;
+        var isNewDevice = false;
         JDevice? resultDevice = null;
 
         // Both delegates record the instance they touch in resultDevice so the caller gets the
@@ -362,7 +362,7 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
                 if (deviceData.State == DeviceState.Online)
                     task.Start();
 
-                isFirstQuery = true;
+                isNewDevice = true;
                 resultDevice = device;
                 return device;
             },
@@ -380,7 +380,7 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
                 return jDevice;
             });
 
-        if (isFirstQuery)
+        if (isNewDevice)
         {
             OnPropertyChanged(nameof(Devices));
             DispatchToUiThread(new JDeviceEventArgs(resultDevice), DeviceAdded);

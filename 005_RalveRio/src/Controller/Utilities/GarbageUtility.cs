@@ -13,16 +13,16 @@ namespace RalveRio.Controller.Utilities
         /// <summary>
         /// Checks if the nullable boolean is true or null.
         /// </summary>
-        /// <param name="_IsChecked">Nullable boolean to check.</param>
+        /// <param name="isChecked">Nullable boolean to check.</param>
         /// <returns>True if the value is checked or null.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool IsCheckedOrNull(bool? _IsChecked)
+        public bool IsCheckedOrNull(bool? isChecked)
         {
             // Tri-state check: null stands for a partially checked parent, so it counts as checked
             // here.
-            if (_IsChecked != true)
+            if (isChecked != true)
             {
-                return _IsChecked == null;
+                return isChecked == null;
             }
 
             return true;
@@ -31,15 +31,15 @@ namespace RalveRio.Controller.Utilities
         /// <summary>
         /// Checks if the nullable boolean is false or null.
         /// </summary>
-        /// <param name="_IsChecked">Nullable boolean to check.</param>
+        /// <param name="isChecked">Nullable boolean to check.</param>
         /// <returns>True if the value is false or null.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool IsUnCheckedOrNull(bool? _IsChecked)
+        public bool IsUnCheckedOrNull(bool? isChecked)
         {
             // Mirror of IsCheckedOrNull: false or null returns true, and only true returns false.
-            if (_IsChecked != false)
+            if (isChecked != false)
             {
-                return _IsChecked == null;
+                return isChecked == null;
             }
 
             return true;
@@ -59,10 +59,10 @@ namespace RalveRio.Controller.Utilities
                 {
                     // Every descendant gets the same value, depth first. A null value is copied
                     // down as it is.
-                    foreach (GarbageBase garbageBases in garbageBase.GetChild)
+                    foreach (GarbageBase child in garbageBase.GetChild)
                     {
-                        garbageBases.IsChecked = value;
-                        ChangeChildStatus(garbageBases, value);
+                        child.IsChecked = value;
+                        ChangeChildStatus(child, value);
                     }
 
                     // The size total is refreshed after the children change. Nothing happens when
@@ -88,9 +88,9 @@ namespace RalveRio.Controller.Utilities
 
                     if (parentSelection.GetChild != null)
                     {
-                        foreach (GarbageBase garbageBases in parentSelection.GetChild)
+                        foreach (GarbageBase child in parentSelection.GetChild)
                         {
-                            childSelectionsChecked.Add(garbageBases.IsChecked);
+                            childSelectionsChecked.Add(child.IsChecked);
                         }
 
                         // All true gives true, all false gives false, and any mix or any null
@@ -150,12 +150,12 @@ namespace RalveRio.Controller.Utilities
         }
 
         /// <summary>
-        /// Forces the garbage clear on the specified garbage groups.
+        /// Forces the garbage clear on the specified garbage group.
         /// </summary>
-        /// <param name="garbageGroups">The garbage groups to clear.</param>
-        public void ForceGarbageClear(GarbageGroup garbageGroups)
+        /// <param name="garbageGroup">The garbage group to clear.</param>
+        public void ForceGarbageClear(GarbageGroup garbageGroup)
         {
-            garbageGroups = null!;
+            garbageGroup = null!;
             GC.Collect();
             GC.WaitForPendingFinalizers();
         }

@@ -68,8 +68,7 @@ namespace RalveRio.Controller.Cleaners.Base
 
                 cancellationToken.ThrowIfCancellationRequested();
 
-                string result = receiver.ToString().Trim();
-                return result; // drwxrwx---
+                return receiver.ToString().Trim(); // drwxrwx---
             }
             catch (OperationCanceledException) { throw; }
             catch (AdbException) { return ""; }

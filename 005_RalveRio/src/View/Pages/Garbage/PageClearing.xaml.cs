@@ -68,10 +68,7 @@ namespace RalveRio.View.Pages.Garbage
                     // before recommended values are applied.
                     garbageGroup.IsChecked = true;
                     garbageUtility.ChangeChildStatus(garbageGroup, true);
-
-                    GarbageUtility garbageUtility1 = new GarbageUtility();
-
-                    garbageUtility1.SetItemsToRecommendedValues(garbageGroup);
+                    garbageUtility.SetItemsToRecommendedValues(garbageGroup);
                 }
                 catch (Exception e)
                 {
@@ -87,9 +84,8 @@ namespace RalveRio.View.Pages.Garbage
             {
                 if (garbageGroup != null)
                 {
-                    List<GarbageBase> garbageItems = new List<GarbageBase>();
                     // Apps whose check state is true or null are cleared.
-                    garbageItems = garbageGroup.GarbageApps.Where(x => x.IsCheckedOrNull()).Cast<GarbageBase>().ToList();
+                    List<GarbageBase> garbageItems = garbageGroup.GarbageApps.Where(x => x.IsCheckedOrNull()).Cast<GarbageBase>().ToList();
 
                     ObservableCollection<ResultClearingStruct> resultClearingStruct = new ObservableCollection<ResultClearingStruct>();
 
@@ -122,7 +118,7 @@ namespace RalveRio.View.Pages.Garbage
                         };
 
                         // Only GarbageApp items are cleared, but every item's row is marked done.
-                        foreach (object garbageItem in garbageItems)
+                        foreach (var garbageItem in garbageItems)
                         {
                             if (garbageItem is GarbageApp garbageApp)
                             {
@@ -131,7 +127,7 @@ namespace RalveRio.View.Pages.Garbage
 
                             // Rows are matched by title, so with duplicate titles only the first
                             // matching row is marked.
-                            var result = resultClearingStruct.Where(x => x.TitleName.Equals(((GarbageBase)garbageItem).TitleName)).FirstOrDefault();
+                            var result = resultClearingStruct.Where(x => x.TitleName.Equals(garbageItem.TitleName)).FirstOrDefault();
                             if (result != null)
                             {
                                 result.IsDeleted = true;

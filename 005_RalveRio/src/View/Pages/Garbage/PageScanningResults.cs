@@ -53,8 +53,7 @@ namespace RalveRio.View.Pages.Garbage
         {
             try
             {
-                var navigationService = NavigationService;
-                navigationService?.Navigate(new PageResultDetails(garbageGroup, cleaner));
+                NavigationService?.Navigate(new PageResultDetails(garbageGroup, cleaner));
             }
             catch (Exception ex)
             {
@@ -66,41 +65,40 @@ namespace RalveRio.View.Pages.Garbage
             // The cast requires the page to be hosted in a MainWindow2, whose LoadingOverlay dims
             // the device list while the dialog is open.
             MainWindow2 mainWindow = (MainWindow2)Window.GetWindow(this);
-            string titleButtonNo = LocService.GetString(LANG.YES);
-            string titleButtonYes = LocService.GetString(LANG.NO);
-            WindowQuestionLeftRight windowCleaarResultDetails =
-                new WindowQuestionLeftRight(mainWindow, LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Rigth, titleButtonYes, titleButtonNo);
+            string rightButtonTitle = LocService.GetString(LANG.YES);
+            string leftButtonTitle = LocService.GetString(LANG.NO);
+            WindowQuestionLeftRight confirmWindow =
+                new WindowQuestionLeftRight(mainWindow, LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Rigth, leftButtonTitle, rightButtonTitle);
             // ShowDialog blocks until the dialog closes, so the overlay is collapsed only after
             // the user answers.
             mainWindow.LoadingOverlay.Visibility = Visibility.Visible;
             if (!IsPageResultDetailsLoaded)
-                windowCleaarResultDetails.ShowDialog();
+                confirmWindow.ShowDialog();
 
             mainWindow.LoadingOverlay.Visibility = Visibility.Collapsed;
             // Answer is read only when the dialog was shown; the right button (YES) confirms the
             // cleanup. Closing the dialog without a press leaves Answer at Left.
-            if (IsPageResultDetailsLoaded || windowCleaarResultDetails.Answer == EnumBtnPriority.Rigth)
+            if (IsPageResultDetailsLoaded || confirmWindow.Answer == EnumBtnPriority.Rigth)
             {
-                var navigationService = NavigationService;
-                navigationService?.Navigate(new PageClearing(garbageGroup, cleaner));
+                NavigationService?.Navigate(new PageClearing(garbageGroup, cleaner));
             }
         }
         private void btnBackToStart_Click(object sender, RoutedEventArgs e)
         {
             MainWindow2 mainWindow = (MainWindow2)Window.GetWindow(this);
-            string titleButtonNo = LocService.GetString(LANG.PSR_ExitWithoutSavingDetails);
-            string titleButtonYes = LocService.GetString(LANG.PSR_SaveResultDetails);
-            WindowQuestionLeftRight windowCleaarResultDetails =
-                new WindowQuestionLeftRight(mainWindow, LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Rigth, titleButtonYes, titleButtonNo);
+            string rightButtonTitle = LocService.GetString(LANG.PSR_ExitWithoutSavingDetails);
+            string leftButtonTitle = LocService.GetString(LANG.PSR_SaveResultDetails);
+            WindowQuestionLeftRight confirmWindow =
+                new WindowQuestionLeftRight(mainWindow, LocService.GetString(LANG.MsgConfirm), EnumBtnPriority.Rigth, leftButtonTitle, rightButtonTitle);
             // With nothing to clean there is nothing to save, so the page returns without asking.
             if (btnClear.IsEnabled)
             {
                 mainWindow.LoadingOverlay.Visibility = Visibility.Visible;
-                windowCleaarResultDetails.ShowDialog();
+                confirmWindow.ShowDialog();
                 mainWindow.LoadingOverlay.Visibility = Visibility.Collapsed;
             }
             // Only a Left answer leaves; any other answer keeps the results page open.
-            if (!btnClear.IsEnabled || windowCleaarResultDetails.Answer == EnumBtnPriority.Left)
+            if (!btnClear.IsEnabled || confirmWindow.Answer == EnumBtnPriority.Left)
             {
                 // Drops this page's reference to the scan results and forces a full collection
                 // with finalizers before returning to the device page.
