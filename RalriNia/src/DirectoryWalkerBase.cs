@@ -34,6 +34,18 @@ public class DirectoryWalkerBase
     protected static T TakeNext<T>(BlockingCollection<T> buffer, CancellationToken cancellationToken) where T : class
     { return buffer.TryTake(out T next, Timeout.Infinite, cancellationToken) ? next : null; }
 
+    /// <summary>
+    /// Runs the walk, then marks the queue complete on every exit, so the consuming loop ends once
+    /// every queued item has been delivered, even when the walk throws; without it that loop would
+    /// wait forever. A cancelled walk ends quietly, since the consumer reports the cancellation.
+    /// </summary>
+    protected static void WalkThenComplete<T>(BlockingCollection<T> buffer, Action walk)
+    {
+        try { walk(); }
+        catch (OperationCanceledException) { }
+        finally { buffer.CompleteAdding(); }
+    }
+
 
     
     /// <summary>

@@ -47,19 +47,7 @@ public class FileFinder : DirectoryWalkerBase
         var rankingCollection = new BlockingCollection<FileInfo>();
         var rankingTask = Task.Factory.StartNew(() =>
         {
-            try
-            {
-                ScanDirectoryRecursiveParallel(rootDir, minSize, includeSubDirs, rankingCollection, cancellationToken, isRoot: true);
-            }
-            catch (OperationCanceledException)
-            {
-            }
-            finally
-            {
-                // Marks the queue complete so the consuming loop on the calling side ends once every
-                // queued file has been delivered; without it that loop would wait forever.
-                rankingCollection.CompleteAdding();
-            }
+            WalkThenComplete(rankingCollection, () => ScanDirectoryRecursiveParallel(rootDir, minSize, includeSubDirs, rankingCollection, cancellationToken, isRoot: true));
             Message?.Invoke($"File System Scan Complete for: {folderPath}");
         }, TaskCreationOptions.LongRunning);
 
@@ -105,17 +93,7 @@ public class FileFinder : DirectoryWalkerBase
         var rankingCollection = new BlockingCollection<FileInfo>();
         var rankingTask = Task.Factory.StartNew(() =>
         {
-            try
-            {
-                ScanDirectoryUnfiltered(rootDir, includeSubDirs, rankingCollection, cancellationToken, isRoot: true);
-            }
-            catch (OperationCanceledException)
-            {
-            }
-            finally
-            {
-                rankingCollection.CompleteAdding();
-            }
+            WalkThenComplete(rankingCollection, () => ScanDirectoryUnfiltered(rootDir, includeSubDirs, rankingCollection, cancellationToken, isRoot: true));
             Message?.Invoke($"File System Scan Complete for: {folderPath}");
         }, TaskCreationOptions.LongRunning);
 

@@ -45,19 +45,7 @@ public class FileScanner : DirectoryWalkerBase
 
         var producer = Task.Factory.StartNew(() =>
         {
-            try
-            {
-                FillFilesCollection(directory, changedAfter, includeSubdirectories, allFiles, cancellationToken);
-            }
-            catch (OperationCanceledException)
-            {
-            }
-            finally
-            {
-                // CompleteAdding lets the consumer loop end once every queued file is read; without it
-                // the loop would wait forever.
-                allFiles.CompleteAdding();
-            }
+            WalkThenComplete(allFiles, () => FillFilesCollection(directory, changedAfter, includeSubdirectories, allFiles, cancellationToken));
             MessageReported?.Invoke($"Завершение обхода директории {directoryPath}");
         }, TaskCreationOptions.LongRunning);
 
@@ -188,19 +176,8 @@ public class FileScanner : DirectoryWalkerBase
 
         var producer = Task.Factory.StartNew(() =>
         {
-            try
-            {
-                // Uses the overload without a date filter, so every visible file reaches the consumer.
-                FillFilesCollection(directory, includeSubdirectories, allFiles, cancellationToken);
-            }
-            catch (OperationCanceledException)
-            {
-            }
-            finally
-            {
-                // Marks the queue complete so the consuming loop below can finish after the walk.
-                allFiles.CompleteAdding();
-            }
+            // Uses the overload without a date filter, so every visible file reaches the consumer.
+            WalkThenComplete(allFiles, () => FillFilesCollection(directory, includeSubdirectories, allFiles, cancellationToken));
             MessageReported?.Invoke($"Завершение обхода директории {directoryPath} для поиска старых файлов.");
         }, TaskCreationOptions.LongRunning);
 
