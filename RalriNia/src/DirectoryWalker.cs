@@ -39,15 +39,8 @@ public class DirectoryWalker : DirectoryWalkerBase
         // would otherwise tie up a pool thread.
         var producer = Task.Factory.StartNew(() =>
         {
-            try
-            {
-                ScanRecursive(rootDir, includeSubDirectories, buffer, cancellationToken, true);
-            }
-            finally
-            {
-                // semnalizează consumatorului că nu mai vine nimic
-                buffer.CompleteAdding();
-            }
+            // semnalizează consumatorului că nu mai vine nimic
+            WalkThenComplete(buffer, () => ScanRecursive(rootDir, includeSubDirectories, buffer, cancellationToken, true));
             StatusReported?.Invoke($" Căutarea în {directoryPath} s-a finalizat.");
         }, TaskCreationOptions.LongRunning);
 
