@@ -59,7 +59,7 @@ public class DirectoryWalker : DirectoryWalkerBase
         await producer;
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void ScanRecursive(DirectoryInfo dir, bool includeSubDirectories, BlockingCollection<DirectoryInfo> buff, CancellationToken cancellationToken, bool report = false)
+    private void ScanRecursive(DirectoryInfo dir, bool includeSubDirectories, BlockingCollection<DirectoryInfo> buffer, CancellationToken cancellationToken, bool report = false)
     {
         // StatusReported and DirectoryScanned can fire from several worker threads at once, so
         // handlers must be thread-safe.
@@ -72,7 +72,7 @@ public class DirectoryWalker : DirectoryWalkerBase
 
         // System folders and reparse points are excluded. A folder that cannot be listed counts as
         // having no subfolders, so the walk never descends into it.
-        try { subDirs = dir.GetDirectories().Where(candidate => candidate.Exists && !DirectoryWalkerBase.IsHiddenDirectory(candidate)).ToList();  } catch { subDirs = new List<DirectoryInfo>(); }
+        try { subDirs = dir.GetDirectories().Where(candidate => candidate.Exists && !DirectoryWalkerBase.IsSystemOrReparsePoint(candidate)).ToList();  } catch { subDirs = new List<DirectoryInfo>(); }
 
         bool isEmpty = false;
         try
@@ -88,7 +88,7 @@ public class DirectoryWalker : DirectoryWalkerBase
         if (isEmpty)
         {
             // The token makes Add give up on cancellation instead of blocking.
-            try { buff.Add(dir, cancellationToken); }
+            try { buffer.Add(dir, cancellationToken); }
             catch (OperationCanceledException) { return; }
         }
 
@@ -100,14 +100,14 @@ public class DirectoryWalker : DirectoryWalkerBase
             {
                 Parallel.ForEach(subDirs,
                     new ParallelOptions { CancellationToken = cancellationToken, MaxDegreeOfParallelism = 4 },
-                    sub => ScanRecursive(sub, includeSubDirectories, buff, cancellationToken, false));
+                    sub => ScanRecursive(sub, includeSubDirectories, buffer, cancellationToken, false));
             }
             else
             {
                 foreach (var sub in subDirs)
                 {
                     if (cancellationToken.IsCancellationRequested) return;
-                    ScanRecursive(sub, includeSubDirectories, buff, cancellationToken);
+                    ScanRecursive(sub, includeSubDirectories, buffer, cancellationToken);
                 }
             }
         }

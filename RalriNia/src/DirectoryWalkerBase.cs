@@ -12,7 +12,7 @@ public class DirectoryWalkerBase
         try { return (f.Attributes & FileAttributes.System) == FileAttributes.System || (f.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden; }
         catch { return true; } // protecție suplimentară
     }
-    protected static bool IsHiddenDirectory(DirectoryInfo d)
+    protected static bool IsSystemOrReparsePoint(DirectoryInfo d)
     {
         // Only the System and ReparsePoint attributes count here. Hidden is not tested, and
         // skipping reparse points avoids following links.

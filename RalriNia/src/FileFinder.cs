@@ -38,16 +38,16 @@ public class FileFinder : DirectoryWalkerBase
     public async Task ScanFilesAsync(string folderPath, long minSize, bool includeSubDirs, CancellationToken cancellationToken)
     {
         EnsureDirectoryExists(folderPath);
-        _settings.SetMaxFileSize(minSize);
+        _settings.SetMinFileSize(minSize);
         _settings.SetRecursive(includeSubDirs);
 
         var rootDir = new DirectoryInfo(folderPath);
         Message?.Invoke($"Scanning for files larger than {FormatBytes(minSize)} in: {folderPath}");
 
-        var rankingCollection = new BlockingCollection<FileInfo>();
-        var rankingTask = Task.Factory.StartNew(() =>
+        var foundFiles = new BlockingCollection<FileInfo>();
+        var producer = Task.Factory.StartNew(() =>
         {
-            WalkThenComplete(rankingCollection, () => ScanDirectoryRecursiveParallel(rootDir, minSize, includeSubDirs, rankingCollection, cancellationToken, isRoot: true));
+            WalkThenComplete(foundFiles, () => ScanDirectoryRecursiveParallel(rootDir, minSize, includeSubDirs, foundFiles, cancellationToken, isRoot: true));
             Message?.Invoke($"File System Scan Complete for: {folderPath}");
         }, TaskCreationOptions.LongRunning);
 
@@ -55,7 +55,7 @@ public class FileFinder : DirectoryWalkerBase
         {
             // Passing the token lets the drain loop stop even while it is waiting on an empty
             // queue, which throws OperationCanceledException and is handled below.
-            while (await Task.Run(() => TakeNext(rankingCollection, cancellationToken)) is FileInfo file)
+            while (await Task.Run(() => TakeNext(foundFiles, cancellationToken)) is FileInfo file)
             {
                 FileFound?.Invoke(file);
             }
@@ -67,7 +67,7 @@ public class FileFinder : DirectoryWalkerBase
 
         // Awaiting the background task after draining makes any exception thrown during the scan
         // surface to the caller instead of being lost.
-        await rankingTask;
+        await producer;
     }
 
     /// <summary>
@@ -84,7 +84,7 @@ public class FileFinder : DirectoryWalkerBase
         if (n <= 0)
             throw new ArgumentException("n must be > 0", nameof(n));
 
-        _settings.SetMaxDepth(n);
+        _settings.SetMaxResults(n);
         _settings.SetRecursive(includeSubDirs);
 
         var rootDir = new DirectoryInfo(folderPath);
@@ -97,20 +97,20 @@ public class FileFinder : DirectoryWalkerBase
             Message?.Invoke($"File System Scan Complete for: {folderPath}");
         }, TaskCreationOptions.LongRunning);
 
-        var topHeap = new List<FileInfo>();
+        var topFiles = new List<FileInfo>();
 
         try
         {
             // Drain the queue and keep only the N largest files seen so far.
             while (await Task.Run(() => TakeNext(rankingCollection, cancellationToken)) is FileInfo file)
             {
-                topHeap.Add(file);
+                topFiles.Add(file);
                 // The list grows to at most n + 1 entries before it is sorted and cut back to n.
                 // With n = 3 and sizes 5, 9, 2 already held, adding 7 gives four entries, which
                 // trims to 9, 7, 5.
-                if (topHeap.Count > n)
+                if (topFiles.Count > n)
                 {
-                    topHeap = topHeap
+                    topFiles = topFiles
                         .OrderByDescending(f => f.Length)
                         .Take(n)
                         .ToList();
@@ -118,7 +118,7 @@ public class FileFinder : DirectoryWalkerBase
             }
 
             // Final sorted output (size desc).
-            foreach (var file in topHeap.OrderByDescending(f => f.Length))
+            foreach (var file in topFiles.OrderByDescending(f => f.Length))
             {
                 TopFileFound?.Invoke(file);
             }
@@ -133,7 +133,7 @@ public class FileFinder : DirectoryWalkerBase
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ScanDirectoryRecursiveParallel(DirectoryInfo directory, long minSize, bool includeSub,
-        BlockingCollection<FileInfo> rankingCollection, CancellationToken cancellationToken, bool isRoot = false)
+        BlockingCollection<FileInfo> foundFiles, CancellationToken cancellationToken, bool isRoot = false)
     {
         if (cancellationToken.IsCancellationRequested) return;
 
@@ -154,7 +154,7 @@ public class FileFinder : DirectoryWalkerBase
                 if (cancellationToken.IsCancellationRequested) return;
                 // The collection has no capacity limit, so Add does not wait for the consumer; the
                 // token only matters if cancellation is requested during the call.
-                try { rankingCollection.Add(file, cancellationToken); }
+                try { foundFiles.Add(file, cancellationToken); }
                 catch (OperationCanceledException) { return; }
             }
         }
@@ -166,7 +166,7 @@ public class FileFinder : DirectoryWalkerBase
         try
         {
             subDirs = directory.GetDirectories()
-                .Where(d => d.Exists && !IsHiddenDirectory(d))
+                .Where(d => d.Exists && !IsSystemOrReparsePoint(d))
                 .ToList();
         }
         catch
@@ -188,7 +188,7 @@ public class FileFinder : DirectoryWalkerBase
                 },
                 child =>
                 {
-                    ScanDirectoryRecursiveParallel(child, minSize, includeSub, rankingCollection, cancellationToken, isRoot: false);
+                    ScanDirectoryRecursiveParallel(child, minSize, includeSub, foundFiles, cancellationToken, isRoot: false);
                 });
         }
         else
@@ -198,7 +198,7 @@ public class FileFinder : DirectoryWalkerBase
                 // Checked between children so a cancelled sequential walk stops before entering
                 // the next subfolder.
                 if (cancellationToken.IsCancellationRequested) return;
-                ScanDirectoryRecursiveParallel(child, minSize, includeSub, rankingCollection, cancellationToken, isRoot: false);
+                ScanDirectoryRecursiveParallel(child, minSize, includeSub, foundFiles, cancellationToken, isRoot: false);
             }
         }
     }
@@ -233,7 +233,7 @@ public class FileFinder : DirectoryWalkerBase
         try
         {
             subDirs = directory.GetDirectories()
-                .Where(d => d.Exists && !IsHiddenDirectory(d))
+                .Where(d => d.Exists && !IsSystemOrReparsePoint(d))
                 .ToList();
         }
         catch

@@ -15,10 +15,10 @@ public class FileScanner : DirectoryWalkerBase
     public event Action<string> MessageReported;
     public event Action<string> DirectoryVisited;
 
-    public FileScanner(WalkSettings settingsService = null)
+    public FileScanner(WalkSettings settings = null)
     {
         // A fresh WalkSettings is used when none is passed, so _settings is never null.
-        _settings = settingsService ?? new WalkSettings();
+        _settings = settings ?? new WalkSettings();
     }
 
     /// <summary>
@@ -111,7 +111,7 @@ public class FileScanner : DirectoryWalkerBase
             try
             {
                 subDirs = directory.GetDirectories()
-                                   .Where(d => d.Exists && !IsHiddenDirectory(d))
+                                   .Where(d => d.Exists && !IsSystemOrReparsePoint(d))
                                    .ToList();
             }
             catch
@@ -165,8 +165,8 @@ public class FileScanner : DirectoryWalkerBase
         // needs at least one slot.
         if (count <= 0) throw new ArgumentException("Count должен быть больше 0", nameof(count));
 
-        // The requested count is saved through SetMaxDepth.
-        _settings.SetMaxDepth(count);
+        // The requested count is saved through SetMaxResults.
+        _settings.SetMaxResults(count);
         _settings.SetRecursive(includeSubdirectories);
 
         var directory = new DirectoryInfo(directoryPath);
@@ -254,7 +254,7 @@ public class FileScanner : DirectoryWalkerBase
             try
             {
                 subDirs = directory.GetDirectories()
-                                   .Where(d => d.Exists && !IsHiddenDirectory(d))
+                                   .Where(d => d.Exists && !IsSystemOrReparsePoint(d))
                                    .ToList();
             }
             catch

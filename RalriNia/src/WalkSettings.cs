@@ -11,9 +11,9 @@ public class WalkSettings
         public bool SkipHidden { get; set; } = false;
         public bool FollowSymlinks { get; set; } = false;
 
-        public long? MaxFileSize { get; set; } = null;
+        public long? MinFileSize { get; set; } = null;
         public DateTime? ModifiedAfter { get; set; } = null;
-        public int? MaxDepth { get; set; } = null;
+        public int? MaxResults { get; set; } = null;
     }
 
     public WalkFilters Filters { get; private set; } = new WalkSettings.WalkFilters();
@@ -22,9 +22,9 @@ public class WalkSettings
     public void SetSkipHidden(bool value) => Filters.SkipHidden = value;
     public void SetFollowSymlinks(bool value) => Filters.FollowSymlinks = value;
 
-    public void SetMaxFileSize(long? value) => Filters.MaxFileSize = value;
+    public void SetMinFileSize(long? value) => Filters.MinFileSize = value;
     public void SetModifiedAfter(DateTime? value) => Filters.ModifiedAfter = value;
-    public void SetMaxDepth(int? value) => Filters.MaxDepth = value;
+    public void SetMaxResults(int? value) => Filters.MaxResults = value;
 
     /// <summary>
     /// This replaces the filters object, so any reference held to the old Filters keeps its old
