@@ -32,9 +32,9 @@ public class DuplicateFinder : DirectoryWalkerBase
             try
             {
                 var searchOption = ToSearchOption(includeSubfolders);
-                var filesDictionarySizeGroup = GroupFilesBySize(root.FullName, searchOption, token);
-                var hashDictionaryByHashAndFirstByteOfFile = GroupFilesByPartialHashes(filesDictionarySizeGroup, token);
-                var fullHashDictionary = GroupFilesByFullHash(hashDictionaryByHashAndFirstByteOfFile, token);
+                var sizeGroups = GroupFilesBySize(root.FullName, searchOption, token);
+                var partialHashGroups = GroupFilesByPartialHashes(sizeGroups, token);
+                var fullHashDictionary = GroupFilesByFullHash(partialHashGroups, token);
 
                 foreach (var hashGroup in fullHashDictionary.Values)
                 {
@@ -160,11 +160,11 @@ public class DuplicateFinder : DirectoryWalkerBase
         return partialHashAndSizeGroups;
     }
 
-    private Dictionary<string, List<string>> GroupFilesByFullHash(Dictionary<string, Dictionary<long, List<string>>> sizeAndFirstBytePartialHashfileGroups, CancellationToken token)
+    private Dictionary<string, List<string>> GroupFilesByFullHash(Dictionary<string, Dictionary<long, List<string>>> partialHashGroups, CancellationToken token)
     {
         var fullHashGroups = new Dictionary<string, List<string>>();
 
-        foreach (var partialHashGroup in sizeAndFirstBytePartialHashfileGroups)
+        foreach (var partialHashGroup in partialHashGroups)
         {
             if (token.IsCancellationRequested) break;
 
@@ -177,9 +177,9 @@ public class DuplicateFinder : DirectoryWalkerBase
                 files = ProcessFilesInBatches(files, fileSize, token);
                 if (files.Count > 1)
                 {
-                    var hashedFileSizeGroup = HashFilesBySize(files, token);
+                    var contentHashGroups = GroupFilesByContentHash(files, token);
                     // Merge into the fullHashGroups
-                    foreach (var kvp in hashedFileSizeGroup)
+                    foreach (var kvp in contentHashGroups)
                     {
                         fullHashGroups[kvp.Key] = kvp.Value;
                     }
@@ -240,7 +240,7 @@ public class DuplicateFinder : DirectoryWalkerBase
         return groups;
     }
 
-    private Dictionary<string, List<string>> HashFilesBySize(List<string> files, CancellationToken token)
+    private Dictionary<string, List<string>> GroupFilesByContentHash(List<string> files, CancellationToken token)
     {
         var groups = new Dictionary<string, List<string>>();
 

@@ -179,9 +179,9 @@ public class DuplicateScanController : IFileTaskService
     /// The model and the sequence are passed on unchanged. If the sequence is lazy, every listener
     /// that enumerates it runs it again.
     /// </summary>
-    private void OnDuplicatesFound(Shared.Model.Files.SelectedFolderModel model, IEnumerable<Shared.Model.Files.Duplicates.DuplicateFileInfo> handledItems)
+    private void OnDuplicatesFound(Shared.Model.Files.SelectedFolderModel model, IEnumerable<Shared.Model.Files.Duplicates.DuplicateFileInfo> duplicates)
     {
-        DuplicatesFound?.Invoke(model, handledItems);
+        DuplicatesFound?.Invoke(model, duplicates);
     }
     #endregion
 }

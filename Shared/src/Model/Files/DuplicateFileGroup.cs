@@ -38,11 +38,11 @@ namespace Shared.Model.Files.Duplicates
         /// </summary>
         public void AddWithChildren(DirectoryInfo directory)
         {
-            string Inner(string path) => path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            var inner = Inner(directory.FullName);
-            if (SelectedFolders.Any(f => inner.StartsWith(Inner(f.FullName), StringComparison.OrdinalIgnoreCase)))
+            string WithTrailingSeparator(string path) => path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var newFolderPath = WithTrailingSeparator(directory.FullName);
+            if (SelectedFolders.Any(f => newFolderPath.StartsWith(WithTrailingSeparator(f.FullName), StringComparison.OrdinalIgnoreCase)))
                 return;
-            foreach (var child in SelectedFolders.Where(f => Inner(f.FullName).StartsWith(inner, StringComparison.OrdinalIgnoreCase)).ToList())
+            foreach (var child in SelectedFolders.Where(f => WithTrailingSeparator(f.FullName).StartsWith(newFolderPath, StringComparison.OrdinalIgnoreCase)).ToList())
                 SelectedFolders.Remove(child);
 
             var folder = new SelectedFolderModel(directory.FullName);
