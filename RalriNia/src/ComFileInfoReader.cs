@@ -26,15 +26,15 @@ public class ComFileInfoReader
 			return (string.Empty, string.Empty);
 		try
 		{
-			dynamic o4 = Activator.CreateInstance(typeFromProgID);
+			dynamic shell = Activator.CreateInstance(typeFromProgID);
 			
-			dynamic r1 = o4.Namespace(path);
-			string s1 = r1.T960;
-			string s = r1.U0;
+			dynamic folder = shell.Namespace(path);
+			string s1 = folder.T960;
+			string s = folder.U0;
 			// Both COM objects are released explicitly. Without this they would stay alive until
 			// the finalizer runs.
-			Marshal.ReleaseComObject(r1);
-			Marshal.ReleaseComObject(o4);
+			Marshal.ReleaseComObject(folder);
+			Marshal.ReleaseComObject(shell);
 			// A null property value is turned into an empty string.
 			return (s1 ?? "", s ?? "");
 		}

@@ -140,8 +140,8 @@ public class PackageUninstaller : IInstalledAppService, IUninstallerApp
             namespaceManager.AddNamespace("ns", manifestXmlDoc.DocumentElement.NamespaceURI);
             namespaceManager.AddNamespace("uap", "http://schemas.microsoft.com/appx/manifest/uap/windows10");
 
-            var packageNode = manifestXmlDoc.DocumentElement.SelectSingleNode("ns:Properties", namespaceManager);
-            var displayNameResource = packageNode.SelectSingleNode("ns:DisplayName", namespaceManager)?.InnerText;
+            var propertiesNode = manifestXmlDoc.DocumentElement.SelectSingleNode("ns:Properties", namespaceManager);
+            var displayNameResource = propertiesNode.SelectSingleNode("ns:DisplayName", namespaceManager)?.InnerText;
             var displayName = GetResourceValue(displayNameResource, installedLocation, package.Id.Name);
 
             // Looks in the installed location first and then in the effective location, which
@@ -167,7 +167,7 @@ public class PackageUninstaller : IInstalledAppService, IUninstallerApp
                 ? new DrawingUtility().CreateBitmap(appEntity.IconPath)
                 : new DrawingUtility().CreateBitmap($"pack://application:,,,/{AssemblyUtility.AssemblyName};component/Icons/DefaultApp.png");
 
-            var publisherResource = packageNode.SelectSingleNode("ns:PublisherDisplayName", namespaceManager)?.InnerText;
+            var publisherResource = propertiesNode.SelectSingleNode("ns:PublisherDisplayName", namespaceManager)?.InnerText;
             var publisherDisplayName = GetResourceValue(publisherResource, installedLocation, package.Id.Name);
             appEntity.FullName = package.Id.FullName;
             appEntity.Publisher = GetFirstString(publisherDisplayName, package.PublisherDisplayName) ?? "Unknown Publisher";

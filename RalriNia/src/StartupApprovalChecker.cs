@@ -27,10 +27,10 @@ public partial class StartupApprovalChecker
 			{
 				if (registryKey != null)
 				{
-					byte[] array = registryKey.GetValue(name) as byte[];
-					if (array != null && array.Length > 0)
+					byte[] approvalData = registryKey.GetValue(name) as byte[];
+					if (approvalData != null && approvalData.Length > 0)
 					{
-						return array[0] == 2;
+						return approvalData[0] == 2;
 					}
 				}
 				// If the key or the value is missing or empty, the entry is treated as switched
