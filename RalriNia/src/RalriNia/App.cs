@@ -69,14 +69,14 @@ namespace RalriNia
         }
         private void InitLogger()
         {
-            var pathLogFile = SettingsUtility.PathToUserSettingsFolder;
-            Directory.CreateDirectory(pathLogFile);
+            var logFolder = SettingsUtility.PathToUserSettingsFolder;
+            Directory.CreateDirectory(logFolder);
 
             LogManager.Configuration = new NLog.Config.XmlLoggingConfiguration("nlog.config");
             var fileTarget = LogManager.Configuration.FindTargetByName<NLog.Targets.FileTarget>("logfile");
             if (fileTarget != null)
             {
-                fileTarget.FileName = Path.Combine(pathLogFile, "logs", "${date:format=dd-MM-yy}.txt");
+                fileTarget.FileName = Path.Combine(logFolder, "logs", "${date:format=dd-MM-yy}.txt");
 
                 LogManager.ReconfigExistingLoggers();
             }

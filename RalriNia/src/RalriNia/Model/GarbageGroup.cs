@@ -45,14 +45,14 @@ public class GarbageDirectoryService
     /// </summary>
     public bool IsCheckingCanDelete;
 
-    private GarbageDirectory _models = new GarbageDirectory();
+    private GarbageDirectory _directory = new GarbageDirectory();
 
     public GarbageDirectoryService(GarbageResult garbageResult, bool IsCheckingCanDelete = false)
     {
         this.garbageResult = garbageResult;
         this.IsCheckingCanDelete = IsCheckingCanDelete;
         // Replaces the field-initialised directory, so GetModel never returns null.
-        _models = new GarbageDirectory()
+        _directory = new GarbageDirectory()
         {
             Name = "ProxyFolder"
         };
@@ -64,18 +64,18 @@ public class GarbageDirectoryService
     /// <param name="file"></param>
     public void AddItem(GarbageFile file)
     {
-        _models.Items.Add(file);
+        _directory.Items.Add(file);
     }
 
     public void AssignNewItems(List<GarbageFile> files)
     {
         // Stores the caller's list itself, so later changes to that list show in the model.
-        _models.Items = files;
+        _directory.Items = files;
     }
 
     /// <summary>
     /// Main method for save result
     /// </summary>
     /// <returns>Return result in Controller in garbageResult.garbageItems</returns>
-    public GarbageDirectory GetModel() => _models;
+    public GarbageDirectory GetModel() => _directory;
 }

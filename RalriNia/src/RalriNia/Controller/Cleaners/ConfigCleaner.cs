@@ -60,7 +60,7 @@ namespace RalriNia.Controller.Cleaners
             #endregion
 
             #region Windows            
-            var lstWindowsGroups = new GarbageGroup
+            var windowsGroup = new GarbageGroup
             {
                 Name = "WindowsTrash",
                 TitleName = LocService.GetString("WinTrashTitle"),
@@ -71,11 +71,11 @@ namespace RalriNia.Controller.Cleaners
                 Tag = EnumCleanerMenu.WindowsTrash,
                 types = new List<Type> { typeof(WindowsTrash), typeof(WinExplorer) }
             };
-            gabageGroups.Add(lstWindowsGroups);
+            gabageGroups.Add(windowsGroup);
             #endregion
 
             #region Browsers
-            var lstBrowsersGroups = new GarbageGroup
+            var browsersGroup = new GarbageGroup
             {
                 Name = "Browsers",
                 TitleName = LocService.GetString("BrowsersTitle"),
@@ -86,11 +86,11 @@ namespace RalriNia.Controller.Cleaners
                 Tag = EnumCleanerMenu.Browsers,
                 types = new List<Type> { typeof(GoogleChrome), typeof(MicrosoftEdge), typeof(Opera), typeof(YandexBrowser), typeof(FireFox) }
             };
-            gabageGroups.Add(lstBrowsersGroups);
+            gabageGroups.Add(browsersGroup);
             #endregion
 
             #region Mails
-            var lstMailsGroups = new GarbageGroup
+            var mailsGroup = new GarbageGroup
             {
                 Name = "Mails",
                 TitleName = LocService.GetString("MailsTilte"),
@@ -101,12 +101,12 @@ namespace RalriNia.Controller.Cleaners
                 Tag = EnumCleanerMenu.Mails,
                 types = new List<Type> { typeof(WindowsMail), typeof(Thunderbird) }
             };
-            gabageGroups.Add(lstMailsGroups);
+            gabageGroups.Add(mailsGroup);
             #endregion
 
             #region Downloads
 
-            var lstDownloads = new GarbageGroup
+            var downloadsGroup = new GarbageGroup
             {
                 Name = "Downloads",
                 TitleName = LocService.GetString("DownloadsTitle"),
@@ -117,12 +117,12 @@ namespace RalriNia.Controller.Cleaners
                 Tag = EnumCleanerMenu.Downloads,
                 types = new List<Type> { typeof(DownloadsFolder) }
             };
-            gabageGroups.Add(lstDownloads);
+            gabageGroups.Add(downloadsGroup);
             #endregion
 
             #region Recycle
 
-            var lstRecycle = new GarbageGroup
+            var recycleGroup = new GarbageGroup
             {
                 Name = "Recycle",
                 TitleName = LocService.GetString("RecycleTitle"),
@@ -133,7 +133,7 @@ namespace RalriNia.Controller.Cleaners
                 Tag = EnumCleanerMenu.Recycle,
                 types = new List<Type> { typeof(Recycle) }
             };
-            gabageGroups.Add(lstRecycle);
+            gabageGroups.Add(recycleGroup);
             #endregion
 
             return gabageGroups;
@@ -141,7 +141,7 @@ namespace RalriNia.Controller.Cleaners
 
         public List<IGroup> GetAppGroups()
         {
-            var gabageGroups = new List<IGroup>();
+            var appGroups = new List<IGroup>();
 
             #region Uninstaller
 
@@ -154,7 +154,7 @@ namespace RalriNia.Controller.Cleaners
                 HoverIcon = new MenuIcon { Name = "HoverUninstallerApp", Width = 20, Height = 20 },
                 Tag = EnumCleanerMenu.UninstallerApp
             };
-            gabageGroups.Add(appGroup);
+            appGroups.Add(appGroup);
             #endregion
 
             #region StartUp
@@ -168,10 +168,10 @@ namespace RalriNia.Controller.Cleaners
                 HoverIcon = new MenuIcon { Name = "HoverStartUp", Width = 20, Height = 20 },
                 Tag = EnumCleanerMenu.StartUp
             };
-            gabageGroups.Add(startUpGroup);
+            appGroups.Add(startUpGroup);
             #endregion
 
-            return gabageGroups;
+            return appGroups;
         }
 
         public List<IGroup> GetFileGroups()

@@ -255,8 +255,7 @@ namespace RalriNia.Controller.Uninstaller
       {
         // EstimatedSize is stored in kilobytes: 2048 becomes 2,097,152 bytes. A missing value
         // gives 0.
-        var size = Convert.ToInt64(uninstallerKey.GetValue("EstimatedSize", 0)) * 1024;
-        return size;
+        return Convert.ToInt64(uninstallerKey.GetValue("EstimatedSize", 0)) * 1024;
       }
       catch (Exception ex)
       {
@@ -678,8 +677,7 @@ namespace RalriNia.Controller.Uninstaller
 
       // 7z.exe is dropped from the candidates.
       executableFiles.RemoveAll(x => string.Equals(x.Name, "7z.exe", StringComparison.OrdinalIgnoreCase));
-      ScanDirectoryResult result = new ScanDirectoryResult(executableFiles, binSubdirs, otherSubdirs);
-      return result;
+      return new ScanDirectoryResult(executableFiles, binSubdirs, otherSubdirs);
     }
 
     private IEnumerable<FileInfo> SortListExecutables(IEnumerable<FileInfo> targets, string targetString)

@@ -64,9 +64,9 @@ namespace RalriNia.Controller.Utilities
                 }
             
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
-                LoggerService.LogError(exe, "Error deleting registry value by key " + keyName + " " + valueName);
+                LoggerService.LogError(ex, "Error deleting registry value by key " + keyName + " " + valueName);
                 return false;
             }
         }
@@ -102,9 +102,9 @@ namespace RalriNia.Controller.Utilities
 					return false;
 				}
 			}
-			catch (Exception exe)
+			catch (Exception ex)
 			{
-				LoggerService.LogError(exe, "Error deleting registry value " + keyName);
+				LoggerService.LogError(ex, "Error deleting registry value " + keyName);
 				return false;
 			}
 		}
@@ -211,15 +211,15 @@ namespace RalriNia.Controller.Utilities
 		}
 
 		// Функция для получения нужного базового раздела реестра из строки (например, "HKEY_LOCAL_MACHINE")
-		public RegistryKey GetBaseKeyFromString(string fullRegistryPath)
+		public RegistryKey GetBaseKeyFromString(string baseKeyName)
 		{
 			try
 			{
 				// Matching ignores case, but abbreviations such as HKLM are not recognized and
 				// return null.
-				string normalizedPath = fullRegistryPath.ToUpper();
+				string normalizedName = baseKeyName.ToUpper();
 
-				return normalizedPath switch
+				return normalizedName switch
 				{
 					"HKEY_LOCAL_MACHINE" => Registry.LocalMachine,
 					"HKEY_CURRENT_USER" => Registry.CurrentUser,

@@ -406,10 +406,10 @@ namespace RalriNia.Controller.Utilities
             const StringComparison InCmp = StringComparison.InvariantCulture;          
             int driveSeparatorIndex = fullCommand.IndexOf(":\\", InCmp);
             int searchShift = driveSeparatorIndex < 0 ? 0 : driveSeparatorIndex + 2; //:\ symbols
-            char[] InvalidFileNameCharsWithoutLash = [.. SeparateArgsFromCommandInvalidChars.Except(['\\'])];
-            if (searchShift > 0 && fullCommand.IndexOfAny(InvalidFileNameCharsWithoutLash, 0, searchShift - 2) >= 0)
+            char[] invalidCharsExceptBackslash = [.. SeparateArgsFromCommandInvalidChars.Except(['\\'])];
+            if (searchShift > 0 && fullCommand.IndexOfAny(invalidCharsExceptBackslash, 0, searchShift - 2) >= 0)
               searchShift = 0;
-            int fileNameSpaceIndex = fullCommand.IndexOfAny(InvalidFileNameCharsWithoutLash, searchShift);
+            int fileNameSpaceIndex = fullCommand.IndexOfAny(invalidCharsExceptBackslash, searchShift);
             if (fileNameSpaceIndex < 0) return new ProcessStartCommand(fullCommand.Trim(['"'])); //-No spaces
             else if (fileNameSpaceIndex > 0 && fullCommand[fileNameSpaceIndex - 1] == ' ') 
                 return new ProcessStartCommand(fullCommand.Substring(0, fileNameSpaceIndex - 1).TrimEnd(Array.Empty<char>()), fullCommand.Substring(fileNameSpaceIndex));
@@ -448,9 +448,9 @@ namespace RalriNia.Controller.Utilities
 
               throw new InvalidOperationException("Not found default browser in system");
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
-                LoggerService.LogError(exe, "Error");
+                LoggerService.LogError(ex, "Error");
                 return "";
             }
         }

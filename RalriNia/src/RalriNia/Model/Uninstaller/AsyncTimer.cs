@@ -172,12 +172,12 @@ public class InstalledAppEntity
     public string StripStringFromVersionNumber(string input)
     {
         if (input == null) return string.Empty;
-        int length;
+        int previousLength;
         // Each pass strips a bracketed tail, trailing version characters, a trailing " v" and the
         // listed suffix words. The loop stops when a pass leaves the length unchanged.
         do
         {
-            length = input.Length;
+            previousLength = input.Length;
 
             input = input.Trim();
             if (input.Length == 0) return string.Empty;
@@ -204,7 +204,7 @@ public class InstalledAppEntity
             input = input.ExtendedTrimEndAny(new[] { "Application", "Helper", " v", " CE" }, StringComparison.InvariantCultureIgnoreCase);
             input = input.TrimEnd();
 
-        } while (length != input.Length);
+        } while (previousLength != input.Length);
 
         return input;
     }

@@ -81,9 +81,9 @@ namespace RalriNia.Controller.Cleaners.Browsers
         {
             try
             {
-                foreach (string i in Glob.Files(basePath, path))
+                foreach (string relativePath in Glob.Files(basePath, path))
                 {
-                    string sqlitePath = Path.Combine(basePath, i);
+                    string sqlitePath = Path.Combine(basePath, relativePath);
                     if (!File.Exists(sqlitePath))
                     {
                         LoggerService.LogError("Error clearing table Favicons. File " + sqlitePath + " is not found");
@@ -156,9 +156,9 @@ namespace RalriNia.Controller.Cleaners.Browsers
         {
             try
             {
-                foreach(var i in Glob.Files(basePath, path))
+                foreach(var relativePath in Glob.Files(basePath, path))
                 {
-                    string sqlitePath = Path.Combine(basePath, i);
+                    string sqlitePath = Path.Combine(basePath, relativePath);
                     if (!File.Exists(sqlitePath))
                     {
                         LoggerService.LogError("Error clearing History table. File" + sqlitePath + " is not found");

@@ -21,7 +21,7 @@ namespace RalriNia.Controller.Cleaners.Browsers
     {
         #region Props
         private readonly string mainPath;
-        private readonly string profileDefault;
+        private readonly string profilesPath;
         private readonly FileUtility fileUtility;
         private SqliteUtility sqliteUtility;
         #endregion
@@ -32,10 +32,10 @@ namespace RalriNia.Controller.Cleaners.Browsers
         {
             fileUtility = new FileUtility();
             sqliteUtility = new SqliteUtility();
-            // mainPath and profileDefault are both built under the roaming AppData, and the cache
+            // mainPath and profilesPath are both built under the roaming AppData, and the cache
             // patterns use LocalApplicationData instead.
             mainPath = string.Join("\\", AppData, "Mozilla\\Firefox");
-            profileDefault = string.Join("\\", AppData, @"Mozilla\Firefox\Profiles");
+            profilesPath = string.Join("\\", AppData, @"Mozilla\Firefox\Profiles");
         }
 
 
@@ -98,7 +98,7 @@ namespace RalriNia.Controller.Cleaners.Browsers
                     this.fileUtility.DeleteByPath(LocalApplicationData, @"Mozilla\Firefox\Profiles\*\OfflineCache", DeleteMode.clearDirectory, garbageCategoryDirectoryService);
                     // netpredictions.sqlite is matched under the roaming profiles, while the cache
                     // folders above are under LocalApplicationData.
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\netpredictions.sqlite", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\netpredictions.sqlite", DeleteMode.glob, garbageCategoryDirectoryService);
                 }
 
                 return garbageCategoryDirectoryService;
@@ -121,15 +121,15 @@ namespace RalriNia.Controller.Cleaners.Browsers
             {
                 if (garbageResult.IsAnalizeMode)
                 {
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\cookies.txt", DeleteMode.glob, garbageCategoryDirectoryService);
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\cookies.sqlite", DeleteMode.glob, garbageCategoryDirectoryService);
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\cookies.sqlite-shm", DeleteMode.glob, garbageCategoryDirectoryService);
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\cookies.sqlite-wal", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\cookies.txt", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\cookies.sqlite", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\cookies.sqlite-shm", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\cookies.sqlite-wal", DeleteMode.glob, garbageCategoryDirectoryService);
                     // The same pattern is passed twice: once in glob mode and once in
                     // deleteDirectory mode, so both matched entries and whole site directories are
                     // covered.
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\storage\default\http*", DeleteMode.glob, garbageCategoryDirectoryService);
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\storage\default\http*", DeleteMode.deleteDirectory, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\storage\default\http*", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\storage\default\http*", DeleteMode.deleteDirectory, garbageCategoryDirectoryService);
                 }
                 return garbageCategoryDirectoryService;
             }
@@ -153,31 +153,31 @@ namespace RalriNia.Controller.Cleaners.Browsers
                 // in clearing mode.
                 if (garbageResult.IsAnalizeMode)
                 {
-                    this.fileUtility.DeleteByPath(profileDefault, @"SiteSecurityServiceState.txt", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"SiteSecurityServiceState.txt", DeleteMode.glob, garbageCategoryDirectoryService);
                     this.fileUtility.DeleteByPath(LocalApplicationData, @"Mozilla\Firefox\Profiles\*\thumbnails", DeleteMode.clearDirectory, garbageCategoryDirectoryService);
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\history.dat", DeleteMode.glob, garbageCategoryDirectoryService);
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\downloads.rdf", DeleteMode.glob, garbageCategoryDirectoryService);
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\downloads.sqlite", DeleteMode.glob, garbageCategoryDirectoryService);
-                    this.fileUtility.DeleteByPath(profileDefault, @"*\AlternateServices.txt", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\history.dat", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\downloads.rdf", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\downloads.sqlite", DeleteMode.glob, garbageCategoryDirectoryService);
+                    this.fileUtility.DeleteByPath(profilesPath, @"*\AlternateServices.txt", DeleteMode.glob, garbageCategoryDirectoryService);
                 }
 
                 if (garbageResult.IsClearingMode)
                 {
-                    // Glob returns paths relative to profileDefault, so they are combined back
+                    // Glob returns paths relative to profilesPath, so they are combined back
                     // into full paths. Each profile's places.sqlite is pruned separately.
-                    var profiles = Glob.Files(profileDefault, @"*\places.sqlite");
-                    foreach (var currentProfile in profiles)
+                    var profiles = Glob.Files(profilesPath, @"*\places.sqlite");
+                    foreach (var relativeDbPath in profiles)
                     {
-                        var profilePath = Path.Combine(profileDefault, currentProfile);
-                        this.ClearFirefoxHistory(profilePath);
+                        var dbPath = Path.Combine(profilesPath, relativeDbPath);
+                        this.ClearFirefoxHistory(dbPath);
                     }
                     // Favicons are pruned after history because the favicon cleanup reads
                     // bookmarks from the same profile's places.sqlite.
-                    profiles = Glob.Files(profileDefault, @"*\favicons.sqlite");
-                    foreach (var currentProfile in profiles)
+                    profiles = Glob.Files(profilesPath, @"*\favicons.sqlite");
+                    foreach (var relativeDbPath in profiles)
                     {
-                        var profilePath = Path.Combine(profileDefault, currentProfile);
-                        this.ClearFirefoxFavicons(profilePath);
+                        var dbPath = Path.Combine(profilesPath, relativeDbPath);
+                        this.ClearFirefoxFavicons(dbPath);
                     }
                 }
 
