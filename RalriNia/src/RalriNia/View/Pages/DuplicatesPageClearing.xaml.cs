@@ -25,7 +25,7 @@ namespace RalriNia.View.Pages
     public partial class DuplicatesPageClearing : Page
     {
         private DuplicateFileGroup _fileGroup;
-        private DuplicatedFileSearchDetails pageResultDetails;
+        private DuplicatedFileSearchDetails duplicatesDetailsPage;
         private long TotalSize = 0;
         public DuplicatesPageClearing(DuplicateFileGroup fileGroup)
         {
@@ -49,8 +49,7 @@ namespace RalriNia.View.Pages
             await DuplicatesCleaning();
             // NavigationService is null when the page is not hosted in a navigation container. In
             // that case no navigation happens.
-            NavigationService navigationService = this.NavigationService;
-            navigationService?.Navigate(new DuplicatesPageFinish(_fileGroup, pageResultDetails, TotalSize));
+            NavigationService?.Navigate(new DuplicatesPageFinish(_fileGroup, duplicatesDetailsPage, TotalSize));
         }
 
         async private Task DuplicatesCleaning()
@@ -182,11 +181,11 @@ namespace RalriNia.View.Pages
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     CleanRemoved();
-                    // If every group was emptied, pageResultDetails stays null, and the finish
+                    // If every group was emptied, duplicatesDetailsPage stays null, and the finish
                     // page receives null.
                     if (_fileGroup.Duplicates.Count > 0)
                     {
-                        pageResultDetails = new DuplicatedFileSearchDetails(_fileGroup);
+                        duplicatesDetailsPage = new DuplicatedFileSearchDetails(_fileGroup);
                     }
                 });
 

@@ -57,10 +57,9 @@ namespace RalriNia.View.Pages
         {
             AppClosingWindow();
             await GarbageClearing(garbageGroups);
-            var navigationService = NavigationService;
             // NavigationService is null when the page is no longer hosted in a frame, so
             // navigation is skipped in that case instead of throwing.
-            navigationService?.Navigate(new PageFinish(garbageGroups, pageResultDetails, TotalSize));
+            NavigationService?.Navigate(new PageFinish(garbageGroups, pageResultDetails, TotalSize));
         }
 
         private void AppClosingWindow()

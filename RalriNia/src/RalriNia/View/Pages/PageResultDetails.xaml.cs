@@ -45,7 +45,7 @@ namespace RalriNia.View.Pages
         private bool pageIsLoaded = false;
         private List<GarbageGroup> garbageGroups;
         private bool IsSmartScan;
-        private GarbageCleanupService garbageUtility;
+        private GarbageCleanupService garbageCleanupService;
         private bool HasRecommendedGroup;
         private Dictionary<EnumCleanerMenu, MenuIcon> changeGarbageGroupIcons;
 
@@ -54,9 +54,9 @@ namespace RalriNia.View.Pages
             InitializeComponent();
 
             this.garbageGroups = garbageGroups;
-            this.garbageUtility = new GarbageCleanupService();
+            this.garbageCleanupService = new GarbageCleanupService();
             this.IsSmartScan = IsSmartScan;
-            HasRecommendedGroup = garbageUtility.CheckRecommendedGroup(garbageGroups, IsSmartScan);
+            HasRecommendedGroup = garbageCleanupService.CheckRecommendedGroup(garbageGroups, IsSmartScan);
 
 
             // Задаем тотал сайз
@@ -282,7 +282,7 @@ namespace RalriNia.View.Pages
         /// </summary>
         private void CreateSortFilter()
         {
-            var sortGroup = new SortViewModel
+            var sortViewModel = new SortViewModel
             {
                 SortGroups = new ObservableCollection<SortGroup>
                 {
@@ -298,9 +298,9 @@ namespace RalriNia.View.Pages
 
             // SelectedGroup and SelectedOption must agree with the IsSelected flags set above.
             // TreeViewGarbageRefresh dereferences both without a null check.
-            sortGroup.SelectedGroup = sortGroup.SortGroups.ElementAt(0);
-            sortGroup.SelectedOption = sortGroup.SortOptions.ElementAt(1);
-            popupSortFilter.DataContext = sortGroup;
+            sortViewModel.SelectedGroup = sortViewModel.SortGroups.ElementAt(0);
+            sortViewModel.SelectedOption = sortViewModel.SortOptions.ElementAt(1);
+            popupSortFilter.DataContext = sortViewModel;
         }
 
         /// <summary>
@@ -520,9 +520,9 @@ namespace RalriNia.View.Pages
 
                     if (garbageBase != null)
                     {
-                        garbageUtility.SetIsChecked(garbageBase, checkBox.IsChecked.Value);
+                        garbageCleanupService.SetIsChecked(garbageBase, checkBox.IsChecked.Value);
 
-                        garbageUtility.ReviewParentStatus(garbageBase);
+                        garbageCleanupService.ReviewParentStatus(garbageBase);
 
                         if (HasRecommendedGroup && ItemsControlChecked.ItemsSource is List<MenuCheckItem> items)
                         {
@@ -565,14 +565,14 @@ namespace RalriNia.View.Pages
 
             foreach (var garbageGroup in garbageGroups)
             {
-                TreeViewItem firstItem = null;
+                TreeViewItem parentItem = null;
                 TreeViewItem itemGroup = null;
 
                 if (IsSmartScan)
                 {
                     itemGroup = CreateTreeViewItem(nameof(GarbageGroup.TitleName), nameof(GarbageGroup.CommonSizeFormatted), garbageGroup, true);
                     treeViewTrash.Items.Add(itemGroup);
-                    firstItem = itemGroup;
+                    parentItem = itemGroup;
                 }
 
                 TreeViewItem itemApp = null;
@@ -581,7 +581,7 @@ namespace RalriNia.View.Pages
                 {
                     // The parent is reset for each app, so one app's node is never used as the
                     // parent of the next app.
-                    firstItem = IsSmartScan ? itemGroup : null;             // Указываем на отдельный родительский блок
+                    parentItem = IsSmartScan ? itemGroup : null;             // Указываем на отдельный родительский блок
 
                     if (garbageApp.IsVisible)
                     {
@@ -589,16 +589,16 @@ namespace RalriNia.View.Pages
                         // that is, when it will have category children.
                         itemApp = CreateTreeViewItem(nameof(GarbageApp.Name), nameof(GarbageApp.CommonSizeFormatted), garbageApp, garbageApp.GarbageCategories.All(x => x.IsVisible));
 
-                        if (firstItem == null)
+                        if (parentItem == null)
                         {
                             treeViewTrash.Items.Add(itemApp);
                         }
                         else
                         {
-                            firstItem.Items.Add(itemApp);
+                            parentItem.Items.Add(itemApp);
                         }
 
-                        firstItem = itemApp;
+                        parentItem = itemApp;
                     }
                     TreeViewItem itemGarbageCategory = null;
 
@@ -608,29 +608,29 @@ namespace RalriNia.View.Pages
                         // are not nested under each other.
                         if (IsSmartScan)
                         {
-                            firstItem = garbageApp.IsVisible ? itemApp : itemGroup;
+                            parentItem = garbageApp.IsVisible ? itemApp : itemGroup;
                         }
                         else
                         {
-                            firstItem = garbageApp.IsVisible ? itemApp : null;
+                            parentItem = garbageApp.IsVisible ? itemApp : null;
                         }
 
                         if (garbageCategory.IsVisible)
                         {
                             itemGarbageCategory = CreateTreeViewItem(nameof(GarbageCategory.Name), nameof(GarbageCategory.SizeFormatted), garbageCategory, false);
-                            if (firstItem == null)
+                            if (parentItem == null)
                             {
                                 treeViewTrash.Items.Add(itemGarbageCategory);
                             }
                             else
                             {
-                                firstItem.Items.Add(itemGarbageCategory);
+                                parentItem.Items.Add(itemGarbageCategory);
                             }
-                            firstItem = itemGarbageCategory;
+                            parentItem = itemGarbageCategory;
                         }
                         else if (!garbageApp.IsVisible && !garbageCategory.IsVisible)
                         {
-                            CreateFileNode(firstItem, garbageCategory.GarbageDirectory);
+                            CreateFileNode(parentItem, garbageCategory.GarbageDirectory);
                         }
                     }
                 }
@@ -1045,7 +1045,7 @@ namespace RalriNia.View.Pages
                         break;
                     case EnumMenuCheck.AllIsNotChecked:
                         SetAllItemsChecked(treeView, true);
-                        garbageUtility.SetsDefaultRecommendedGroup(garbageGroups, IsSmartScan);
+                        garbageCleanupService.SetsDefaultRecommendedGroup(garbageGroups, IsSmartScan);
                         break;
                 }
             }
@@ -1059,8 +1059,8 @@ namespace RalriNia.View.Pages
         {
             foreach (var garbageBase in treeView.Items.Cast<TreeViewItem>().Select(x => x.DataContext).OfType<GarbageBase>())
             {
-                garbageUtility.SetIsChecked(garbageBase, value);
-                garbageUtility.ReviewParentStatus(garbageBase);
+                garbageCleanupService.SetIsChecked(garbageBase, value);
+                garbageCleanupService.ReviewParentStatus(garbageBase);
             }
         }
 

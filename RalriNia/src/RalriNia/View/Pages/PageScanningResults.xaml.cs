@@ -105,10 +105,10 @@ namespace RalriNia.View.Pages
         private void btnBackToStart_Click(object sender, RoutedEventArgs e)
         {
             MainWindow mainWindow = (MainWindow)Window.GetWindow(this);
-            var ContinueBtnText = LocService.GetString("btnBackToStart");
-            var BtnBackText = LocService.GetString("btnCancel");
+            var backToStartText = LocService.GetString("btnBackToStart");
+            var cancelText = LocService.GetString("btnCancel");
             var Description = LocService.GetString("WindowQuestionLeftRight_BackToStart");
-            var confirmDialog = new WindowQuestionLeftRight (mainWindow, Description , EnumBtnPriority.Rigth, BtnBackText, ContinueBtnText);
+            var confirmDialog = new WindowQuestionLeftRight (mainWindow, Description , EnumBtnPriority.Rigth, cancelText, backToStartText);
 
             // The Clear button state stands in for "something is selected"; with nothing selected
             // there is nothing to lose, so no confirmation is asked.
@@ -123,8 +123,7 @@ namespace RalriNia.View.Pages
             // selected.
             if (btnClear.IsEnabled == false || confirmDialog.Answer == EnumBtnPriority.Rigth)
             {
-                var cleanupService = new GarbageCleanupService();
-                cleanupService.BackToStart(garbageGroups);
+                new GarbageCleanupService().BackToStart(garbageGroups);
 
                 if (NavigationService != null)
                 {

@@ -17,13 +17,13 @@ namespace RalriNia.View.DialogWindow.JSettings
         /// pages, so their edits land in this object and are written out on close.
         /// </summary>
         private ProgramSettings programSettings;
-        private IJWindow parentWindows;
+        private IJWindow parentWindow;
 
         /// <summary>
         /// Shows the parent's overlay at once; the Closing handler hides it again, so the two must
         /// stay paired or the parent stays dimmed.
         /// </summary>
-        public WindowSettings(IJWindow parentWindows)
+        public WindowSettings(IJWindow parentWindow)
         {
             InitializeComponent();
 
@@ -35,8 +35,8 @@ namespace RalriNia.View.DialogWindow.JSettings
             Loaded += MainWindow_Loaded;
             Closing += MainWindow_Closing;
 
-            this.parentWindows = parentWindows;
-            parentWindows.SetOverlay(Visibility.Visible);
+            this.parentWindow = parentWindow;
+            parentWindow.SetOverlay(Visibility.Visible);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace RalriNia.View.DialogWindow.JSettings
         {
             SettingsUtility.SaveSettings(programSettings);
 
-            parentWindows.SetOverlay(Visibility.Collapsed);
+            parentWindow.SetOverlay(Visibility.Collapsed);
         }
 
         /// <summary>

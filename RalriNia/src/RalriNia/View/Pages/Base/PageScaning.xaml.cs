@@ -129,11 +129,11 @@ namespace RalriNia.View.Pages.Base
                 return;
             }
 
-            if (this.selectedGroup is CleanerMenuGroup selectedGroup)
+            if (this.selectedGroup is CleanerMenuGroup autorunGroup)
             {
-                await ExecuteAutorunAppTaskAsync(selectedGroup);
+                await ExecuteAutorunAppTaskAsync(autorunGroup);
 
-                this.NavigationService?.Navigate(new PageAutorunAppsDetails(selectedGroup));
+                this.NavigationService?.Navigate(new PageAutorunAppsDetails(autorunGroup));
 
                 return;
             }
@@ -199,9 +199,7 @@ namespace RalriNia.View.Pages.Base
                     Controller.Utilities.AsyncHelper.Init(new CancellationTokenSource());
                     var autorunsService = new Controller.Cleaners.GaldeVexRunner();
 
-                    var result = await autorunsService.RunStartupEntries();
-
-                    selectedGroup.Children = result;
+                    selectedGroup.Children = await autorunsService.RunStartupEntries();
                 });
             }
             catch (Exception ex) 
@@ -274,9 +272,7 @@ namespace RalriNia.View.Pages.Base
                     Controller.Utilities.AsyncHelper.Init(new CancellationTokenSource());
                     var uninstallerService = new Controller.Cleaners.GaldeVexRunner();
 
-                    var result = await uninstallerService.RunUninstallerApp();
-
-                    uninstallerGroup.InstalledAppEntries = result;
+                    uninstallerGroup.InstalledAppEntries = await uninstallerService.RunUninstallerApp();
                 });
             }
             catch (Exception ex)

@@ -95,9 +95,7 @@ namespace RalriNia.View.Pages.Files
         {
             // This is a toggle. If every duplicate is checked, all are unchecked; otherwise all
             // become checked.
-            var result = _fileGroup.AreAllDuplicatesSelected;
-
-            var setToState = !result;
+            var setToState = !_fileGroup.AreAllDuplicatesSelected;
 
             foreach (var duplicate in _fileGroup.Duplicates)
             {
@@ -224,9 +222,9 @@ namespace RalriNia.View.Pages.Files
                 e.Handled = true;
             }
 
-            if (sender is FrameworkElement element1 && element1.DataContext is FolderDuplicateModel item1)
+            if (sender is FrameworkElement folderElement && folderElement.DataContext is FolderDuplicateModel folder)
             {
-                item1.IsExpanded = !item1.IsExpanded;
+                folder.IsExpanded = !folder.IsExpanded;
                 e.Handled = true;
             }
         }

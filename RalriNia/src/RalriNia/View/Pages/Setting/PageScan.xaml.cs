@@ -57,8 +57,7 @@ namespace RalriNia.View.Pages.Setting
             {
                 // FirstOrDefault on a dictionary yields a default pair when the tag is absent, so
                 // a group never saved starts unchecked.
-                var result = settingsSmartScanGroup.FirstOrDefault(x => x.Key == group.Tag);
-                group.IsChecked = result.Value;
+                group.IsChecked = settingsSmartScanGroup.FirstOrDefault(x => x.Key == group.Tag).Value;
             }
             MenuGroupItems.ItemsSource = menuGroups;
         }

@@ -252,7 +252,7 @@ namespace RalriNia.View.Pages.Apps.Autorun
 
             // Sorting rearranges Children in place, so the bound grid follows it. A filtered grid,
             // though, holds a separate copy and is rebuilt just below.
-            SortGarbageGroup(_autorunGroup.Children, sortField, sortOrder);
+            SortStartupEntries(_autorunGroup.Children, sortField, sortOrder);
 
             if (string.IsNullOrEmpty(tbSearchBox.GetText()) == false)
             {
@@ -266,7 +266,7 @@ namespace RalriNia.View.Pages.Apps.Autorun
         /// <param name="autorunEntries"></param>
         /// <param name="sortField"></param>
         /// <param name="sortOrder"></param>
-        private void SortGarbageGroup(ObservableCollection<StartupEntry> autorunEntries, SortField sortField, SortOrder sortOrder)
+        private void SortStartupEntries(ObservableCollection<StartupEntry> autorunEntries, SortField sortField, SortOrder sortOrder)
         {
             // Sort the list
             var sortedList = autorunEntries.OrderBy(x => x, new AutorunComparer(sortField, sortOrder)).ToList();
@@ -381,11 +381,11 @@ namespace RalriNia.View.Pages.Apps.Autorun
             {
                 // The filtered result is a snapshot. Changes to Children only reach it when this
                 // method runs again.
-                var collectionView = _autorunGroup.Children.Where(item =>
+                var matchingEntries = _autorunGroup.Children.Where(item =>
                                                             item.Caption.Contains(query, StringComparison.OrdinalIgnoreCase))
                                                         .ToObservableCollection();
 
-                dgAutorunApps.ItemsSource = collectionView;
+                dgAutorunApps.ItemsSource = matchingEntries;
             }
         }
 

@@ -282,7 +282,7 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
 
             // Sorting reorders the shared group collection itself, not a view, so the unfiltered
             // list keeps the chosen order after the search is cleared.
-            SortGarbageGroup(uninstallerGroup.InstalledAppEntries, sortField, sortOrder);
+            SortInstalledApps(uninstallerGroup.InstalledAppEntries, sortField, sortOrder);
             // A filtered grid is bound to a separate snapshot collection, so the search is run
             // again to pick up the new order.
             if (String.IsNullOrEmpty(tbSearchBox.GetText()) == false)
@@ -292,16 +292,16 @@ namespace RalriNia.View.Pages.Apps.Uninstaller
         }
 
 
-        private void SortGarbageGroup(ObservableCollection<InstalledAppEntity> installedAppEntities, SortField sortField, SortOrder sortOrder)
+        private void SortInstalledApps(ObservableCollection<InstalledAppEntity> installedAppEntities, SortField sortField, SortOrder sortOrder)
         {
             // The order is fully materialized before Clear, because OrderBy is lazy and clearing
             // first would leave nothing to enumerate.
-            List<InstalledAppEntity> sortedNotCheckedDuplicatedGroups = installedAppEntities.OrderBy(x => x, new CustomComparer(sortField, sortOrder)).ToList();
+            List<InstalledAppEntity> sortedApps = installedAppEntities.OrderBy(x => x, new CustomComparer(sortField, sortOrder)).ToList();
             // Clear and re-Add keep the same ObservableCollection instance, so the grid binding
             // and the timer keep seeing it, at the cost of one reset plus one notification per
             // item.
             installedAppEntities.Clear();
-            foreach (var item in sortedNotCheckedDuplicatedGroups)
+            foreach (var item in sortedApps)
             {
                 installedAppEntities.Add(item);
             }
