@@ -49,9 +49,8 @@ public partial class App : System.Windows.Application
             System.Windows.Application.Current.MainWindow = mainWindow;
             // First open Loading Window
             var loadingWindow = new JalvoVan.View.Helper.LoadingWindow();
-            bool? result = loadingWindow.ShowDialog();
             // Shutdown if not OK
-            if (result != true)
+            if (loadingWindow.ShowDialog() != true)
             {
                 // Any dialog result other than true, including null when the dialog is closed,
                 // ends the process with exit code -1.

@@ -186,7 +186,7 @@ public class DeviceInfoService(AdbClient adbClient)
         }
         catch (Exception ex)
         {
-            LoggerService.LogError(ex, "_ExtractAllImeisWithSlotsAsync");
+            LoggerService.LogError(ex, "_ExtractImei");
             // Any exception shows the fixed text "Fehler" as the IMEI value.
             return "Fehler";
         }
@@ -207,14 +207,12 @@ public class DeviceInfoService(AdbClient adbClient)
                 var healthVal = match.Groups[1].Value;
                 if (healthVal is not null)
                 {
-                    var valLen = healthVal.Length;
                     // Only a single digit gets its own text: 3 to 9 map to fixed texts, and 0 to 2
                     // take the default. Two or more digits, such as "85", fall through to the
                     // Health_100 text below.
-                    if (valLen == 1)
+                    if (healthVal.Length == 1)
                     {
-                        char firstChar = healthVal[0];
-                        return firstChar switch
+                        return healthVal[0] switch
                         {
                             '9' => LocService.GetString("Cleaner_Battery_Health_9_Value"),
                             '8' => "40%",

@@ -85,13 +85,13 @@ public class AppCacheCleaner : BaseCleaner
             }
 
             // 获取应用列表
-            var apps = await this.ListDirectoriesAsync(actualDataDir, cancellationToken);
+            var appPaths = await this.ListDirectoriesAsync(actualDataDir, cancellationToken);
 
             // 处理每个应用
-            foreach (var app in apps)
+            foreach (var appPath in appPaths)
             {
                 // 更新当前正在处理的项目
-                OnCurrentItemChanged(app);
+                OnCurrentItemChanged(appPath);
 
                 // 为每个应用创建缓存项
                 var appFiles = new List<GarbageFile>();
@@ -100,9 +100,9 @@ public class AppCacheCleaner : BaseCleaner
                 {
                     try
                     {
-                        // Each entry in apps is used as a path prefix, so it must be the app's
+                        // Each entry in appPaths is used as a path prefix, so it must be the app's
                         // full directory path.
-                        var fullCachePath = $"{app}/{cacheDir}";
+                        var fullCachePath = $"{appPath}/{cacheDir}";
 
                         // 跳过不存在或为空的目录
                         if (await IsDirectoryExistsAsync(fullCachePath, cancellationToken)
@@ -148,7 +148,7 @@ public class AppCacheCleaner : BaseCleaner
                     }
                     catch (Exception ex)
                     {
-                        LoggerService.LogError(ex, $"Error processing cache directory for app {app}");
+                        LoggerService.LogError(ex, $"Error processing cache directory for app {appPath}");
                     }
                 }
 
@@ -157,7 +157,7 @@ public class AppCacheCleaner : BaseCleaner
                 if (appFiles.Count > 0)
                 {
                     // 获取应用信息
-                    var appItem = await this.GetAppInfoAsync(app, cancellationToken);
+                    var appItem = await this.GetAppInfoAsync(appPath, cancellationToken);
                     appItem.Parent = categoryRoot;
 
                     // GetAppInfoAsync swallows cancellation, so it is checked again here to stop
@@ -195,13 +195,13 @@ public class AppCacheCleaner : BaseCleaner
     public async Task<GarbageApp> GetAppInfoAsync(string pathToApp, CancellationToken cancellationToken)
     {
         // 获取应用图标和名称
-        var appInfo = new GarbageApp
+        var appItem = new GarbageApp
         {
             TitleName = "未知应用",
             IsExpanded = false
         };
         // The image is null if the resource fails to load.
-        appInfo.Icon = new MenuIcon
+        appItem.Icon = new MenuIcon
         {
             Image = CreateBitmapImageFromIcon("pack://application:,,,/Resources/default_app_icon.png"),
             Width = 24,
@@ -210,21 +210,21 @@ public class AppCacheCleaner : BaseCleaner
 
         try
         {
-            var appName = GetPackageNameFromPath(pathToApp);
-            if (string.IsNullOrEmpty(appName))
+            var packageName = GetPackageNameFromPath(pathToApp);
+            if (string.IsNullOrEmpty(packageName))
             {
                 LoggerService.LogWarning($"无法从路径获取包名: {pathToApp}");
-                return appInfo;
+                return appItem;
             }
 
-            appInfo.TitleName = appName;
+            appItem.TitleName = packageName;
 
             var receiver = new ConsoleOutputReceiver();
 
             // The package name is single-quoted, and each embedded quote becomes '\'' so the shell
             // receives it as one literal argument.
             await jDevice.AdbClient.ExecuteRemoteCommandAsync(
-                $"dumpsys package '{appName.Replace("'", "'\\''")}'",
+                $"dumpsys package '{packageName.Replace("'", "'\\''")}'",
                 jDevice.DeviceData,
                 receiver,
                 cancellationToken);
@@ -242,25 +242,25 @@ public class AppCacheCleaner : BaseCleaner
 
             if (paths.Count == 0)
             {
-                LoggerService.LogWarning($"未找到应用的安装路径信息: {appName}");
-                return appInfo;
+                LoggerService.LogWarning($"未找到应用的安装路径信息: {packageName}");
+                return appItem;
             }
 
             // 尝试查找任何可能的APK路径; since Android 5 codePath is the app's folder, which holds base.apk
             string apkPath = paths.FirstOrDefault(p => p.EndsWith(".apk")) ?? paths.First() + "/base.apk";
 
-            await new ApkLoader().TryLoadApkAsync(jDevice, apkPath, appInfo, cancellationToken);
+            await new ApkLoader().TryLoadApkAsync(jDevice, apkPath, appItem, cancellationToken);
 
-            return appInfo;
+            return appItem;
         }
         catch (OperationCanceledException)
         {
-            return appInfo;
+            return appItem;
         }
         catch (Exception ex)
         {
             LoggerService.LogError(ex, "获取包信息");
-            return appInfo;
+            return appItem;
         }
     }
 

@@ -171,7 +171,7 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
         catch (Exception ex)
         {
             LoggerService.LogError(ex, "ADB 初始化失败");
-            // The error is logged and rethrown. In that case no progress report with isdone = true
+            // The error is logged and rethrown. In that case no progress report with isCompleted = true
             // is sent.
             throw;
         }
@@ -281,8 +281,7 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
         {
             // Devices already reported by the monitor started in the previous stage go through
             // AddOrUpdateDevice again and are updated, not duplicated.
-            var deviceDatas = _ADBCLIENT.GetDevices();
-            foreach (var data in deviceDatas)
+            foreach (var data in _ADBCLIENT.GetDevices())
                 _ = AddOrUpdateDevice(data);
         }
         catch (Exception ex)
@@ -415,8 +414,8 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
 
     #region 进度通知
 
-    private void ReportProgress(string status, int percent, bool isdone = false) =>
-        ProgressChanged?.Invoke(this, new ProgressEventArgs(status, percent, isdone));
+    private void ReportProgress(string status, int percent, bool isCompleted = false) =>
+        ProgressChanged?.Invoke(this, new ProgressEventArgs(status, percent, isCompleted));
 
     #endregion
 

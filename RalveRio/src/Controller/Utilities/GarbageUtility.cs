@@ -81,40 +81,40 @@ namespace RalveRio.Controller.Utilities
         {
             if (garbageBase.Parent != null)
             {
-                GarbageBase? parentSelection = garbageBase.Parent;
-                if (parentSelection != null)
+                GarbageBase? parent = garbageBase.Parent;
+                if (parent != null)
                 {
-                    var childSelectionsChecked = new System.Collections.Generic.List<bool?>();
+                    var childStates = new System.Collections.Generic.List<bool?>();
 
-                    if (parentSelection.GetChild != null)
+                    if (parent.GetChild != null)
                     {
-                        foreach (GarbageBase child in parentSelection.GetChild)
+                        foreach (GarbageBase child in parent.GetChild)
                         {
-                            childSelectionsChecked.Add(child.IsChecked);
+                            childStates.Add(child.IsChecked);
                         }
 
                         // All true gives true, all false gives false, and any mix or any null
                         // child gives null. Example: children true and false give a null parent.
                         // An empty child list matches the first test, so that parent becomes
                         // checked.
-                        if (childSelectionsChecked.All(b => b == true))
+                        if (childStates.All(b => b == true))
                         {
-                            parentSelection.IsChecked = true;
+                            parent.IsChecked = true;
                         }
-                        else if (childSelectionsChecked.All(b => b == false))
+                        else if (childStates.All(b => b == false))
                         {
-                            parentSelection.IsChecked = false;
+                            parent.IsChecked = false;
                         }
                         else
                         {
-                            parentSelection.IsChecked = null;
+                            parent.IsChecked = null;
                         }
                     }
 
-                    parentSelection.UpdateTotalSize();
+                    parent.UpdateTotalSize();
                     // Recursion continues up to the root, so every ancestor's state and total
                     // follow the change.
-                    ChangeParentStatus(parentSelection);
+                    ChangeParentStatus(parent);
                 }
             }
         }

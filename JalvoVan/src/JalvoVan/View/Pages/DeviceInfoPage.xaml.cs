@@ -69,14 +69,14 @@ namespace JalvoVan.View.Pages
         }
         private void OnPageLoaded(object sender, RoutedEventArgs e)
         {
-            EnabledMainMenu();
+            EnableMainMenu();
             // This call is not awaited, so the Loaded handler returns before the first refresh
             // completes.
             UpdateDeviceInfoAsync();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
 
-        private void EnabledMainMenu()
+        private void EnableMainMenu()
         {
             // If the page is not hosted in a MainWindow2, or has no window yet, the cast throws
             // and the exception is ignored.

@@ -52,7 +52,7 @@ namespace RalveRio.Controller.Cleaners.Base
         }
 
         // Through su on a rooted phone; where su is missing or refused, as the adb shell user
-        // (as 004's version of the cleaners ran every command).
+        // (as the other version, JalvoVan/src/ShellCommandBase.cs, ran every command).
         private static string AsRoot(string command) => $"su -c {ShellQuote(command)} 2>/dev/null || {command}";
 
         protected async Task<string> GetPermissionsAsync(string path, CancellationToken cancellationToken)
@@ -87,11 +87,11 @@ namespace RalveRio.Controller.Cleaners.Base
 
             // Indices 2, 5 and 8 are the owner, group and others write flags in a mode string such
             // as drwxrwx---. Any one of them set counts as deletable.
-            bool isWriteable = permissions[2] == 'w';
+            bool isOwnerWriteable = permissions[2] == 'w';
             bool isOthersWriteable = permissions[8] == 'w';
             bool isGroupWriteable = permissions[5] == 'w';
 
-            return isWriteable || isOthersWriteable || isGroupWriteable;
+            return isOwnerWriteable || isOthersWriteable || isGroupWriteable;
         }
 
         protected async Task<bool> IsDirectoryExistsAsync(string path, System.Threading.CancellationToken cancellationToken)
@@ -212,7 +212,7 @@ namespace RalveRio.Controller.Cleaners.Base
                 cancellationToken.ThrowIfCancellationRequested();
 
                 result = receiver.ToString().Trim();
-                return long.TryParse(result, out long kbSize2) ? kbSize2 : 0;
+                return long.TryParse(result, out kbSize) ? kbSize : 0;
             }
             catch (OperationCanceledException) { throw; }
             catch (AdbException) { return 0; }

@@ -18,11 +18,11 @@ namespace RalveRio.View.Pages.Connection
         private readonly JDevice _device;
         private readonly Frame _hostFrame;
 
-        public ProcessConnectionPage(JDevice device, Frame MainFrame)
+        public ProcessConnectionPage(JDevice device, Frame hostFrame)
         {
             InitializeComponent();
             _device = device;
-            _hostFrame = MainFrame;
+            _hostFrame = hostFrame;
             DataContext = _device; // Привязываем весь объект устройства
 
             Loaded += OnPageLoaded;

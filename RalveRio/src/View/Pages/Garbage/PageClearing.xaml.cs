@@ -87,11 +87,11 @@ namespace RalveRio.View.Pages.Garbage
                     // Apps whose check state is true or null are cleared.
                     List<GarbageBase> garbageItems = garbageGroup.GarbageApps.Where(x => x.IsCheckedOrNull()).Cast<GarbageBase>().ToList();
 
-                    ObservableCollection<ResultClearingStruct> resultClearingStruct = new ObservableCollection<ResultClearingStruct>();
+                    ObservableCollection<ResultClearingStruct> resultRows = new ObservableCollection<ResultClearingStruct>();
 
                     foreach (var garbageItem in garbageItems)
                     {
-                        resultClearingStruct.Add(new ResultClearingStruct()
+                        resultRows.Add(new ResultClearingStruct()
                         {
                             TitleName = garbageItem.TitleName,
                             Icon = garbageItem.Icon,
@@ -100,7 +100,7 @@ namespace RalveRio.View.Pages.Garbage
                     }
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        ItemsPanel.ItemsSource = resultClearingStruct;
+                        ItemsPanel.ItemsSource = resultRows;
                     });
 
                     // The bar share per item is 100 / count, so 4 selected items give 25.0 each. A
@@ -109,11 +109,9 @@ namespace RalveRio.View.Pages.Garbage
 
                     if (count > 0)
                     {
-                        double countOnePercent = 100.0 / count;
-
                         GarbageResult garbageResult = new GarbageResult(GaldeVexMode.Clearing)
                         {
-                            countOnePercent = countOnePercent,
+                            countOnePercent = 100.0 / count,
                             progressBar = CustomProgressBar
                         };
 
@@ -127,7 +125,7 @@ namespace RalveRio.View.Pages.Garbage
 
                             // Rows are matched by title, so with duplicate titles only the first
                             // matching row is marked.
-                            var result = resultClearingStruct.Where(x => x.TitleName.Equals(garbageItem.TitleName)).FirstOrDefault();
+                            var result = resultRows.Where(x => x.TitleName.Equals(garbageItem.TitleName)).FirstOrDefault();
                             if (result != null)
                             {
                                 result.IsDeleted = true;
@@ -148,10 +146,10 @@ namespace RalveRio.View.Pages.Garbage
 
         async Task ClearApp(GarbageApp garbageApp, GarbageResult garbageResult)
         {
-            var garbage = garbageApp.GarbageCategories
+            var selectedCategories = garbageApp.GarbageCategories
                 .Where(x => x.IsCheckedOrNull());
 
-            foreach (GarbageCategory garbageCategory in garbage)
+            foreach (GarbageCategory garbageCategory in selectedCategories)
             {
                 foreach (GarbageFile item in garbageCategory.GarbageFiles.Where(x => x.IsCheckedOrNull()))
                 {

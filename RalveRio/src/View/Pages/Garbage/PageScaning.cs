@@ -51,9 +51,9 @@ namespace RalveRio.View.Pages.Garbage
         {
             tbNameCategoryScanning.Text = categoryName;
         }
-        void OnCurrentItemChanged(object? sender, string CurrentItem)
+        void OnCurrentItemChanged(object? sender, string itemName)
         {
-            tbScanningPath.Text = CurrentItem;
+            tbScanningPath.Text = itemName;
         }
         async private void PageGarbageScaning_Loaded(object sender, RoutedEventArgs e)
         {
@@ -67,8 +67,7 @@ namespace RalveRio.View.Pages.Garbage
                 GarbageGroup garbageGroup = await baseCleaner.RunSearch(cancellationTokenSource.Token);
                 // NavigationService is null once the page is no longer hosted, and then the
                 // results page is not shown.
-                var nav = NavigationService;
-                nav?.Navigate(new PageScanningResults(garbageGroup, baseCleaner));
+                NavigationService?.Navigate(new PageScanningResults(garbageGroup, baseCleaner));
             }
             catch (Exception)
             {
