@@ -73,8 +73,8 @@ namespace RalriNia.View.Pages
             // The freed size is the sum of the checked files' sizes, taken before deletion. It is
             // not reduced if a deletion fails.
             TotalSize = checkedFiles.Sum(x => x.Size);
-            var resultClearingStruct = new ObservableCollection<ResultClearingStruct>();
-            resultClearingStruct.Add(new ResultClearingStruct
+            var resultRows = new ObservableCollection<ResultClearingStruct>();
+            resultRows.Add(new ResultClearingStruct
             {
                 TitleName = _fileGroup.TitleName,
                 Icon = _fileGroup.Icon,
@@ -82,7 +82,7 @@ namespace RalriNia.View.Pages
             });
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
-                this.ItemsPanel.ItemsSource = resultClearingStruct;
+                this.ItemsPanel.ItemsSource = resultRows;
             });
             // всего файлов
             var count = checkedFiles.Count;
@@ -115,7 +115,7 @@ namespace RalriNia.View.Pages
                     {
                         garbageResult.progressBar.Value += countOnePercent;
                     });
-                    var resultRow = resultClearingStruct.Where(x => x.TitleName.Equals(_fileGroup.TitleName)).FirstOrDefault();
+                    var resultRow = resultRows.Where(x => x.TitleName.Equals(_fileGroup.TitleName)).FirstOrDefault();
                     if (resultRow != null)
                     {
                         resultRow.IsDeleted = true;

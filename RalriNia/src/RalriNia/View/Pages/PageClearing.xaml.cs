@@ -161,8 +161,8 @@ namespace RalriNia.View.Pages
             try
             {
                 var garbageApps = garbageGroups.Where(x => x.IsCheckedOrNull()).SelectMany(x => x.GarbageApp).Where(x => x.IsCheckedOrNull()).ToList();
-                var resultClearingStruct = garbageApps.Select(x => new ResultClearingStruct { TitleName = x.TitleName, Icon = x.Icon, Size = x.TotalSize }).ToList();
-                Application.Current.Dispatcher.Invoke(() => ItemsPanel.ItemsSource = resultClearingStruct);
+                var resultRows = garbageApps.Select(x => new ResultClearingStruct { TitleName = x.TitleName, Icon = x.Icon, Size = x.TotalSize }).ToList();
+                Application.Current.Dispatcher.Invoke(() => ItemsPanel.ItemsSource = resultRows);
 
                 TotalSize = garbageApps.Sum(x => x.TotalSize);
                 long count = garbageApps.Sum(x => x.CountIsCheckedOrNullItems);
@@ -175,7 +175,7 @@ namespace RalriNia.View.Pages
                 for (int i = 0; i < garbageApps.Count; i++)
                 {
                     await ClearApp(garbageApps[i], garbageResult);
-                    resultClearingStruct[i].IsDeleted = true;
+                    resultRows[i].IsDeleted = true;
                 }
             }
             catch (Exception ex)
