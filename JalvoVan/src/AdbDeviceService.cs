@@ -110,15 +110,14 @@ public sealed partial class AdbDeviceService : INotifyPropertyChanged, IDisposab
         if (!File.Exists(_adbPath))
             throw new Exception("ADB executable not found.");
 
-        // Each pass starts the server and then either returns or waits before the next pass. Only
-        // a RestartedOutdatedDaemon result ends the loop early; any other result falls through to
-        // the delay, and the method returns normally once the passes run out.
+        // Each pass starts the server and then either returns or waits before the next pass. A
+        // server that started, was already running or was restarted ends the loop at once.
         for (int currentRetry = 0; currentRetry < maxRetries; currentRetry++)
         {
             try
             {
                 var result = await _adbServer.StartServerAsync(_adbPath, false);
-                if (result == StartServerResult.RestartedOutdatedDaemon)
+                if (result is StartServerResult.Started or StartServerResult.AlreadyRunning or StartServerResult.RestartedOutdatedDaemon)
                     return;
                 await Task.Delay(delay);
             }

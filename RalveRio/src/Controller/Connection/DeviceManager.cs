@@ -191,16 +191,14 @@ public sealed class DeviceManager : INotifyPropertyChanged, IDisposable
         if (!File.Exists(_ADB_PATH))
             throw new Exception("ADB 工具文件未就绪");
 
-        // With 5 attempts and a 1.5 s delay, the server is asked to start up to 5 times with about
-        // 7.5 s of waiting in total. Only a RestartedOutdatedDaemon result ends the loop early;
-        // any other result waits and asks again, and after the last attempt the method returns
-        // without throwing.
+        // With 5 attempts and a 1.5 s delay, a failing server is asked to start up to 5 times.
+        // A server that started, was already running or was restarted ends the loop at once.
         for (var i = 0; i < maxRetries; i++)
         {
             try
             {
                 var result = await _ADBSERVER.StartServerAsync(_ADB_PATH, false, cancellationToken);
-                if (result == StartServerResult.RestartedOutdatedDaemon) return;
+                if (result is StartServerResult.Started or StartServerResult.AlreadyRunning or StartServerResult.RestartedOutdatedDaemon) return;
                 await Task.Delay(retryDelay);
             }
             catch (OperationCanceledException) { }
