@@ -112,7 +112,9 @@ public partial class WinSubscriptionOffer : Window, IJWindow
                         // purchase is not possible while an activation exists.
                         Close();
                     }
-                    else
+                    // IsActive is set only by a refresh that got the server's answer, so the
+                    // error is shown only when the refresh failed.
+                    else if (!AuthManagment.Instance.AuthWebSite.Subscription.IsActive)
                     {
                         // A pending purchase is being handled by ProcessLastOffer, so the generic
                         // offerings error is not shown.

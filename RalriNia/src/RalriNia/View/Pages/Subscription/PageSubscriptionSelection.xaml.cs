@@ -72,7 +72,9 @@ namespace RalriNia.View.Pages.Subscription
                             // before the window closes.
                             btnClose_Click(this, null);
                         }
-                        else
+                        // IsActive is set only by a refresh that got the server's answer, so the
+                        // failure is shown only when the refresh failed.
+                        else if (!AuthManagment.Instance.AuthWebSite.Subscription.IsActive)
                         {
                             var win = new WindowErrorShow(LocService.GetString("MsgFailedToUpdateTariffPlans"), LocService.GetString("MsgTryUpdatingStatus"));
                             win.ShowDialog();
